@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace SpinWorks
+{
+  public partial class SW_main 
+  {
+  }
+}
