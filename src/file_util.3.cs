@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace SpinWorks
 {
- static class file_util
+ static partial class file_util
  {
    /// <summary>
    /// Returns the total bytes read from the four data blocks, 0 if none could be opened, -1 for an
