@@ -72,6 +72,8 @@ namespace SpinWorks
             {
                 shifts[i] = new shift();
             }
+            // the options start at their defaults
+            ss_util.init_sim(shifts.Length, this);
         }
     }
 }
