@@ -315,6 +315,62 @@ namespace SpinWorks.Tests
             Assert.Equal(new[] { "2 107.500000 107.071068", "4 92.500000 92.928932" }, File.ReadAllLines(output));
         }
 
+        /// <summary>
+        /// Opens a processed 1D spectrum (SFO1 400 MHz, 500 Hz wide from 250 Hz, 1024 points) with
+        /// Lorentzian lines of 1 Hz at the given frequencies, as the program opens its own
+        /// processed data (1D_real beside a Bruker fid).
+        /// </summary>
+        internal static void OpenSpectrum(string name, double[] lines, double[] heights)
+        {
+            double[] fid = BrukerData.Decay(2048, 500, new[] { 10.0 }, new[] { 1000.0 });
+            string dir = Path.GetDirectoryName(BrukerData.Write1D(name, fid, sw: 1.25, sfo1: 400.0));
+            double[] spec = new double[1024];
+            for (int i = 0; i < 1024; i++)
+            {
+                double f = 250 - i * 500.0 / 1024;
+                for (int k = 0; k < lines.Length; k++) spec[i] += 1e6 * heights[k] / (1 + 4 * (f - lines[k]) * (f - lines[k]));
+            }
+            BrukerData.Ints(Path.Combine(dir, "1D_real"), spec);
+            BrukerData.Ints(Path.Combine(dir, "1D_imag"), new double[1024]);
+            File.WriteAllLines(Path.Combine(dir, "1D_par"), new[] { "size= 1024", "sf= 400.0", "sf_trans= 400.0", "sw= 500.0" });
+            typeof(SW_main).GetMethod("OpenSelectedFile", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(Ui.Main, new object[] { Path.Combine(dir, "1D_real") });
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void Lines_of_a_spectrum_are_assigned_and_deleted_in_the_region_shown_and_the_RMS_is_reported()
+        {
+            Start();
+            // the measured AB lines lie 0.6 Hz above the calculated ones
+            double[] ab = TwoSpins(100, 110, 10);
+            OpenSpectrum("sim_ab", ab.Select(f => f + 0.6).ToArray(), new[] { 0.293, 1.707, 1.707, 0.293 });
+            Assert.NotNull(SW_main.gp.data_array);
+            EditShifts("A", "100", "B", "110");
+            EditCouplings("MenuSpinSystemEditJ", "10");
+            Ui.Click("MenuSimulationRunNUMMRIT");
+            Assert.Equal(4, SW_main.sp.n_trans);
+            Assert.True(File.Exists(Ui.Get<data_par>("q").data_folder + "TRANS01"));
+
+            Ui.Click("MenuSimulationAutoAssignRegion");
+            global_par.calc_peak[] peaks = SW_main.gp.calc_peaks;
+            for (int k = 0; k < 4; k++) Assert.True(Math.Abs(peaks[k].obs_freq - (ab[k] + 0.6)) < 0.15, "assigned " + peaks[k].obs_freq);
+
+            string rms = MessageOf("MenuSimulationCalc_RMS");
+            Assert.StartsWith("Chi Squared = ", rms);
+            Assert.Contains("RMS = ", rms);
+
+            // only the transitions in the region shown lose their assignment
+            SW_main.gp.freq1 = 112.0;
+            SW_main.gp.freq2 = 98.0;
+            Ui.Get<Control>("DrawingPanel").Refresh();
+            Ui.Click("MenuSimulationDeleteAssignedInRegion");
+            Assert.Equal(0.0, peaks[1].obs_freq);
+            Assert.Equal(0.0, peaks[2].obs_freq);
+            Assert.NotEqual(0.0, peaks[0].obs_freq);
+            Assert.NotEqual(0.0, peaks[3].obs_freq);
+        }
+
         [Fact]
         public void The_spin_system_file_keeps_shifts_couplings_flags_options_and_exchange_settings()
         {
