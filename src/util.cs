@@ -13,7 +13,7 @@ namespace SpinWorks
         /// <summary>
         /// The log file, kept in the scratch folder. It is only ever appended to.
         /// </summary>
-        const string log_name = "error_log.txt";
+        public const string log_name = "error_log.txt";
 
         //---------------------------------------------
         // logging
