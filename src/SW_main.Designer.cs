@@ -253,7 +253,7 @@ namespace SpinWorks
       try
       {
         for (i = 0; i < q_f1.TD; i += 2)
-        { for (j = 0; j < q.TD; j++) { sw.Write(gp.ser[i, j]); k += 4; } }
+        { for (j = 0; j < q.TD; j++) { sw.Write((int)gp.ser[i, j]); k += 4; } }
       }
       catch (Exception ex)
       { MessageBox.Show(String.Format("split_t1_event(): {0}\n  {1}\n {2} {3}", fmd.real_file, ex.Message, i, j)); }
@@ -273,7 +273,7 @@ namespace SpinWorks
       try
       {
         for (i = 1; i < q_f1.TD; i += 2)
-        { for (j = 0; j < q.TD; j++) { sw.Write(gp.ser[i, j]); k += 4; } }
+        { for (j = 0; j < q.TD; j++) { sw.Write((int)gp.ser[i, j]); k += 4; } }
       }
       catch (Exception ex)
       { MessageBox.Show(String.Format("split_t1_event(): {0}\n  {1}\n i = {2} j = {3}", fmd.imag_file, ex.Message, i, j)); }
@@ -316,11 +316,11 @@ namespace SpinWorks
         if (q.data_mode == 1)
         {
           for (i = 0; i < q_f1.TD; i++)
-          { for (j = 0; j < q.TD; j++) bw.Write(gp.ser[i, j]); }
+          { for (j = 0; j < q.TD; j++) bw.Write((int)gp.ser[i, j]); }
         }
         else
         {
-          for (j = 0; j < q.TD; j++) bw.Write(gp.fid[j]);
+          for (j = 0; j < q.TD; j++) bw.Write((int)gp.fid[j]);
         }
       }
       catch (Exception ex)
@@ -541,7 +541,7 @@ namespace SpinWorks
         }
         for (i = 0; i < q_f1.TD; i++)
         {
-          for (j = 0; j < q.TD; j++) bw.Write(gp.ser[i, j]);
+          for (j = 0; j < q.TD; j++) bw.Write((int)gp.ser[i, j]);
         }
         bw.Close();
         fs.Close();
@@ -653,7 +653,7 @@ namespace SpinWorks
       {
         for (i = 0; i < q_f1.TD; i++)
         {
-          for (j = 0; j < q.TD; j++) bw.Write(gp.ser[i, j]);
+          for (j = 0; j < q.TD; j++) bw.Write((int)gp.ser[i, j]);
         }
       }
       catch (Exception ex)
