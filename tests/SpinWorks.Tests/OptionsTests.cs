@@ -60,6 +60,15 @@ namespace SpinWorks.Tests
             string format = q.data_type == global.Varian ? "Bruker" : "VNMR";
             try
             {
+                // Edit's item opens the same dialog; Cancel keeps everything
+                Ui.Answer(f =>
+                {
+                    ((StartUpOptionsDialog)f).font_height = "16";
+                    f.DialogResult = DialogResult.Cancel;
+                });
+                Ui.Click("editStartupOptionsToolStripMenuItem");
+                Assert.Equal(old_font, SW_main.font_height);
+
                 Ui.Answer(f =>
                 {
                     StartUpOptionsDialog d = (StartUpOptionsDialog)f;
