@@ -11,7 +11,8 @@ namespace SpinWorks
     static class util
     {
         /// <summary>
-        /// The log file, kept in the scratch folder. It is only ever appended to.
+        /// The log file, kept in the scratch folder. Lines are appended; Options > Clear Log File
+        /// empties it.
         /// </summary>
         public const string log_name = "error_log.txt";
 
