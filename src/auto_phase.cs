@@ -41,11 +41,13 @@ namespace SpinWorks
         }
 
         /// <summary>
-        /// Peak by peak: every line above a fifth of the largest is summed (complex) over the
-        /// points above half its height, where the dispersion part cancels when the line is in
-        /// absorption; a straight line through the phases of the lines, weighted by their size,
-        /// gives the zero and first order correction. One line gives the zero order only. Meant
-        /// to refine a phase that is nearly right, as do_auto_phase leaves it.
+        /// Peak by peak, for Lorentzian lines. A line h / (1 - i x), x running linearly with the
+        /// point, has a reciprocal that is a straight line A + B k in the point k, and turned by
+        /// the phase e its slope B turns by -e. Every line above a fifth of the largest is fitted
+        /// so over the points above half its height, the fit repeated with the modelled tails of
+        /// the other lines taken off; a straight line through the phases of the lines, weighted
+        /// by their size, gives the zero and first order correction (one line: zero order only).
+        /// Meant to refine a phase that is nearly right, as do_auto_phase leaves it.
         /// </summary>
         public static void do_auto_phase_2(global_par gp, data_par p, data_par q)
         {
@@ -63,9 +65,8 @@ namespace SpinWorks
             }
             if (max <= 0.0) return;
 
-            // weighted least squares of phase = a + b * position
-            double sw = 0.0, sx = 0.0, sy = 0.0, sxx = 0.0, sxy = 0.0;
-            int lines = 0;
+            // the lines: top point and the points above half height (at least one either side)
+            System.Collections.Generic.List<int[]> lines = new System.Collections.Generic.List<int[]>();
             for (int i = 1; i < n - 1; i++)
             {
                 if (mag[i] < 0.2 * max || mag[i] < mag[i - 1] || mag[i] <= mag[i + 1]) continue;
@@ -73,27 +74,58 @@ namespace SpinWorks
                 int lo = i, hi = i;
                 while (lo > 0 && mag[lo - 1] >= half && mag[lo - 1] <= mag[lo]) lo--;
                 while (hi < n - 1 && mag[hi + 1] >= half && mag[hi + 1] <= mag[hi]) hi++;
-                double zr = 0.0, zi = 0.0;
-                for (int k = lo; k <= hi; k++)
+                lines.Add(new[] { i, Math.Min(lo, i - 1), Math.Max(hi, i + 1) });
+                i = hi;
+            }
+            if (lines.Count == 0) return;
+
+            Complex[] a = new Complex[lines.Count];
+            Complex[] b = new Complex[lines.Count];
+            for (int pass = 0; pass < 3; pass++)
+            {
+                Complex[] na = new Complex[lines.Count];
+                Complex[] nb = new Complex[lines.Count];
+                for (int j = 0; j < lines.Count; j++)
                 {
-                    zr += re[k];
-                    zi += im[k];
+                    int lo = lines[j][1], hi = lines[j][2];
+                    Complex[] z = new Complex[hi - lo + 1];
+                    for (int k = lo; k <= hi; k++)
+                    {
+                        z[k - lo] = new Complex(re[k], im[k]);
+                        // the tails of the other lines as fitted in the pass before
+                        for (int l = 0; pass > 0 && l < lines.Count; l++)
+                        {
+                            if (l != j) z[k - lo] = z[k - lo] - new Complex(1.0, 0.0) / (a[l] + b[l] * new Complex(k, 0.0));
+                        }
+                    }
+                    reciprocal_line(z, lo, out na[j], out nb[j]);
                 }
-                double ph = -Math.Atan2(zi, zr) * 180.0 / Math.PI;
-                double w = mag[i];
-                double pos = (double)i / n;
+                a = na;
+                b = nb;
+            }
+
+            // weighted least squares of phase = ph0 + ph1 * position
+            double sw = 0.0, sx = 0.0, sy = 0.0, sxx = 0.0, sxy = 0.0;
+            for (int j = 0; j < lines.Count; j++)
+            {
+                int top = lines[j][0];
+                // i * B, turned half a turn when that leaves the line negative (the sign of the
+                // dispersion depends on the direction of the axis)
+                double ph = Math.Atan2(b[j].r, -b[j].i);
+                if (re[top] * Math.Cos(ph) - im[top] * Math.Sin(ph) < 0.0) ph += Math.PI;
+                ph *= 180.0 / Math.PI;
+                ph -= 360.0 * Math.Round(ph / 360.0);
+                double w = mag[top];
+                double pos = (double)top / n;
                 sw += w;
                 sx += w * pos;
                 sy += w * ph;
                 sxx += w * pos * pos;
                 sxy += w * pos * ph;
-                lines++;
-                i = hi;
             }
-            if (lines == 0) return;
             double ph0, ph1;
             double det = sw * sxx - sx * sx;
-            if (lines == 1 || Math.Abs(det) < 1e-12 * sw * sw)
+            if (lines.Count == 1 || Math.Abs(det) < 1e-12 * sw * sw)
             {
                 ph0 = sy / sw;
                 ph1 = 0.0;
@@ -104,6 +136,44 @@ namespace SpinWorks
                 ph0 = (sy - ph1 * sx) / sw;
             }
             apply(gp, p, q, n, ph0, ph1);
+        }
+
+        /// <summary>
+        /// The straight line A + B k through the reciprocals of the points z (z[0] at point
+        /// first), by least squares weighted with |z|^2 (the reciprocal of a small point is the
+        /// least certain).
+        /// </summary>
+        static void reciprocal_line(Complex[] z, int first, out Complex a, out Complex b)
+        {
+            double sw = 0.0, sk = 0.0;
+            Complex sy = new Complex(0.0, 0.0);
+            for (int k = 0; k < z.Length; k++)
+            {
+                double w = z[k].r * z[k].r + z[k].i * z[k].i;
+                sw += w;
+                sk += w * (first + k);
+                // w * (1 / z) is the conjugate of z
+                sy = sy + new Complex(z[k].r, -z[k].i);
+            }
+            if (sw <= 0.0)
+            {
+                a = new Complex(1.0, 0.0);
+                b = new Complex(0.0, 0.0);
+                return;
+            }
+            double kbar = sk / sw;
+            Complex ybar = new Complex(sy.r / sw, sy.i / sw);
+            double skk = 0.0;
+            Complex sb = new Complex(0.0, 0.0);
+            for (int k = 0; k < z.Length; k++)
+            {
+                double w = z[k].r * z[k].r + z[k].i * z[k].i;
+                double d = first + k - kbar;
+                skk += w * d * d;
+                sb = sb + new Complex(d * (z[k].r - w * ybar.r), d * (-z[k].i - w * ybar.i));
+            }
+            b = skk > 0.0 ? new Complex(sb.r / skk, sb.i / skk) : new Complex(0.0, 0.0);
+            a = ybar - b * new Complex(kbar, 0.0);
         }
 
         /// <summary>

@@ -126,6 +126,78 @@ namespace SpinWorks.Tests
             Assert.True(gp.data_array[top] > 0.99 * Math.Sqrt(gp.data_array[top] * gp.data_array[top] + gp.i_data_array[top] * gp.i_data_array[top]));
         }
 
+        [Fact]
+        public void Auto_phase_undoes_a_90_degree_phase_error_written_into_the_FID()
+        {
+            double[] fid = BrukerData.Decay(2048, SwHz, new[] { 800.0, -300.0 }, new[] { 1e6, 6e5 }, 0.05, 90.0);
+            Open(BrukerData.Write1D("proc_auto", fid, SwPpm, Sfo1, si: 4096));
+            // Window + FT + Phase with the toolbar's Auto Phase
+            Toolbar(1, 1.0, 4);
+            Ui.Click("ProcessButton");
+            Assert.InRange(Q.PHC0, -90.5, -89.5);
+            Assert.InRange(Q.PHC1, -2.0, 2.0);
+            AssertAbsorption(SW_main.gp, Q);
+
+            // and the AutoPhase soft button on a spectrum transformed without phasing
+            Toolbar(1, 1.0, 0);
+            Ui.Click("ProcessButton");
+            Assert.Equal(0.0, Q.PHC0);
+            Ui.Click("SoftButton4");
+            Assert.InRange(Q.PHC0, -90.5, -89.5);
+            Assert.Equal(Q.PHC0, P.PHC0);
+            AssertAbsorption(SW_main.gp, Q);
+        }
+
+        /// <summary>
+        /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
+        /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
+        /// </summary>
+        static global_par Lines(int n, double[] at, double[] height, double w, double ph0, double ph1)
+        {
+            global_par gp = new global_par { data_array = new double[n], i_data_array = new double[n] };
+            for (int i = 0; i < n; i++)
+            {
+                double re = 0, im = 0;
+                for (int k = 0; k < at.Length; k++)
+                {
+                    double x = (i - at[k]) / w;
+                    re += height[k] / (1 + x * x);
+                    im += height[k] * x / (1 + x * x);
+                }
+                double phi = -(ph0 + (double)i / n * ph1) * Math.PI / 180;
+                gp.data_array[i] = re * Math.Cos(phi) - im * Math.Sin(phi);
+                gp.i_data_array[i] = im * Math.Cos(phi) + re * Math.Sin(phi);
+            }
+            return gp;
+        }
+
+        [Fact]
+        public void Both_auto_phase_methods_find_zero_and_first_order_errors()
+        {
+            foreach (double[] err in new[] { new[] { 130.0, 60.0 }, new[] { -45.0, -90.0 }, new[] { 170.0, 0.0 } })
+            {
+                global_par gp = Lines(4096, new[] { 500.0, 1300.0, 2100.0, 3500.0 }, new[] { 1.0, 0.6, 0.8, 0.4 }, 4.0, err[0], err[1]);
+                data_par p = new data_par(), q = new data_par { SI = 4096 };
+                // the entropy method comes close, the peak by peak one refines it, as Auto Phase
+                // runs them at high field
+                auto_phase.do_auto_phase(gp, p, q);
+                Assert.InRange(q.PHC0 - err[0], -2.0, 2.0);
+                Assert.InRange(q.PHC1 - err[1], -5.0, 5.0);
+                auto_phase.do_auto_phase_2(gp, p, q);
+                Assert.InRange(q.PHC0 - err[0], -0.2, 0.2);
+                Assert.InRange(q.PHC1 - err[1], -0.3, 0.3);
+                Assert.Equal(q.PHC1, p.PHC1);
+            }
+        }
+
+        /// <summary>The real part at the top of the largest line is all of its magnitude.</summary>
+        static void AssertAbsorption(global_par gp, data_par q)
+        {
+            int top = Magnitude.Top(gp, q);
+            double m = Math.Sqrt(gp.data_array[top] * gp.data_array[top] + gp.i_data_array[top] * gp.i_data_array[top]);
+            Assert.True(gp.data_array[top] > 0.995 * m, "the line is not in absorption");
+        }
+
         /// <summary>Where the magnitude of the spectrum peaks, and its width.</summary>
         static class Magnitude
         {
