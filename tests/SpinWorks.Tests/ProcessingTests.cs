@@ -148,6 +148,50 @@ namespace SpinWorks.Tests
             AssertAbsorption(SW_main.gp, Q);
         }
 
+        /// <summary>Largest negative excursion of the real spectrum against its largest point.</summary>
+        static double Wiggles(double[] spectrum, int n)
+        {
+            double max = 0, min = 0;
+            for (int i = 0; i < n; i++)
+            {
+                max = Math.Max(max, spectrum[i]);
+                min = Math.Min(min, spectrum[i]);
+            }
+            return -min / max;
+        }
+
+        [Fact]
+        public void Forward_linear_prediction_set_in_the_editor_removes_the_truncation_wiggles()
+        {
+            // 128 complex points of a line that has decayed only to 0.7: strongly truncated
+            double[] fid = BrukerData.Decay(256, SwHz, new[] { 400.0 }, new[] { 1e6 }, 0.1);
+            Open(BrukerData.Write1D("proc_lp", fid, SwPpm, Sfo1, si: 2048));
+            Toolbar(0, 0.0, 1);
+            P.PHC0 = P.PHC1 = 0.0;
+            Ui.Click("ProcessButton");
+            global_par gp = SW_main.gp;
+            Assert.True(Wiggles(gp.data_array, Q.SI) > 0.1);
+
+            // Forward (5), 8 coefficients, predicted out to the full 2048 complex points
+            Ui.Answer(f =>
+            {
+                ProcParameterEditor ed = (ProcParameterEditor)f;
+                ed.lp_type = 5;
+                ed.lp_coef = "8";
+                ed.lp_pred = "3840";
+                ed.lp_cutoff = "0.0001";
+                f.DialogResult = DialogResult.OK;
+            });
+            Ui.Click("EditParButton");
+            Assert.Equal(5, P.lp);
+            Ui.Click("ProcessButton");
+            Assert.Equal(5, Q.lp);
+            Assert.Equal(4096, gp.td_eff);
+            Assert.True(Wiggles(gp.data_array, Q.SI) < 0.02);
+            Assert.InRange(PeakHz(gp.data_array, Q, 2000, -2000) - 400.0, -Q.hzperpt, Q.hzperpt);
+            P.lp = 0;
+        }
+
         /// <summary>
         /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
         /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
@@ -187,6 +231,113 @@ namespace SpinWorks.Tests
                 Assert.InRange(q.PHC0 - err[0], -0.2, 0.2);
                 Assert.InRange(q.PHC1 - err[1], -0.3, 0.3);
                 Assert.Equal(q.PHC1, p.PHC1);
+            }
+        }
+
+        [Fact]
+        public void Real_and_complex_SVD_reconstruct_the_matrix_with_orthonormal_vectors()
+        {
+            Random rnd = new Random(7);
+            int m = 9, n = 5;
+            double[,] a = new double[m, n], u = new double[m, n], v = new double[n, n];
+            Complex[,] x = new Complex[m + 1, n], cu = new Complex[m + 1, n], cv = new Complex[n, n];
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                {
+                    a[i, j] = u[i, j] = rnd.NextDouble() - 0.5;
+                    x[i, j] = new Complex(rnd.NextDouble() - 0.5, rnd.NextDouble() - 0.5);
+                    cu[i, j] = new Complex(x[i, j].r, x[i, j].i);
+                }
+            // the last column a copy of the first: rank n - 1
+            for (int i = 0; i < m; i++) a[i, n - 1] = u[i, n - 1] = a[i, 0];
+            double[] s = new double[n];
+            Assert.True(Svd.svd(u, v, s, m, n));
+            Complex[] cs = new Complex[n], e = new Complex[n + 1];
+            for (int j = 0; j < n; j++) { cs[j] = new Complex(0, 0); for (int k = 0; k < n; k++) cv[j, k] = new Complex(0, 0); }
+            // u is also the input, as the linear prediction passes it
+            Assert.True(Csvd.csvdc_cs_split(cu, m, n, cs, e, cu, cv, 21, 0.0));
+            for (int j = 1; j < n; j++)
+            {
+                Assert.True(s[j] <= s[j - 1]);
+                Assert.True(cs[j].r <= cs[j - 1].r);
+            }
+            Assert.Equal(0.0, s[n - 1], 10);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                {
+                    double r = 0;
+                    Complex c = new Complex(0, 0);
+                    for (int k = 0; k < n; k++)
+                    {
+                        r += u[i, k] * s[k] * v[j, k];
+                        c = c + cu[i, k] * new Complex(cs[k].r, 0) * new Complex(cv[j, k].r, -cv[j, k].i);
+                    }
+                    Assert.Equal(a[i, j], r, 10);
+                    Assert.Equal(x[i, j].r, c.r, 10);
+                    Assert.Equal(x[i, j].i, c.i, 10);
+                }
+            for (int j = 0; j < n; j++)
+                for (int k = 0; k < n; k++)
+                {
+                    double vv = 0, vr = 0, vi = 0, ur = 0, ui = 0;
+                    for (int i = 0; i < n; i++)
+                    {
+                        vv += v[i, j] * v[i, k];
+                        vr += cv[i, j].r * cv[i, k].r + cv[i, j].i * cv[i, k].i;
+                        vi += cv[i, j].r * cv[i, k].i - cv[i, j].i * cv[i, k].r;
+                    }
+                    for (int i = 0; i < m; i++)
+                    {
+                        ur += cu[i, j].r * cu[i, k].r + cu[i, j].i * cu[i, k].i;
+                        ui += cu[i, j].r * cu[i, k].i - cu[i, j].i * cu[i, k].r;
+                    }
+                    Assert.Equal(j == k ? 1.0 : 0.0, vv, 10);
+                    Assert.Equal(j == k ? 1.0 : 0.0, vr, 10);
+                    Assert.Equal(0.0, vi, 10);
+                    Assert.Equal(j == k ? 1.0 : 0.0, ur, 10);
+                    Assert.Equal(0.0, ui, 10);
+                }
+
+            // the fit solves the least squares problem: a consistent right side is met exactly
+            double[] coef = new double[n], b = new double[m];
+            for (int i = 0; i < m; i++) b[i] = 2 * a[i, 1] - a[i, 2];
+            Svd.svd_fit(u, v, s, coef, b, 1e-10, m, n);
+            for (int i = 0; i < m; i++)
+            {
+                double r = 0;
+                for (int j = 0; j < n; j++) r += a[i, j] * coef[j];
+                Assert.Equal(b[i], r, 10);
+            }
+        }
+
+        [Fact]
+        public void Linear_prediction_continues_a_pure_exponential_forward_and_backward()
+        {
+            // backward, on the interleaved real values of a decaying complex exponential
+            int td = 256;
+            double[] data = new double[td], exact = new double[td];
+            for (int k = 0; k < td / 2; k++)
+            {
+                double amp = Math.Exp(-k / 40.0);
+                exact[2 * k] = data[2 * k] = amp * Math.Cos(0.3 * k);
+                exact[2 * k + 1] = data[2 * k + 1] = amp * Math.Sin(0.3 * k);
+            }
+            for (int k = 0; k < 8; k++) data[k] = 0.0;
+            lp_cs.lp_back(data, 8, 100, 8, 1e-8);
+            for (int k = 0; k < td; k++) Assert.Equal(exact[k], data[k], 1e-8);
+
+            // forward (Zhu-Bax), complex: 64 points continued to 200
+            SW_main.gp = SW_main.gp ?? new global_par();
+            double raw_max = SW_main.gp.raw_max;
+            SW_main.gp.raw_max = 1.0;
+            Complex[] x = new Complex[200];
+            for (int k = 0; k < 200; k++) x[k] = new Complex(k < 64 ? Math.Exp(-k / 30.0) * Math.Cos(0.7 * k) : 0, k < 64 ? Math.Exp(-k / 30.0) * Math.Sin(0.7 * k) : 0);
+            Assert.True(lp_cs.Zhu_Bax_lp(x, 64, 6, 136, 1e-6));
+            SW_main.gp.raw_max = raw_max;
+            for (int k = 64; k < 200; k++)
+            {
+                Assert.Equal(Math.Exp(-k / 30.0) * Math.Cos(0.7 * k), x[k].r, 1e-6);
+                Assert.Equal(Math.Exp(-k / 30.0) * Math.Sin(0.7 * k), x[k].i, 1e-6);
             }
         }
 
