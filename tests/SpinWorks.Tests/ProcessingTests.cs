@@ -192,6 +192,50 @@ namespace SpinWorks.Tests
             P.lp = 0;
         }
 
+        [Fact]
+        public void Phase_button_shows_the_trial_phase_and_applies_it_about_the_pivot()
+        {
+            double[] fid = BrukerData.Decay(1024, SwHz, new[] { 600.0 }, new[] { 1e6 }, 0.05, 90.0);
+            Open(BrukerData.Write1D("proc_phase", fid, SwPpm, Sfo1, si: 2048));
+            Toolbar(1, 1.0, 0);
+            Ui.Click("ProcessButton");
+            global_par gp = SW_main.gp;
+            double[] before = (double[])gp.data_array.Clone();
+            bool shown = false;
+            double trial0 = 0, trial1 = 0;
+            Ui.Answer(f =>
+            {
+                PhaseDialog d = (PhaseDialog)f;
+                // the pivot starts at the line: a first order phase leaves the line as it is
+                d.ph0 = -90;
+                d.ph1 = 50;
+                shown = gp.phase_mode;
+                trial0 = gp.ph0;
+                trial1 = gp.ph1;
+                f.DialogResult = DialogResult.OK;
+            });
+            Ui.Click("PhaseButton");
+            Assert.True(shown);
+            Assert.False(gp.phase_mode);
+            int top = Magnitude.Top(gp, Q);
+            Assert.Equal(50.0, trial1);
+            Assert.Equal(-90.0 - 50.0 * top / Q.SI, trial0, 0.1);
+            Assert.Equal(trial0, Q.PHC0, 6);
+            Assert.Equal(50.0, Q.PHC1, 6);
+            AssertAbsorption(gp, Q);
+
+            // Cancel leaves the spectrum alone
+            before = (double[])gp.data_array.Clone();
+            Ui.Answer(f =>
+            {
+                ((PhaseDialog)f).ph0 = 45;
+                f.DialogResult = DialogResult.Cancel;
+            });
+            Ui.Click("PhaseButton");
+            Assert.Equal(before, gp.data_array);
+            Assert.Equal(50.0, Q.PHC1, 6);
+        }
+
         /// <summary>
         /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
         /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
