@@ -236,6 +236,85 @@ namespace SpinWorks.Tests
             Assert.Equal(50.0, Q.PHC1, 6);
         }
 
+        [Fact]
+        public void Processing_parameters_editor_shows_and_sets_the_parameters_and_reports_an_empty_field()
+        {
+            double[] fid = BrukerData.Decay(1024, SwHz, new[] { 600.0 }, new[] { 1e6 });
+            Open(BrukerData.Write1D("proc_edit", fid, SwPpm, Sfo1, si: 2048));
+            Toolbar(1, 2.0, 1);
+            int shown_size = -1;
+            string shown_lb = null, message = null;
+            Ui.Answer(f =>
+            {
+                ProcParameterEditor ed = (ProcParameterEditor)f;
+                shown_size = ed.size;
+                shown_lb = ed.lb;
+                ed.size = 6;
+                ed.window = 4;
+                ed.ssb = "90";
+                ed.phasing = 1;
+                ed.ph0 = "30";
+                ed.ph1 = "-10";
+                ed.fpcor = "1.0";
+                ed.left_shift = "2";
+                ed.filter_type = 1;
+                ed.filter_points = "8";
+                ed.lp_type = 3;
+                ed.lp_coef = "16";
+                ed.lp_input = "200";
+                ed.lp_pred = "4";
+                ed.lb_f1 = "2.5";
+                ed.window_f1 = 1;
+                // the mistake: LB left empty
+                ed.lb = "";
+                Ui.Answer(m =>
+                {
+                    message = Texts(m);
+                    m.Close();
+                });
+                f.DialogResult = DialogResult.OK;
+            });
+            Ui.Click("MenuEditProcessingParameters");
+            Assert.Equal(5, shown_size);            // 2048 points
+            Assert.Equal("2.000", shown_lb);
+            Assert.Contains("Input string was not in a correct format", message);
+            Assert.Equal(2.0, P.LB);                // kept
+            Assert.Equal("2.000", Ui.Get<ToolStripTextBox>("LB_textbox").Text);
+            Assert.Equal(4096, P.SI);
+            Assert.Equal(4, P.WDW);
+            Assert.Equal(4, Ui.Get<ToolStripComboBox>("toolBarWindow").SelectedIndex);
+            Assert.Equal(90.0, P.ssb);
+            Assert.Equal(1, Ui.Get<ToolStripComboBox>("toolBarPhasing").SelectedIndex);
+            Assert.Equal(30.0, P.PHC0);
+            Assert.Equal(-10.0, P.PHC1);
+            Assert.Equal(1.0, P.fcor);
+            Assert.Equal(2, P.left_shift);
+            Assert.Equal(1, P.filter_type);
+            Assert.Equal(8, P.filter_points);
+            Assert.Equal(3, P.lp);
+            Assert.Equal(16, P.lp_coef);
+            Assert.Equal(200, P.lp_input);
+            Assert.Equal(4, P.lp_pred);
+            Assert.Equal(2.5, Ui.Get<data_par>("p_f1").LB);
+            Assert.Equal(1, Ui.Get<data_par>("p_f1").WDW);
+
+            // the process button uses them
+            Ui.Click("ProcessButton");
+            Assert.Equal(4096, Q.SI);
+            Assert.Equal(4, Q.WDW);
+            Assert.Equal(90.0, Q.ssb);
+            Assert.Equal(30.0, Q.PHC0);
+            Assert.Equal(1, Q.filter_type);
+            Assert.Equal(3, Q.lp);
+        }
+
+        /// <summary>The text of a message box (Mono's draws it from a private field).</summary>
+        static string Texts(Form box)
+        {
+            FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return text == null ? box.Text : (string)text.GetValue(box);
+        }
+
         /// <summary>
         /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
         /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
