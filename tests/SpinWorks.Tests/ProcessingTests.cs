@@ -315,6 +315,68 @@ namespace SpinWorks.Tests
             return text == null ? box.Text : (string)text.GetValue(box);
         }
 
+        [Fact]
+        public void Reverse_and_Hilbert_transform_menus_turn_the_spectrum_and_rebuild_its_imaginary_part()
+        {
+            double[] fid = BrukerData.Decay(2048, SwHz, new[] { 600.0, -900.0 }, new[] { 1e6, 4e5 }, 0.05);
+            Open(BrukerData.Write1D("proc_rev", fid, SwPpm, Sfo1, si: 2048));
+            Toolbar(1, 1.0, 1);
+            Ui.Click("ProcessButton");
+            global_par gp = SW_main.gp;
+            double[] re = (double[])gp.data_array.Clone();
+            double[] im = (double[])gp.i_data_array.Clone();
+            int n = Q.SI;
+
+            Ui.Click("MenuProcessingReverse1D");
+            for (int i = 0; i < n; i++)
+            {
+                Assert.Equal(re[n - 1 - i], gp.data_array[i]);
+                Assert.Equal(im[n - 1 - i], gp.i_data_array[i]);
+            }
+            Ui.Click("MenuProcessingReverse1D");
+            Assert.Equal(re, gp.data_array);
+
+            // the imaginary part comes back from the real part alone
+            Array.Clear(gp.i_data_array, 0, n);
+            Ui.Click("MenuProcessingHT");
+            double err = 0, size = 0;
+            for (int i = n / 8; i < 7 * n / 8; i++)
+            {
+                err = Math.Max(err, Math.Abs(gp.i_data_array[i] - im[i]));
+                size = Math.Max(size, Math.Abs(im[i]));
+            }
+            Assert.True(err < 0.05 * size, "Hilbert transform: " + err / size);
+        }
+
+        [Fact]
+        public void Time_domain_filters_take_out_the_line_at_the_carrier_and_keep_the_others()
+        {
+            int np = 1024;
+            for (int type = 1; type <= 3; type++)
+            {
+                // a broad line at the carrier, a line at 120 of 1024 points from it
+                double[] buffer = new double[2 * np];
+                for (int k = 0; k < np; k++)
+                {
+                    double carrier = 5.0 * Math.Exp(-k / 300.0);
+                    double line = Math.Exp(-k / 300.0);
+                    buffer[2 * k] = carrier + line * Math.Cos(2 * Math.PI * 120 * k / np);
+                    buffer[2 * k + 1] = line * Math.Sin(2 * Math.PI * 120 * k / np);
+                }
+                filter.do_filter(type, 0, 2 * np, buffer);
+                Fft.fft(buffer, np, -1);
+                // point j of the transform holds the frequency j / np of the sampling rate
+                double at_carrier = Math.Sqrt(buffer[0] * buffer[0] + buffer[1] * buffer[1]);
+                double at_line = Math.Sqrt(buffer[240] * buffer[240] + buffer[241] * buffer[241]);
+                Assert.True(at_carrier < 0.05 * 5 * 300, "filter " + type + " leaves the carrier line");
+                Assert.InRange(at_line / 300, 0.8, 1.1);
+            }
+            // type 0 leaves the data
+            double[] same = { 1, 2, 3, 4 };
+            filter.do_filter(0, 4, 4, same);
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, same);
+        }
+
         /// <summary>
         /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
         /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
