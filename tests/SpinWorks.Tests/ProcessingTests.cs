@@ -377,6 +377,107 @@ namespace SpinWorks.Tests
             Assert.Equal(new double[] { 1, 2, 3, 4 }, same);
         }
 
+        [Fact]
+        public void Process_series_of_ExNo_processes_and_saves_every_experiment_with_the_current_parameters()
+        {
+            // experiments 1, 2 and 3 of one data set, of growing amplitude
+            string first = null;
+            for (int expno = 1; expno <= 3; expno++)
+            {
+                double[] fid = BrukerData.Decay(1024, SwHz, new[] { 500.0 }, new[] { expno * 1e5 }, 0.05);
+                string path = BrukerData.Write1D("proc_exno", fid, SwPpm, Sfo1, si: 1024, expno: expno);
+                if (expno == 1) first = path;
+            }
+            Open(first);
+            Toolbar(1, 2.0, 1);
+            Ui.Click("ProcessButton");
+            Ui.Click("MenuProcessingBrukerExNo");
+            Assert.Equal("3 spectra processed", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+            double[] height = new double[4];
+            for (int expno = 1; expno <= 3; expno++)
+            {
+                string dir = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetDirectoryName(first)), expno.ToString());
+                byte[] bytes = System.IO.File.ReadAllBytes(System.IO.Path.Combine(dir, "1D_real"));
+                Assert.Equal(1024 * 8, bytes.Length);
+                for (int i = 0; i < 1024; i++) height[expno] = Math.Max(height[expno], BitConverter.ToDouble(bytes, 8 * i));
+                // saved with the window of the current experiment
+                Assert.Contains("lb= 2.0", System.IO.File.ReadAllText(System.IO.Path.Combine(dir, "1D_par")));
+            }
+            Assert.Equal(2.0, height[2] / height[1], 2);
+            Assert.Equal(3.0, height[3] / height[1], 2);
+            // back at the experiment it was started from
+            Assert.Equal(System.IO.Path.GetDirectoryName(first) + System.IO.Path.DirectorySeparatorChar, Q.data_folder);
+        }
+
+        /// <summary>
+        /// A Varian (Agilent) 1D data set of several blocks: procpar and a big-endian fid of
+        /// 32-bit integers, each block behind its own header. Returns the fid's path.
+        /// </summary>
+        static string WriteVarian(string name, double[][] blocks, double sw_hz, double sfrq)
+        {
+            string dir = BrukerData.Experiment(name);
+            int np = blocks[0].Length;
+            using (System.IO.StreamWriter w = new System.IO.StreamWriter(System.IO.Path.Combine(dir, "procpar")))
+            {
+                foreach (string[] par in new[] {
+                    new[] { "sfrq", sfrq.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                    new[] { "np", np.ToString() }, new[] { "fn", np.ToString() },
+                    new[] { "sw", sw_hz.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                    new[] { "rfl", (sw_hz / 2).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                    new[] { "rfp", "0" }, new[] { "ct", "8" }, new[] { "seqfil", "\"s2pul\"" } })
+                {
+                    w.WriteLine(par[0] + " 1 1 0 0 0 2 1 0 1 64");
+                    w.WriteLine("1 " + par[1]);
+                    w.WriteLine("0");
+                }
+            }
+            string fid = System.IO.Path.Combine(dir, "fid");
+            using (System.IO.BinaryWriter w = new System.IO.BinaryWriter(System.IO.File.Create(fid)))
+            {
+                Action<int> int32 = v => { byte[] b = BitConverter.GetBytes(v); Array.Reverse(b); w.Write(b); };
+                Action<short> int16 = v => { byte[] b = BitConverter.GetBytes(v); Array.Reverse(b); w.Write(b); };
+                // file header: nblocks, ntraces, np, ebytes, tbytes, bbytes, vers_id, status, nbheaders
+                int32(blocks.Length); int32(1); int32(np); int32(4); int32(4 * np); int32(4 * np + 28);
+                int16(0); int16(0x45); int32(1);
+                for (int b = 0; b < blocks.Length; b++)
+                {
+                    // block header: scale, status (data, 32-bit integers), index, mode, ctcount, 4 floats
+                    int16(0); int16(0x05); int16((short)(b + 1)); int16(0); int32(8);
+                    for (int k = 0; k < 4; k++) int32(0);
+                    foreach (double v in blocks[b]) int32((int)Math.Round(v));
+                }
+            }
+            return fid;
+        }
+
+        [Fact]
+        public void Process_array_Varian_stacks_every_block_of_the_array()
+        {
+            double[][] blocks = new double[3][];
+            for (int b = 0; b < 3; b++) blocks[b] = BrukerData.Decay(1024, SwHz, new[] { 700.0 }, new[] { (b + 1) * 1e5 }, 0.05);
+            // a new data set is read from its first block (global_par leaves vblock at 0)
+            Assert.NotNull(Ui.Main);
+            SW_main.gp.vblock = 1;
+            Open(WriteVarian("proc_varian", blocks, SwHz, Sfo1));
+            Assert.Equal(3, Q.nblocks);
+            Toolbar(1, 1.0, 1);
+            Ui.Click("MenuProcessingProcessArrayVarian");
+            global_par gp = SW_main.gp;
+            Assert.Equal(3, gp.n_traces);
+            double[] height = new double[3];
+            for (int t = 0; t < 3; t++)
+            {
+                Assert.Equal(Q.SI, gp.stack_trace[t].data.Length);
+                foreach (double v in gp.stack_trace[t].data) height[t] = Math.Max(height[t], v);
+            }
+            Assert.Equal(2.0, height[1] / height[0], 2);
+            Assert.Equal(3.0, height[2] / height[0], 2);
+            // the display is left at block 1
+            Assert.Equal(1, gp.vblock);
+            Assert.Equal(height[0], util.dscan(gp.data_array, Q.SI, 0, Q.SI), 6);
+            gp.n_traces = 0;
+        }
+
         /// <summary>
         /// A spectrum of Lorentzian lines (absorption real, dispersion imaginary) at the given
         /// points, width w points, turned by -(ph0 + i / n * ph1) degrees.
