@@ -182,27 +182,29 @@ namespace SpinWorks
         /// </summary>
         static double objective(double[] re, double[] im, int n, double ph0, double ph1)
         {
-            double[] r = new double[n];
-            double neg = 0.0, all = 0.0;
+            // the phase of each point by turning the one before by ph1 / n
+            double a = Math.PI / 180.0 * ph0, step = Math.PI / 180.0 * ph1 / n;
+            double c = Math.Cos(a), s = Math.Sin(a), dc = Math.Cos(step), ds = Math.Sin(step);
+            double neg = 0.0, all = 0.0, sum = 0.0, dlogd = 0.0, last = 0.0;
             for (int i = 0; i < n; i++)
             {
-                double phi = Math.PI / 180.0 * (ph0 + (double)i / n * ph1);
-                r[i] = re[i] * Math.Cos(phi) - im[i] * Math.Sin(phi);
-                all += r[i] * r[i];
-                if (r[i] < 0.0) neg += r[i] * r[i];
-            }
-            if (all <= 0.0) return 0.0;
-            double sum = 0.0;
-            for (int i = 0; i < n - 1; i++) sum += Math.Abs(r[i + 1] - r[i]);
-            double entropy = 0.0;
-            if (sum > 0.0)
-            {
-                for (int i = 0; i < n - 1; i++)
+                double r = re[i] * c - im[i] * s;
+                double t = c * dc - s * ds;
+                s = s * dc + c * ds;
+                c = t;
+                all += r * r;
+                if (r < 0.0) neg += r * r;
+                if (i > 0)
                 {
-                    double h = Math.Abs(r[i + 1] - r[i]) / sum;
-                    if (h > 0.0) entropy -= h * Math.Log(h);
+                    // entropy of h = d / sum is log(sum) - sum(d log d) / sum
+                    double d = Math.Abs(r - last);
+                    sum += d;
+                    if (d > 0.0) dlogd += d * Math.Log(d);
                 }
+                last = r;
             }
+            if (all <= 0.0 || sum <= 0.0) return 0.0;
+            double entropy = Math.Log(sum) - dlogd / sum;
             return entropy + penalty_weight * neg / all;
         }
 
