@@ -121,9 +121,8 @@ namespace SpinWorks.Tests
             P.PHC0 = -90.0;
             P.PHC1 = 0.0;
             Ui.Click("MenuProcessingWFTPH");
-            top = Magnitude.Top(gp, Q);
             Assert.Equal(-90.0, Q.PHC0);
-            Assert.True(gp.data_array[top] > 0.99 * Math.Sqrt(gp.data_array[top] * gp.data_array[top] + gp.i_data_array[top] * gp.i_data_array[top]));
+            AssertAbsorption(gp, Q);
         }
 
         [Fact]
