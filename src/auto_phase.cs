@@ -106,6 +106,7 @@ namespace SpinWorks
 
             // weighted least squares of phase = ph0 + ph1 * position
             double sw = 0.0, sx = 0.0, sy = 0.0, sxx = 0.0, sxy = 0.0;
+            int used = 0;
             for (int j = 0; j < lines.Count; j++)
             {
                 int top = lines[j][0];
@@ -115,6 +116,9 @@ namespace SpinWorks
                 if (re[top] * Math.Cos(ph) - im[top] * Math.Sin(ph) < 0.0) ph += Math.PI;
                 ph *= 180.0 / Math.PI;
                 ph -= 360.0 * Math.Round(ph / 360.0);
+                // a line the fit could not describe (no slope) is left out
+                if (double.IsNaN(ph)) continue;
+                used++;
                 double w = mag[top];
                 double pos = (double)top / n;
                 sw += w;
@@ -123,9 +127,10 @@ namespace SpinWorks
                 sxx += w * pos * pos;
                 sxy += w * pos * ph;
             }
+            if (used == 0) return;
             double ph0, ph1;
             double det = sw * sxx - sx * sx;
-            if (lines.Count == 1 || Math.Abs(det) < 1e-12 * sw * sw)
+            if (used == 1 || Math.Abs(det) < 1e-12 * sw * sw)
             {
                 ph0 = sy / sw;
                 ph1 = 0.0;
