@@ -1,23 +1,46 @@
 using System;
+using System.Windows.Forms;
 
 namespace SpinWorks
 {
     // 2D helpers: row buffers, display loading, maxima, noise, scales, contour levels, projections (placeholder).
     static class util_2D
     {
+        /// <summary>
+        /// Makes the four quadrants of the 2D spectrum, each n_rows (F1) by n_points (F2):
+        /// rows_real, rows_imag, irows_real and irows_imag.
+        /// </summary>
         public static void alloc_rows(int n_rows, int n_points, global_par gp, data_par q, data_par q_ind)
         {
-            throw new NotImplementedException();
+            try
+            {
+                gp.rows_real = new float[n_rows, n_points];
+                gp.rows_imag = new float[n_rows, n_points];
+                gp.irows_real = new float[n_rows, n_points];
+                gp.irows_imag = new float[n_rows, n_points];
+            }
+            catch (Exception e1)
+            {
+                MessageBox.Show(string.Format("alloc_rows() allocation error\n{0}", e1.Message), "SpinWorks 4",
+                                MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                util.log_error("alloc_rows: allocation error " + e1.Message);
+            }
         }
 
+        /// <summary>
+        /// Releases the chosen quadrants, in the order rows_real, rows_imag, irows_real, irows_imag.
+        /// </summary>
         public static void free_rows(bool hires, bool arr, bool fid, bool spec, global_par gp)
         {
-            throw new NotImplementedException();
+            if (hires) gp.rows_real = null;
+            if (arr) gp.rows_imag = null;
+            if (fid) gp.irows_real = null;
+            if (spec) gp.irows_imag = null;
         }
 
         public static void free_ser(global_par gp)
         {
-            throw new NotImplementedException();
+            gp.ser = null;
         }
 
         public static void auto_ref_ind(global_par gp, data_par p_ind, data_par q_ind)
@@ -152,9 +175,16 @@ namespace SpinWorks
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Largest absolute value of the time domain data (gp.ser), 0 when none is loaded.
+        /// </summary>
         public static double max_ser(global_par gp, data_par q, data_par q_ind)
         {
-            throw new NotImplementedException();
+            double max = 0.0;
+            if (gp.ser == null) return max;
+            foreach (double v in gp.ser)
+                if (Math.Abs(v) > max) max = Math.Abs(v);
+            return max;
         }
 
         public static double noise_2D(global_par gp, data_par q, data_par q_ind)
