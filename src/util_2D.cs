@@ -8,10 +8,13 @@ namespace SpinWorks
     {
         /// <summary>
         /// Makes the four quadrants of the 2D spectrum, each n_rows (F1) by n_points (F2):
-        /// rows_real, rows_imag, irows_real and irows_imag.
+        /// rows_real, rows_imag, irows_real and irows_imag. The sizes become q.SI and q_ind.SI,
+        /// as util.alloc_proc sets q.SI for 1D.
         /// </summary>
         public static void alloc_rows(int n_rows, int n_points, global_par gp, data_par q, data_par q_ind)
         {
+            q.SI = n_points;
+            q_ind.SI = n_rows;
             try
             {
                 gp.rows_real = new float[n_rows, n_points];
