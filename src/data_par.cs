@@ -70,7 +70,7 @@ namespace SpinWorks
         public int PH_mod;
         public int MC2;
         public bool REVERSE;
-        public double fcor;             // scale of the first fid point
+        public double fcor = 0.5;       // scale of the first fid point
         public bool fid_bias;
         public int left_shift;
         public int cls;                 // circular left shift
