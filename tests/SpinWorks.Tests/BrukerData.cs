@@ -83,10 +83,12 @@ namespace SpinWorks.Tests
         /// <summary>
         /// A 2D data set: acqus and acqu2s, pdata/1 proc(s) and proc2(s), title and ser. rows holds
         /// the FIDs of the increments, each of td2 interleaved values; sw and sw1 in ppm.
-        /// fnmode is the indirect acquisition mode. Returns the ser's path.
+        /// fnmode is the indirect acquisition mode; si and si1 the spectrum sizes (by default one
+        /// point a complex F2 point and one an increment). Returns the ser's path.
         /// </summary>
         public static string Write2D(string name, double[][] rows, double sw = 10.0, double sw1 = 10.0,
-            double sfo1 = 400.13, double sfo1_f1 = 400.13, int fnmode = 5, string nucleus = "1H", string nucleus_f1 = "1H")
+            double sfo1 = 400.13, double sfo1_f1 = 400.13, int fnmode = 5, string nucleus = "1H", string nucleus_f1 = "1H",
+            int si = 0, int si1 = 0)
         {
             string dir = Experiment(name);
             int td2 = rows[0].Length;
@@ -96,10 +98,10 @@ namespace SpinWorks.Tests
             Pars(Path.Combine(dir, "acqu2s"), "TD", rows.Length, "SW", sw1, "SFO1", sfo1_f1, "NUC1", "<" + nucleus_f1 + ">",
                 "FnMODE", fnmode);
             foreach (string f in new[] { "proc", "procs" })
-                Pars(Path.Combine(dir, "pdata", "1", f), "SI", td2 / 2, "SF", sfo1, "WDW", 0, "LB", 0, "GB", 0,
+                Pars(Path.Combine(dir, "pdata", "1", f), "SI", si > 0 ? si : td2 / 2, "SF", sfo1, "WDW", 0, "LB", 0, "GB", 0,
                     "SSB", 0, "PHC0", 0, "PHC1", 0, "PH_mod", 0);
             foreach (string f in new[] { "proc2", "proc2s" })
-                Pars(Path.Combine(dir, "pdata", "1", f), "SI", rows.Length, "SF", sfo1_f1, "WDW", 0, "LB", 0, "GB", 0,
+                Pars(Path.Combine(dir, "pdata", "1", f), "SI", si1 > 0 ? si1 : rows.Length, "SF", sfo1_f1, "WDW", 0, "LB", 0, "GB", 0,
                     "SSB", 0, "PHC0", 0, "PHC1", 0, "PH_mod", 0, "MC2", fnmode - 1);
             File.WriteAllText(Path.Combine(dir, "pdata", "1", "title"), "test 2D");
             string ser = Path.Combine(dir, "ser");
