@@ -404,5 +404,102 @@ namespace SpinWorks.Tests
             Assert.Equal(ppm, (q.offset - top * q.hzperpt) / q.SF, 9);
             Assert.Equal(500.0 * 1.5, q.offset - top * q.hzperpt, 0);
         }
+
+        // ---- the rules underneath ----
+
+        // a spectrum of rows (F1) by points (F2), 1 Hz a point, point 0 at 100 Hz on both axes
+        static global_par Spectrum(float[,] rows, out data_par q, out data_par q_ind)
+        {
+            q = new data_par { SI = rows.GetLength(1), offset = 100.0, hzperpt = 1.0 };
+            q_ind = new data_par { SI = rows.GetLength(0), offset = 100.0, hzperpt = 1.0 };
+            return new global_par
+            {
+                rows_real = rows,
+                freq1 = 100.0, freq2 = 100.0 - (q.SI - 1),
+                freq1_indirect = 100.0, freq2_indirect = 100.0 - (q_ind.SI - 1)
+            };
+        }
+
+        [Fact]
+        public void Projections_take_the_largest_value_and_sums_add_up_over_the_points_in_view()
+        {
+            data_par q, q_ind;
+            global_par gp = Spectrum(new float[,] { { 1, -5, 2 }, { 4, 3, -6 }, { -2, 7, 1 }, { 0, 1, 9 } }, out q, out q_ind);
+
+            util_2D.calc_F2_projection(gp, q, q_ind);
+            Assert.Equal(new double[] { 4, 7, 9 }, gp.f2_trace);
+            Assert.Equal(100.0, gp.offset_f2_trace);
+            Assert.Equal(1.0, gp.hzperpt_f2_trace);
+            util_2D.calc_F2_sum(gp, q, q_ind);
+            Assert.Equal(new double[] { 3, 6, 6 }, gp.f2_trace);
+            util_2D.calc_F1_projection(gp, q, q_ind);
+            Assert.Equal(new double[] { 2, 4, 7, 9 }, gp.f1_trace);
+            util_2D.calc_F1_sum(gp, q, q_ind);
+            Assert.Equal(new double[] { -2, 1, 6, 10 }, gp.f1_trace);
+
+            // zoomed in: F1 rows 1 and 2 (99 .. 98 Hz), F2 points 0 and 1 (100 .. 99 Hz)
+            gp.freq1_indirect = 99.0; gp.freq2_indirect = 98.0;
+            gp.freq1 = 100.0; gp.freq2 = 99.0;
+            util_2D.calc_F2_projection(gp, q, q_ind);
+            Assert.Equal(new double[] { 4, 7, 1 }, gp.f2_trace);
+            util_2D.calc_F2_sum(gp, q, q_ind);
+            Assert.Equal(new double[] { 2, 10, -5 }, gp.f2_trace);
+            util_2D.calc_F1_projection(gp, q, q_ind);
+            Assert.Equal(new double[] { 1, 4, 7, 1 }, gp.f1_trace);
+            util_2D.calc_F1_sum(gp, q, q_ind);
+            Assert.Equal(new double[] { -4, 7, 5, 1 }, gp.f1_trace);
+        }
+
+        [Fact]
+        public void Symmetrize_keeps_the_smaller_of_each_pair_signed_or_by_size()
+        {
+            data_par q, q_ind;
+            float[,] a = { { 1, -5, 2 }, { 4, 3, -6 }, { -2, 7, 1 } };
+            global_par gp = Spectrum((float[,])a.Clone(), out q, out q_ind);
+            Proc_2D.sym_2D(0, gp, q, q, q_ind, q_ind);
+            Assert.Equal(new float[,] { { 1, -5, -2 }, { -5, 3, -6 }, { -2, -6, 1 } }, gp.rows_real);
+            gp.rows_real = (float[,])a.Clone();
+            Proc_2D.sym_2D(1, gp, q, q, q_ind, q_ind);
+            Assert.Equal(new float[,] { { 1, 4, 2 }, { 4, 3, -6 }, { 2, -6, 1 } }, gp.rows_real);
+        }
+
+        [Fact]
+        public void The_F1_transform_puts_a_signal_at_its_frequency_whatever_the_detection_mode()
+        {
+            // one column of 32 complex t1 points at +5 points from the middle of 64, as States
+            // pairs, as States-TPPI (every other complex point negated) and, for two quadrant
+            // (QF) detection, as one complex point an increment (real and imaginary rows)
+            int[] modes = { 3, 4, 0 };
+            foreach (int mc2 in modes)
+            {
+                int td = mc2 == 0 ? 32 : 64;
+                data_par p = new data_par { SI = 1, data_mode = 2 };
+                data_par q = new data_par { SI = 1, data_mode = 2 };
+                data_par p_ind = new data_par { SI = 64, MC2 = mc2, fcor = 0.5 };
+                data_par q_ind = new data_par { SI = 64, TD = td, SW = 1.0, SFO1 = 64.0 };
+                global_par gp = new global_par();
+                util_2D.alloc_rows(64, 1, gp, q, q_ind);
+                for (int k = 0; k < 32; k++)
+                {
+                    double arg = 2 * Math.PI * 5 * k / 64.0;
+                    double sign = mc2 == 4 && k % 2 == 1 ? -1 : 1;
+                    if (mc2 == 0)
+                    {
+                        gp.rows_real[k, 0] = (float)Math.Cos(arg);
+                        gp.rows_imag[k, 0] = (float)Math.Sin(arg);
+                    }
+                    else
+                    {
+                        gp.rows_real[2 * k, 0] = (float)(sign * Math.Cos(arg));
+                        gp.rows_real[2 * k + 1, 0] = (float)(sign * Math.Sin(arg));
+                    }
+                }
+                Assert.True(Proc_2D.proc_columns(gp, p, q, p_ind, q_ind));
+                double[] column = new double[64];
+                for (int i = 0; i < 64; i++) column[i] = gp.rows_real[i, 0];
+                Assert.Equal(32 - 5, Top(column));
+                Assert.Equal(1.0, q_ind.hzperpt, 9);
+            }
+        }
     }
 }
