@@ -274,31 +274,32 @@ namespace SpinWorks
         public double bin_width;
         public int bin_method;
 
-        // plot (printing), sizes in mm; registry_util sets 280 x 150 for A4 paper
+        // plot (printing), sizes in mm; registry_util sets 280 x 150 for A4 paper. What is
+        // shown on the screen at start (spectrum, simulation, integrals, axis) is printed too.
         public string plot_title = string.Empty;
-        public bool plot_title_flag;
+        public bool plot_title_flag = true;
         public double plot_xsize = 240.0;
         public double plot_ysize = 150.0;
         public double plot_xoffset = 20.0;
         public double plot_yoffset = 30.0;
         public double trace_offset;
-        public bool plot_axis;
+        public bool plot_axis = true;
         public bool plot_frame;
         public bool plot_grid;
-        public bool plot_integrals;
+        public bool plot_integrals = true;
         public bool plot_integral_values;
         public bool plot_parameters;
         public bool parameters_right;
         public bool plot_peak_labels;
-        public bool plot_simulated;
-        public bool plot_spectrum;
+        public bool plot_simulated = true;
+        public bool plot_spectrum = true;
         public bool colour_contour;
         public float axis_font_height = 3.0f;
         public float title_font_height = 4.0f;
         public float par_font_height = 2.5f;
         public float peak_font_height = 2.5f;
         public float integ_font_height = 2.5f;
-        public float spect_pen_thickness;
+        public float spect_pen_thickness = 0.2f;                  // mm, the thin axis pen of the printout
         public Color print_spect_colour = Color.Black;
         public Color print_sim_colour = Color.Blue;
         public Color print_axis_colour = Color.Red;

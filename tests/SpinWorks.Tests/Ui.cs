@@ -35,6 +35,14 @@ namespace SpinWorks.Tests
             }
         }
 
+        /// <summary>Opens a data file as File > Open… does once a file is chosen.</summary>
+        public static void Open(string path)
+        {
+            typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Main, new object[] { path });
+            Application.DoEvents();
+        }
+
         /// <summary>A control, menu item or field of the main window by its name.</summary>
         public static T Get<T>(string name)
         {
