@@ -199,6 +199,67 @@ namespace SpinWorks.Tests
             Assert.Equal(0, gp.display_2D);
         }
 
+        // the mean page position of the pixels drawn in the colours of the upper levels
+        static double[] Centre(System.Drawing.Bitmap page, global_par.contour_level[] levels)
+        {
+            System.Drawing.Imaging.BitmapData data = page.LockBits(new System.Drawing.Rectangle(0, 0, page.Width, page.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            int[] argb = new int[data.Stride / 4 * page.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, argb, 0, argb.Length);
+            page.UnlockBits(data);
+            System.Collections.Generic.HashSet<int> colours = new System.Collections.Generic.HashSet<int>();
+            for (int k = 10; k < SW_main.MAX_LEVELS; k++)
+                colours.Add(System.Drawing.Color.FromArgb(levels[k].red, levels[k].green, levels[k].blue).ToArgb());
+            double x = 0, y = 0;
+            int n = 0;
+            for (int py = 0; py < page.Height; py++)
+                for (int px = 0; px < page.Width; px++)
+                    if (colours.Contains(argb[py * data.Stride / 4 + px]))
+                    {
+                        x += px; y += py; n++;
+                    }
+            return new[] { x / Math.Max(n, 1), y / Math.Max(n, 1), n };
+        }
+
+        static System.Drawing.Bitmap PreviewPage()
+        {
+            System.Drawing.Bitmap page = null;
+            Ui.Answer(f =>
+            {
+                System.Drawing.Printing.PrintDocument doc = ((PrintPreviewDialog)f).Document;
+                System.Drawing.Printing.PreviewPrintController preview = new System.Drawing.Printing.PreviewPrintController();
+                doc.PrintController = preview;
+                doc.Print();
+                page = new System.Drawing.Bitmap(preview.GetPreviewPageInfo()[0].Image);
+                f.Close();
+            });
+            Ui.Click("MenuFilePrintPreview");
+            return page;
+        }
+
+        [Fact]
+        public void Printed_contours_stand_where_the_peaks_are_and_positive_only_leaves_the_negative_out()
+        {
+            global_par gp = OpenAndProcess("d2d_print");
+            bool colour = gp.colour_contour;
+            gp.colour_contour = true;
+            double[] pos = Centre(PreviewPage(), gp.pos_level), neg = Centre(PreviewPage(), gp.neg_level);
+            Assert.True(pos[2] > 20 && neg[2] > 20);
+            // F2 runs right to lower frequency, F1 down to higher: the positive peak (F2 +40,
+            // F1 +30 points) stands left of and below the negative one (F2 -50, F1 -20)
+            Assert.True(pos[0] < neg[0]);
+            Assert.True(pos[1] > neg[1]);
+            // 90 points apart in F2 and 50 in F1, on a plot_xsize by plot_ysize plot
+            Assert.InRange((pos[0] - neg[0]) / (neg[1] - pos[1]) * (gp.plot_ysize / gp.plot_xsize), 1.7, 1.9);
+
+            Ui.Click("PosOnlyButton");
+            System.Drawing.Bitmap page = PreviewPage();
+            Assert.Equal(0, Centre(page, gp.neg_level)[2]);
+            Assert.True(Centre(page, gp.pos_level)[2] > 20);
+            Ui.Click("PosOnlyButton");
+            gp.colour_contour = colour;
+        }
+
         [Fact]
         public void Contour_spacing_menu_sets_log_linear_coarse_and_fine_levels()
         {
