@@ -325,7 +325,7 @@ namespace SpinWorks {
 					return;
 				} 
 			}
-			if (error == 1) {
+			else if (error == 1) {
 				gp.display_mode = 0; /* Spectrum */
 				error = jdf_util.get_jdf_spect_1D(q.data_path, gp, q);
 				if (error <= 0) {

@@ -334,6 +334,7 @@ namespace SpinWorks
 
 				// Hz divided by MHz gives ppm, e.g. 5000 Hz at 43 MHz is about 116.3 ppm.
 				q.SW = Bandwidth / q.SFO1;              // SW in ppm;
+				q.dwell = 1.0 / Bandwidth;              // seconds, for the FID display
 				// offset is lowestFrequency plus the full width; SF subtracts lowestFrequency +
 				// Bandwidth/2, in MHz, from SFO1. E.g. -2500 Hz and 5 kHz give offset 2500 and SF
 				// equal to SFO1.

@@ -102,7 +102,7 @@ namespace SpinWorks
         public bool match_on;
         public bool interp_on;
         public int trans_index;             // transition under the assignment cursor
-        public int vblock;                  // block of a multi-block (arrayed) data set, from 1
+        public int vblock = 1;              // block of a multi-block (arrayed) data set, from 1
         public int block_2D;                // row of the 2D data shown as 1D
 
         // data

@@ -128,6 +128,8 @@ namespace SpinWorks
 				gp.t1 = gp.t2;
 				gp.t2 = temp;
 			}
+			// without data (a reader that failed) there is nothing to draw
+			if (q.TD / 2 == 0) return;
 			// setup the data arrays that will be displayed 
 			double[] spec_real = new double[q.TD / 2];
 			double[] spec_imag = new double[q.TD / 2];
