@@ -24,7 +24,8 @@ namespace SpinWorks
         public RecentFileDialog(recent_files files)
         {
             InitializeComponent();
-            for (int i = 0; i < files.n_files; i++)
+            // the list is filled from the top; a slot never used reads "??"
+            for (int i = 0; i < files.n_files && files.file_path[i] != "??"; i++)
             {
                 FileListView.Items.Add(new ListViewItem(new string[] { files.file_path[i], files.seq_name[i], files.short_text[i] }));
             }
