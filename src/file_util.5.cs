@@ -805,7 +805,7 @@ namespace SpinWorks
 			// = 0) uses ni as it is, so this step must come after the detection presets have set
 			// MC2.
 			if(q.data_mode == 1) {
-				if(q_f1.MC2 == 0) {
+				if(p_f1.MC2 == 0) {
 					q_f1.TD = ni;
 				} else {
 					q_f1.TD = ni * 2;

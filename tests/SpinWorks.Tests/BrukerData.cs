@@ -114,5 +114,40 @@ namespace SpinWorks.Tests
                 }
             return ser;
         }
+
+        /// <summary>
+        /// A 3D data set: acqus, acqu2s and acqu3s, pdata/1 proc(s), proc2(s) and proc3(s), title
+        /// and ser. planes[k][i] is the FID of increment k of acqu2s and i of acqu3s; in the ser
+        /// the acqu3s increments follow each other within an acqu2s increment, each row filling
+        /// whole blocks of 1024 bytes. sw, sw2 and sw3 in ppm. Returns the ser's path.
+        /// </summary>
+        public static string Write3D(string name, double[][][] planes, double sw = 10.0, double sw2 = 30.0,
+            double sw3 = 80.0, double sfo1 = 600.13, double sfo2 = 60.81, double sfo3 = 150.9)
+        {
+            string dir = Experiment(name);
+            int td = planes[0][0].Length, td2 = planes.Length, td3 = planes[0].Length;
+            Pars(Path.Combine(dir, "acqus"), "TD", td, "SW", sw, "SFO1", sfo1, "NUC1", "<1H>",
+                "PULPROG", "<hncogp3d>", "BYTORDA", 0, "DTYPA", 0, "AQ_mod", 3, "DIGMOD", 0,
+                "DECIM", 1, "DSPFVS", 0, "GRPDLY", 0, "NS", 4, "INSTRUM", "<test>");
+            Pars(Path.Combine(dir, "acqu2s"), "TD", td2, "SW", sw2, "SFO1", sfo2, "NUC1", "<15N>", "FnMODE", 6);
+            Pars(Path.Combine(dir, "acqu3s"), "TD", td3, "SW", sw3, "SFO1", sfo3, "NUC1", "<13C>", "FnMODE", 6);
+            string[][] procs = { new[] { "proc", "procs" }, new[] { "proc2", "proc2s" }, new[] { "proc3", "proc3s" } };
+            int[] si = { td / 2, td2, td3 };
+            double[] sf = { sfo1, sfo2, sfo3 };
+            for (int d = 0; d < 3; d++)
+                foreach (string f in procs[d])
+                    Pars(Path.Combine(dir, "pdata", "1", f), "SI", si[d], "SF", sf[d], "WDW", 0, "LB", 0, "GB", 0,
+                        "SSB", 0, "PHC0", 0, "PHC1", 0, "PH_mod", 0, "MC2", 0);
+            File.WriteAllText(Path.Combine(dir, "pdata", "1", "title"), "test 3D");
+            string ser = Path.Combine(dir, "ser");
+            using (BinaryWriter w = new BinaryWriter(File.Create(ser)))
+                foreach (double[][] plane in planes)
+                    foreach (double[] row in plane)
+                    {
+                        foreach (double v in row) w.Write((int)Math.Round(v));
+                        for (int i = row.Length; i % 256 != 0; i++) w.Write(0);
+                    }
+            return ser;
+        }
     }
 }

@@ -103,6 +103,30 @@ namespace SpinWorks.Tests
             return fid;
         }
 
+        /// <summary>
+        /// A Varian 2D or 3D data set (procpar, text, fid): the blocks are the FIDs in the
+        /// order of the file; sw, sw1 and sw2 in Hz. ni2 above 0 makes it 3D, with the
+        /// phase,phase2 array order; a 2D set is States (f1coef 1 0 0 0 0 0 -1 0).
+        /// </summary>
+        public static string VarianND(string name, double[][] blocks, double sw, double sfrq, double dfrq,
+            int ni, double sw1, int ni2 = 0, double sw2 = 0, double dfrq2 = 0)
+        {
+            string dir = Folder(name);
+            Procpar(Path.Combine(dir, "procpar"), "sfrq", sfrq, "dfrq", dfrq, "dfrq2", dfrq2, "tn", "H1",
+                "np", blocks[0].Length, "ct", 8, "fn", blocks[0].Length, "fn1", 2 * ni, "fn2", 2 * ni2,
+                "sw", sw, "sw1", sw1, "sw2", sw2, "ni", ni, "ni2", ni2, "rfl", sw / 2, "rfp", 0.0,
+                "rfl1", sw1 / 2, "rfp1", 0.0, "rfl2", sw2 / 2, "rfp2", 0.0, "axis", ni2 > 0 ? "pd2" : "pd",
+                "seqfil", ni2 > 0 ? "ghn_ca" : "gHSQC", "rp", 0.0, "lp", 0.0);
+            if (ni2 > 0)
+                File.AppendAllText(Path.Combine(dir, "procpar"), "array 4 2 0 0 0 2 1 0 1 64\n1 \"phase,phase2\"\n0 \n");
+            else
+                File.AppendAllText(Path.Combine(dir, "procpar"), "f1coef 4 2 0 0 0 2 1 0 1 64\n1 \"1 0 0 0 0 0 -1 0\"\n0 \n");
+            File.WriteAllText(Path.Combine(dir, "text"), "varian nD test");
+            string fid = Path.Combine(dir, "fid");
+            VarianFid(fid, blocks);
+            return fid;
+        }
+
         // ---------------------------------------------------------------- NMRPipe
 
         /// <summary>
