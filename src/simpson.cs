@@ -276,11 +276,13 @@ namespace SpinWorks
             q.SW = sw / q.SFO1;
             p.SW = q.SW;
 
-            util.alloc_proc(gp, p, q);
             // Real and imaginary values are interleaved, so point i fills slots 2i and 2i+1.
             gp.fid = new double[q.TD];
+            // with no data set open SI is still 0; the spectrum arrays take the grown size
+            if (p.SI == 0) p.SI = 1;
             while (p.SI < np) p.SI *= 2;
             q.SI = p.SI;
+            util.alloc_proc(gp, p, q);
             // Scales so the largest magnitude in either channel becomes 5000000.
             double scale = 5000000.0 / max;
             i = 0;
