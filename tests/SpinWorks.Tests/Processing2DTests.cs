@@ -11,8 +11,19 @@ namespace SpinWorks.Tests
     /// known (F2, F1) frequencies, opened as the user opens it and processed with the side
     /// buttons and the Processing menu.
     /// </summary>
-    public class Processing2DTests
+    public class Processing2DTests : IDisposable
     {
+        /// <summary>
+        /// Each test leaves the main window in 1D mode, as the other tests expect to find it:
+        /// 2D mode hides the 1D side buttons.
+        /// </summary>
+        public void Dispose()
+        {
+            typeof(SW_main).GetMethod("set1D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Main, null);
+            SW_main.gp.display_mode = 0;
+            Application.DoEvents();
+        }
+
         const int TD2 = 256;            // values of each F2 FID: 128 complex points
         const int TD1 = 128;            // increments: 64 States pairs
         const int SI = 256;             // both dimensions, zero filled
