@@ -15,12 +15,14 @@ namespace SpinWorks.Tests
     {
         /// <summary>
         /// Each test leaves the main window in 1D mode, as the other tests expect to find it:
-        /// 2D mode hides the 1D side buttons.
+        /// 2D mode hides the 1D side buttons. The projections drawn beside the plot go too.
         /// </summary>
         public void Dispose()
         {
             typeof(SW_main).GetMethod("set1D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Main, null);
             SW_main.gp.display_mode = 0;
+            SW_main.gp.f1_trace_on = false;
+            SW_main.gp.f2_trace_on = false;
             Application.DoEvents();
         }
 
