@@ -276,6 +276,8 @@ namespace SpinWorks.Tests
             Ui.Click("MenuProcessingAddTrace2");
             Assert.Equal(expt[100], Gp.data_array[100], 6);
             View("MenuViewDeleteTraces");
+            // the Processing items back as the designer made them, for tests that click them unopened
+            foreach (ToolStripItem item in processing.DropDownItems) item.Enabled = true;
         }
 
         [Fact]
