@@ -1,0 +1,487 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SpinWorks.Tests
+{
+    /// <summary>
+    /// Peak picking, integration and binning: the Peaks and Integrals menu, the Integrate
+    /// button's dialog and Edit > Edit Binning Parameters, then the rules underneath.
+    /// </summary>
+    public class PeakTests
+    {
+        const double SF = 400.13;
+        // three lines at 7, 5 and 2 ppm of heights 1 : 2 : 3 and the same width
+        static readonly double[] Ppm = { 7.0, 5.0, 2.0 };
+        static readonly double[] Heights = { 1.0e6, 2.0e6, 3.0e6 };
+
+        static global_par gp { get { return SW_main.gp; } }
+        static data_par q { get { return Ui.Get<data_par>("q"); } }
+
+        /// <summary>
+        /// A processed 1D spectrum on the main window: Lorentzian lines (width 3 Hz) at the given
+        /// ppm and heights, from 10 ppm down over 2048 points of 1/200 ppm, in a data folder of
+        /// its own.
+        /// </summary>
+        static string Spectrum(double[] ppm, double[] heights, string name)
+        {
+            SW_main main = Ui.Main;
+            string folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", name) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            data_par q = Ui.Get<data_par>("q");
+            q.SI = 2048;
+            q.SF = SF;
+            q.SFO1 = SF;
+            q.SW = q.SI / 200.0;
+            q.offset = 10.0 * SF;
+            q.hzperpt = SF / 200.0;
+            q.data_mode = 0;
+            q.data_folder = folder;
+            gp.display_mode = 0;
+            gp.data_array = new double[q.SI];
+            gp.i_data_array = new double[q.SI];
+            for (int i = 0; i < q.SI; i++)
+            {
+                double f = q.offset - i * q.hzperpt;
+                for (int n = 0; n < ppm.Length; n++)
+                {
+                    double x = (f - ppm[n] * SF) / 3.0;
+                    gp.data_array[i] += heights[n] / (1 + 4 * x * x);
+                }
+            }
+            util.rescale(gp, q);
+            gp.expt_scale = 0.5 * gp.dysize / gp.data_max;
+            gp.freq1 = q.offset;
+            gp.freq2 = q.offset - (q.SI - 1) * q.hzperpt;
+            gp.cursor_flag = 0;
+            gp.n_peaks = 0;
+            gp.n_integrals = 0;
+            gp.n_traces = 0;
+            gp.pp_thresh = 0.05;
+            gp.pp_sens = 0.0;
+            gp.pp_sign = 0;
+            main.Refresh();
+            return folder;
+        }
+
+        /// <summary>A click of the given mouse button on the spectrum at a frequency (Hz).</summary>
+        static void Click(double freq, MouseButtons button = MouseButtons.Left)
+        {
+            Panel panel = Ui.Get<Panel>("DrawingPanel");
+            int x = (int)Math.Round((gp.freq1 - freq) / gp.hzperpix);
+            MouseEventArgs e = new MouseEventArgs(button, 1, x, gp.dysize / 2, 0);
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { e });
+            typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { e });
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Clicks a menu item that lists to a file and opens it; where the system has no program
+        /// for it, the code's message box that says so is closed.
+        /// </summary>
+        static void ClickList(string name)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal) { timer.Stop(); f.Close(); return; }
+            };
+            timer.Start();
+            Ui.Click(name);
+            for (int i = 0; i < 5; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
+            timer.Stop();
+        }
+
+        static double[] PeakPpm()
+        {
+            return Enumerable.Range(0, gp.n_peaks).Select(i => gp.peaks[i].freq / SF).ToArray();
+        }
+
+        [Fact]
+        public void Pick_peaks_appends_the_peaks_of_the_displayed_region_and_saves_the_list()
+        {
+            string folder = Spectrum(Ppm, Heights, "pick");
+            Ui.Click("MenuPeakPickPosNeg");
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(new[] { 7.0, 5.0, 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.InRange(gp.peaks[1].intensity, 1.99e6, 2.01e6);
+
+            // picking again over a zoomed region adds nothing twice
+            gp.freq1 = 6.0 * SF;
+            gp.freq2 = 1.0 * SF;
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(3, gp.n_peaks);
+            string[] lines = File.ReadAllLines(folder + "peaks.txt");
+            Assert.Equal(3 + 3, lines.Length);
+            Assert.Contains("7.0000", lines[3]);
+        }
+
+        [Fact]
+        public void Sign_pos_only_skips_a_negative_peak_that_neg_only_finds()
+        {
+            Spectrum(Ppm, new[] { 1.0e6, -2.0e6, 3.0e6 }, "sign");
+            Ui.Click("MenuPeakPickPosOnly");
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(new[] { 7.0, 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+
+            Ui.Click("MenuPeakPickClear");
+            Assert.Equal(0, gp.n_peaks);
+            Ui.Click("MenuPeakPickNegOnly");
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(new[] { 5.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.True(gp.peaks[0].intensity < 0);
+            Ui.Click("MenuPeakPickPosNeg");
+        }
+
+        [Fact]
+        public void Clear_peaks_in_region_deletes_only_the_peaks_on_display()
+        {
+            Spectrum(Ppm, Heights, "clear_region");
+            Ui.Click("MenuPeakPickPP");
+            gp.freq1 = 6.0 * SF;
+            gp.freq2 = 1.0 * SF;
+            Ui.Click("MenuPeakPickClearRegion");
+            Assert.Equal(new[] { 7.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+        }
+
+        [Fact]
+        public void List_peaks_writes_the_list_and_load_1D_peaks_reads_it_back()
+        {
+            string folder = Spectrum(Ppm, Heights, "list");
+            Ui.Click("MenuPeakPickPP");
+            File.Delete(folder + "peaks.txt");
+            ClickList("MenuPeakPickList");
+            Assert.Equal(3 + 3, File.ReadAllLines(folder + "peaks.txt").Length);
+
+            Ui.Click("MenuPeakPickClear");
+            File.WriteAllText(folder + "peaks.txt", "header\nheader\n\n   1     2001.000     5.0010     1.0000         12345\n");
+            Ui.Click("MenuPeakPickLoad_1D");
+            Assert.Equal(1, gp.n_peaks);
+            Assert.Equal(2001.0, gp.peaks[0].freq);
+            Assert.Equal(12345.0, gp.peaks[0].intensity);
+        }
+
+        [Fact]
+        public void Menu_shows_and_takes_back_the_minimum_and_sensitivity_and_toggles_interpolation_and_units()
+        {
+            Spectrum(Ppm, Heights, "menu");
+            gp.interp_on = false;
+            gp.peak_unit = 0;
+            ToolStripMenuItem menu = Ui.Get<ToolStripMenuItem>("MenuPeakPick_PickPeaks");
+            menu.ShowDropDown();
+            Application.DoEvents();
+            ToolStripTextBox mi = Ui.Get<ToolStripTextBox>("MenuPeakPick_MI_TextBox");
+            Assert.Equal("0.050", mi.Text);
+            Assert.True(Ui.Get<ToolStripMenuItem>("MenuPeakPickPosNeg").Checked);
+            Assert.True(Ui.Get<ToolStripMenuItem>("MenuPeakPickHz").Checked);
+            mi.Text = "0.7";
+            Ui.Get<ToolStripTextBox>("MenuPeakPick_PC_TextBox").Text = "2";
+            menu.HideDropDown();
+            Application.DoEvents();
+            Assert.Equal(0.7, gp.pp_thresh);
+            Assert.Equal(2.0, gp.pp_sens);
+
+            // a minimum of 0.7 of the largest line leaves only that line
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(new[] { 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+
+            Ui.Click("MenuPeakPickInterpolation");
+            Assert.True(gp.interp_on);
+            Ui.Click("MenuPeakPickInterpolation");
+            Assert.False(gp.interp_on);
+            Ui.Click("MenuPeakPickPPM");
+            Assert.Equal(1, gp.peak_unit);
+            Ui.Click("MenuPeakPickHz");
+            Assert.Equal(0, gp.peak_unit);
+        }
+
+        [Fact]
+        public void Digits_for_peaks_and_integrals_are_asked_for()
+        {
+            Spectrum(Ppm, Heights, "digits");
+            Ui.Answer(f => { f.Controls.OfType<TextBox>().First().Text = "4"; f.DialogResult = DialogResult.OK; });
+            Ui.Click("MenuPeakPickDigits");
+            Assert.Equal(4, gp.pp_digits);
+            Ui.Answer(f => { f.Controls.OfType<TextBox>().First().Text = "2"; f.DialogResult = DialogResult.OK; });
+            Ui.Click("MenuPeakPickDigitsIntegrals");
+            Assert.Equal(2, gp.int_digits);
+        }
+
+        [Fact]
+        public void Calibrate_sets_the_shift_of_the_cursor()
+        {
+            Spectrum(Ppm, Heights, "calibrate");
+            gp.axis_unit = 1;
+            gp.interp_on = false;
+            Click(5.0 * SF);
+            double cursor = gp.new_freq1;
+            Ui.Answer(f =>
+            {
+                ((CalibrateDialog)f).ref_direct = "4.5";
+                f.DialogResult = DialogResult.OK;
+            });
+            Ui.Click("MenuPeakPickCalibrate");
+            // the point under the cursor now lies at 4.5 ppm
+            Assert.Equal(4.5 * SF, cursor + (q.offset - 10.0 * SF), 6);
+            gp.axis_unit = 0;
+        }
+
+        [Fact]
+        public void Integrals_drawn_over_three_lines_come_out_1_2_3_after_calibrating_the_first_to_1()
+        {
+            string folder = Spectrum(Ppm, Heights, "integrate");
+            Ui.Click("IntegrateButton");
+            IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
+            foreach (double ppm in Ppm)
+            {
+                Click((ppm + 0.1) * SF);
+                Click((ppm - 0.1) * SF);
+            }
+            Assert.Equal(3, gp.n_integrals);
+            Ui.Main.Refresh();
+
+            // an empty calibration value is refused with the code's message (shown and logged)
+            Ui.Answer(f => f.Close());
+            dialog.cal = "";
+            Ui.Get<Button>(dialog, "CalibrateButton").PerformClick();
+            Assert.Contains("integ_calibrate_event: number in wrong format",
+                File.ReadAllLines(Path.Combine(gp.scratch_folder, "error_log.txt")).Last());
+
+            Click(7.0 * SF);           // selects the first integral
+            Assert.Equal(0, gp.current_integral);
+            dialog.cal = "1";
+            Ui.Get<Button>(dialog, "CalibrateButton").PerformClick();
+            Ui.Main.Refresh();
+            Assert.Equal(1.0, gp.integrals[0].scaled, 2);
+            Assert.Equal(2.0, gp.integrals[1].scaled, 2);
+            Assert.Equal(3.0, gp.integrals[2].scaled, 2);
+
+            ClickList("MenuPeakPickListIntegrals");
+            string[] list = File.ReadAllLines(folder + "integ.txt");
+            Assert.Equal(3 + 4, list.Length);
+            Assert.Equal(3.0, double.Parse(list[6].Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[3],
+                System.Globalization.CultureInfo.InvariantCulture), 2);
+
+            dialog.Close();
+            Application.DoEvents();
+            Assert.False(gp.integ_mode);
+            Assert.Equal(3, File.ReadAllLines(folder + "1D_integ").Length);
+        }
+
+        [Fact]
+        public void Integrate_dialog_scales_sets_bias_and_slope_deletes_and_reads_back()
+        {
+            string folder = Spectrum(Ppm, Heights, "integ_dialog");
+            gp.integ_calibrated = false;
+            Ui.Click("IntegrateButton");
+            IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
+            Click(7.1 * SF);
+            Click(6.9 * SF);
+            Click(5.1 * SF);
+            Click(4.9 * SF);
+            Ui.Main.Refresh();
+
+            double scale = gp.integ_scale;
+            Ui.Get<Button>(dialog, "ScaleUpButton").PerformClick();
+            Assert.Equal(2 * scale, gp.integ_scale);
+            Ui.Get<Button>(dialog, "ScaleDownButton").PerformClick();
+            Assert.Equal(scale, gp.integ_scale);
+
+            Click(5.0 * SF);           // the second integral
+            dialog.BiasTrackBar.Value = 10;
+            typeof(TrackBar).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog.BiasTrackBar, new object[] { EventArgs.Empty });
+            Assert.Equal(10.0, gp.integrals[1].bias);   // 10 × sensitivity 1
+
+            Ui.Get<Button>(dialog, "DeleteCurrentButton").PerformClick();
+            Assert.True(gp.integrals[1].start < -1e30);
+            dialog.Close();
+            Application.DoEvents();
+            Assert.Single(File.ReadAllLines(folder + "1D_integ"));
+
+            // the saved regions are read back with their sums; the first is the reference
+            File.WriteAllText(folder + "1D_integ", string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "{0:F3}  {1:F3}  0.0  0.0\n{2:F3}  {3:F3}  0.0  0.0\n", 7.1 * SF, 6.9 * SF, 5.1 * SF, 4.9 * SF));
+            Ui.Click("IntegrateButton");
+            dialog = Ui.Get<IntegDialog>("integ_dialog");
+            Ui.Get<Button>(dialog, "ReadButton").PerformClick();
+            Assert.Equal(2, gp.n_integrals);
+            Assert.Equal(1.0, gp.integrals[0].scaled);
+            Assert.Equal(2.0, gp.integrals[1].scaled, 2);
+            Ui.Get<Button>(dialog, "DeleteAllButton").PerformClick();
+            Assert.Equal(0, gp.n_integrals);
+            dialog.Close();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void Bin_data_lists_each_bins_share_of_the_total()
+        {
+            string folder = Spectrum(Ppm, Heights, "bin");
+            Ui.Answer(f =>
+            {
+                BinningDialog b = (BinningDialog)f;
+                b.bin_start = "8.0";
+                b.bin_end = "0.0";
+                b.bin_width = "2.0";
+                b.method = 0;
+                f.DialogResult = DialogResult.OK;
+            });
+            Ui.Click("MenuEditBinningParameters");
+            Assert.Equal(2.0, gp.bin_width);
+            ClickList("MenuPeakPickBinData");
+            string[] rows = File.ReadAllLines(folder + Path.DirectorySeparatorChar + "bin_file.txt");
+            // 8-6, 6-4, 4-2: the lines at 7 and 5 ppm (the 2 ppm line lies on the last edge)
+            Assert.Equal(4, rows.Length);
+            double[] share = rows.Skip(1).Select(r => double.Parse(r.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[2],
+                System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.Equal(100.0, share.Sum(), 2);
+            Assert.True(share[1] > 1.9 * share[0] && share[1] < 2.1 * share[0]);
+        }
+
+        [Fact]
+        public void Stacked_array_is_peak_picked_integrated_and_binned_trace_by_trace()
+        {
+            string folder = Spectrum(Ppm, Heights, "stack");
+            for (int t = 0; t < 2; t++)
+            {
+                gp.stack_trace[t] = new trace(gp, q);
+                for (int i = 0; i < q.SI; i++) gp.stack_trace[t].data[i] *= t + 1;
+            }
+            gp.n_traces = 2;
+
+            // one cursor: the height at the cursor in each trace
+            Click(2.0 * SF);
+            ClickList("MenuPeakPickF2");
+            string[] rows = File.ReadAllLines(folder + "stack_peaks.txt");
+            Assert.EndsWith("2.0000", rows.Last().Trim());
+
+            // the integral regions of the data set, in each trace
+            gp.n_integrals = 2;
+            gp.integrals[0] = new integ_info { start = 7.1 * SF, end = 6.9 * SF };
+            gp.integrals[1] = new integ_info { start = 5.1 * SF, end = 4.9 * SF };
+            gp.integ_cal = 1.0;
+            ClickList("MenuPeakPick_IntegrateStack");
+            rows = File.ReadAllLines(folder + "stack_integ.txt");
+            double[] second = rows.Last().Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                .Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            double[] first = rows[rows.Length - 2].Split((char[])null, StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                .Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.InRange(second[0] / first[0], 1.999, 2.001);
+            Assert.InRange(first[1] / first[0], 1.99, 2.01);
+
+            gp.bin_start = 8.0;
+            gp.bin_end = 0.0;
+            gp.bin_width = 2.0;
+            gp.bin_method = 1;
+            ClickList("MenuPeakPickBinArray");
+            string text = File.ReadAllText(folder + "bin_array.txt");
+            Assert.Contains("trace 2", text);
+            gp.n_traces = 0;
+        }
+
+        // ---------------------------------------------------------------- rules underneath
+
+        static global_par Rules(double[] data, out data_par q)
+        {
+            q = new data_par { SI = data.Length, offset = data.Length - 1, hzperpt = 1.0, SF = 1.0 };
+            global_par gp = new global_par { data_array = data };
+            util.rescale(gp, q);
+            return gp;
+        }
+
+        [Fact]
+        public void Find_peaks_interpolates_each_maximum_and_filters_by_sign_threshold_and_noise()
+        {
+            // points 0..9 at 9..0 Hz; a maximum at point 2 leaning toward point 3, a negative
+            // line at point 6
+            data_par q;
+            global_par gp = Rules(new double[] { 0, 1, 3, 2, 0, 0, -1, -4, -1, 0 }, out q);
+
+            // interpolation: the vertex of the parabola through points 1, 2, 3
+            gp.pp_sign = 1;
+            Assert.Equal(1, PeakPick.find_peaks(9, 0, 0, 0, q.SI, gp, q));
+            double shift = 0.5 * (1.0 - 2.0) / (1.0 - 2 * 3.0 + 2.0);      // 1/6 point toward point 3
+            Assert.Equal(9.0 - (2 + shift), gp.peaks[0].freq, 9);
+            Assert.Equal(3.0, gp.peaks[0].intensity);
+
+            // sign: negative only finds the -4 line, auto finds both; each call appends
+            gp.pp_sign = -1;
+            Assert.Equal(1, PeakPick.find_peaks(9, 0, 0, 0, q.SI, gp, q));
+            Assert.Equal(2.0, gp.peaks[1].freq, 9);
+            gp.pp_sign = 0;
+            Assert.Equal(2, PeakPick.find_peaks(9, 0, 0, 0, q.SI, gp, q));
+            Assert.Equal(4, gp.n_peaks);
+
+            // threshold is a fraction of the largest magnitude, noise a rise over the neighbours
+            gp.n_peaks = 0;
+            Assert.Equal(1, PeakPick.find_peaks(9, 0, 0, 0.8, q.SI, gp, q));
+            gp.n_peaks = 0;
+            gp.data_noise = 1.0;
+            Assert.Equal(1, PeakPick.find_peaks(9, 0, 0.6, 0, q.SI, gp, q));
+            Assert.Equal(2.0, gp.peaks[0].freq, 9);
+        }
+
+        [Fact]
+        public void Sort_and_duplicate_and_region_deletion_keep_a_packed_descending_list()
+        {
+            global_par gp = new global_par { n_peaks = 4, freq1 = 50, freq2 = 20, display_mode = 0 };
+            gp.peaks[0] = new peak_info { freq = 10 };
+            gp.peaks[1] = new peak_info { freq = 40 };
+            gp.peaks[2] = new peak_info { freq = 10 };
+            gp.peaks[3] = new peak_info { freq = 60 };
+            PeakPick.delete_duplicates(gp);
+            gp.n_peaks = PeakPick.sort_peaks(gp.n_peaks, gp.peaks);
+            Assert.Equal(new double[] { 60, 40, 10 }, Enumerable.Range(0, gp.n_peaks).Select(i => gp.peaks[i].freq));
+            PeakPick.delete_peaks(gp);
+            gp.n_peaks = PeakPick.sort_peaks(gp.n_peaks, gp.peaks);
+            Assert.Equal(new double[] { 60, 10 }, Enumerable.Range(0, gp.n_peaks).Select(i => gp.peaks[i].freq));
+        }
+
+        [Fact]
+        public void Bins_hold_the_sum_mean_and_maximum_of_their_points()
+        {
+            // 1 Hz a point, SF 1: point i at 9 - i "ppm"
+            data_par q;
+            global_par gp = Rules(new double[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 }, out q);
+            string[] Rows(int method)
+            {
+                using (StreamWriter sw = new StreamWriter(new MemoryStream()))
+                {
+                    MemoryStream ms = (MemoryStream)sw.BaseStream;
+                    PeakPick.bin_data(gp.data_array, 9, 0, 3, method, q, gp.data_max, sw);
+                    sw.Flush();
+                    return System.Text.Encoding.UTF8.GetString(ms.ToArray()).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                }
+            }
+            double[] Column(string[] rows, int col)
+            {
+                return rows.Skip(1).Select(r => double.Parse(r.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[col],
+                    System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            }
+            // bins 9-6 and 6-3 (points 0-2 and 3-5); the last bin before the end is not written
+            Assert.Equal(new[] { 28.5714, 71.4286 }, Column(Rows(0), 2));
+            Assert.Equal(new[] { 2.0, 5.0 }, Column(Rows(2), 2));
+            Assert.Equal(new[] { 3.0, 6.0 }, Column(Rows(1), 2));
+            Assert.Equal(new[] { 0.3, 0.6 }, Column(Rows(1), 3));
+        }
+
+        [Fact]
+        public void Assignments_are_parsed_a_shift_a_line_up_to_ten_and_replace_the_old_ones()
+        {
+            SW_main main = Ui.Main;    // a bad entry is logged to the program's scratch folder
+            peak_info peak = new peak_info();
+            PeakPick.parse_assignments("1.5\r\n2.25\r\n", peak, 1);
+            Assert.Equal(2, peak.n_cosy);
+            Assert.Equal(2.25, peak.cosy[1]);
+            PeakPick.parse_assignments("3.5\nx\n4", peak, 1);
+            Assert.Equal(1, peak.n_cosy);
+            PeakPick.parse_assignments(string.Join("\n", Enumerable.Range(1, 12)), peak, 4);
+            Assert.Equal(10, peak.n_hmbc);
+            Assert.Equal(0, peak.n_tocsy);
+        }
+    }
+}
