@@ -22,11 +22,11 @@ namespace SpinWorks.Tests
         static data_par q { get { return Ui.Get<data_par>("q"); } }
 
         /// <summary>
-        /// A processed 1D spectrum on the main window: Lorentzian lines (width 3 Hz) at the given
+        /// A processed 1D spectrum on the main window: Lorentzian lines (width in Hz) at the given
         /// ppm and heights, from 10 ppm down over 2048 points of 1/200 ppm, in a data folder of
         /// its own.
         /// </summary>
-        static string Spectrum(double[] ppm, double[] heights, string name)
+        internal static string Spectrum(double[] ppm, double[] heights, string name, double width = 3.0)
         {
             SW_main main = Ui.Main;
             string folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", name) + Path.DirectorySeparatorChar;
@@ -40,6 +40,7 @@ namespace SpinWorks.Tests
             q.hzperpt = SF / 200.0;
             q.data_mode = 0;
             q.data_folder = folder;
+            Ui.Get<data_par>("p").SI = q.SI;
             gp.display_mode = 0;
             gp.data_array = new double[q.SI];
             gp.i_data_array = new double[q.SI];
@@ -48,7 +49,7 @@ namespace SpinWorks.Tests
                 double f = q.offset - i * q.hzperpt;
                 for (int n = 0; n < ppm.Length; n++)
                 {
-                    double x = (f - ppm[n] * SF) / 3.0;
+                    double x = (f - ppm[n] * SF) / width;
                     gp.data_array[i] += heights[n] / (1 + 4 * x * x);
                 }
             }
@@ -84,6 +85,12 @@ namespace SpinWorks.Tests
         /// </summary>
         static void ClickList(string name)
         {
+            CloseModal(() => Ui.Click(name));
+        }
+
+        /// <summary>Does a click, closing a message box that it may raise.</summary>
+        internal static void CloseModal(Action click)
+        {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
@@ -91,9 +98,16 @@ namespace SpinWorks.Tests
                     if (f.Modal) { timer.Stop(); f.Close(); return; }
             };
             timer.Start();
-            Ui.Click(name);
+            click();
             for (int i = 0; i < 5; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(50); }
             timer.Stop();
+        }
+
+        /// <summary>The last lines of the program's log, where util.show_and_log writes.</summary>
+        internal static string LastLogged()
+        {
+            string[] lines = File.ReadAllLines(Path.Combine(SW_main.gp.scratch_folder, "error_log.txt"));
+            return string.Join("\n", lines.Skip(lines.Length - 3));
         }
 
         static double[] PeakPpm()
@@ -248,8 +262,7 @@ namespace SpinWorks.Tests
             Ui.Answer(f => f.Close());
             dialog.cal = "";
             Ui.Get<Button>(dialog, "CalibrateButton").PerformClick();
-            Assert.Contains("integ_calibrate_event: number in wrong format",
-                File.ReadAllLines(Path.Combine(gp.scratch_folder, "error_log.txt")).Last());
+            Assert.Contains("integ_calibrate_event: number in wrong format", LastLogged());
 
             Click(7.0 * SF);           // selects the first integral
             Assert.Equal(0, gp.current_integral);
