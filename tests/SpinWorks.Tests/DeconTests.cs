@@ -13,20 +13,37 @@ namespace SpinWorks.Tests
     public class DeconTests
     {
         const double SF = 400.13;
+        const double T2 = 0.04;                          // decay time of both lines, s
+        static readonly double[] Ppm = { 1.30, 1.25 };   // 20 Hz apart
+        static readonly double[] Amplitudes = { 0.6e6, 1.0e6 };
 
         static global_par gp { get { return SW_main.gp; } }
         static data_par q { get { return Ui.Get<data_par>("q"); } }
 
+        /// <summary>The full width at half height of the lines, 1 / (pi T2) Hz.</summary>
+        static readonly double Width = 1.0 / (Math.PI * T2);
+
         /// <summary>
-        /// Two overlapping Lorentzian lines (5.04 and 5.00 ppm, 16 Hz apart, 6 Hz wide, heights
-        /// 0.6e6 and 1e6) in deconvolution mode, the view on them, picked and copied to the list.
+        /// The height of a line of the given FID amplitude after FT: the sum of its 1024 decaying
+        /// points, the first taken at half.
+        /// </summary>
+        static double Height(double amplitude)
+        {
+            double r = Math.Exp(-1.0 / (10.0 * SF * T2));
+            return amplitude * ((1 - Math.Pow(r, 1024)) / (1 - r) - 0.5);
+        }
+
+        /// <summary>
+        /// From the program's start, the spectrum of two overlapping Lorentzian lines (written as
+        /// a FID and transformed), deconvolution mode, the view on the lines, the peaks picked
+        /// and copied to the deconvolution list.
         /// </summary>
         static string Picked(string name)
         {
-            string folder = PeakTests.Spectrum(new[] { 5.04, 5.0 }, new[] { 0.6e6, 1.0e6 }, name, 6.0);
+            string folder = PeakTests.Spectrum(Ppm, Amplitudes, name, T2);
             Ui.Click("MenuSimulationDECON");
-            gp.freq1 = 5.2 * SF;
-            gp.freq2 = 4.84 * SF;
+            gp.freq1 = 1.6 * SF;
+            gp.freq2 = 0.95 * SF;
             Ui.Click("MenuPeakPickPP");
             Ui.Click("MenuSimulationCopyPicked");
             return folder;
@@ -56,12 +73,11 @@ namespace SpinWorks.Tests
 
             DeconDialog dialog = Panel();
             for (int i = 0; i < 8; i++) Press(dialog, "OptimizeButton");
-            double[] ppm = { 5.04, 5.0 }, height = { 0.6e6, 1.0e6 };
             for (int n = 0; n < 2; n++)
             {
-                Assert.InRange(gp.decon_peaks[n].freq / SF, ppm[n] - 0.0002, ppm[n] + 0.0002);
-                Assert.InRange(gp.decon_peaks[n].width, 6.0 * 0.98, 6.0 * 1.02);
-                Assert.InRange(gp.decon_peaks[n].intensity, height[n] * 0.98, height[n] * 1.02);
+                Assert.InRange(gp.decon_peaks[n].freq / SF, Ppm[n] - 0.0002, Ppm[n] + 0.0002);
+                Assert.InRange(gp.decon_peaks[n].width / Width, 0.98, 1.02);
+                Assert.InRange(gp.decon_peaks[n].intensity / Height(Amplitudes[n]), 0.98, 1.02);
             }
             Assert.True(util.rms_dev(gp.freq1, gp.freq2, gp, q, false) < rms / 50);
             Assert.Equal(dialog.rms, string.Format(SW_main.num_format, "{0:F5}", util.rms_dev(gp.freq1, gp.freq2, gp, q, false)));
@@ -129,9 +145,14 @@ namespace SpinWorks.Tests
         [Fact]
         public void Edit_deconvolution_peaks_replaces_the_list_sorted_and_runs_the_deconvolution()
         {
-            PeakTests.Spectrum(new[] { 5.04, 5.0 }, new[] { 0.6e6, 1.0e6 }, "decon_edit", 6.0);
+            PeakTests.Spectrum(Ppm, Amplitudes, "decon_edit", T2);
             Ui.Click("MenuSimulationDECON");
-            string[][] rows = { new[] { "5.000", "1000000", "6", "0" }, new[] { "5.040", "600000", "narrow", "0" } };
+            string w = Width.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
+            string[][] rows =
+            {
+                new[] { "1.250", Height(1.0e6).ToString("F0", System.Globalization.CultureInfo.InvariantCulture), w, "0" },
+                new[] { "1.300", Height(0.6e6).ToString("F0", System.Globalization.CultureInfo.InvariantCulture), "narrow", "0" }
+            };
             Ui.Answer(f =>
             {
                 DeconPeaksDialog d = (DeconPeaksDialog)f;
@@ -150,7 +171,7 @@ namespace SpinWorks.Tests
             Assert.Contains("Problem converting values for peak 2", PeakTests.LastLogged());
             Assert.Equal(1, gp.n_decon_peaks);
 
-            rows[1][2] = "6";
+            rows[1][2] = w;
             Ui.Answer(f =>
             {
                 DeconPeaksDialog d = (DeconPeaksDialog)f;
@@ -165,10 +186,10 @@ namespace SpinWorks.Tests
             });
             Ui.Click("MenuSimulationEditDecon");
             Assert.Equal(2, gp.n_decon_peaks);
-            Assert.Equal(5.04 * SF, gp.decon_peaks[0].freq, 6);     // descending frequency
+            Assert.Equal(1.30 * SF, gp.decon_peaks[0].freq, 6);     // descending frequency
             // the deconvolution ran: its sum matches the spectrum the same lines made
-            for (int i = 0; i < q.SI; i += 97)
-                Assert.Equal(gp.data_array[i], gp.calc_array[i], 3);
+            for (int i = util.freq_to_index(1.5 * SF, q); i < util.freq_to_index(1.0 * SF, q); i++)
+                Assert.InRange(gp.calc_array[i] - gp.data_array[i], -0.005 * gp.data_max, 0.005 * gp.data_max);
         }
         // ---------------------------------------------------------------- rules underneath
 

@@ -14,58 +14,36 @@ namespace SpinWorks.Tests
     public class PeakTests
     {
         const double SF = 400.13;
-        // three lines at 7, 5 and 2 ppm of heights 1 : 2 : 3 and the same width
-        static readonly double[] Ppm = { 7.0, 5.0, 2.0 };
-        static readonly double[] Heights = { 1.0e6, 2.0e6, 3.0e6 };
+        const double SwHz = 10.0 * SF;
+        // three lines at 2.5, 1.25 and -2.5 ppm (on points of the spectrum) of amplitudes
+        // 1 : 2 : 3 and the same decay
+        static readonly double[] Ppm = { 2.5, 1.25, -2.5 };
+        static readonly double[] Amplitudes = { 1.0e6, 2.0e6, 3.0e6 };
 
         static global_par gp { get { return SW_main.gp; } }
         static data_par q { get { return Ui.Get<data_par>("q"); } }
 
         /// <summary>
-        /// A processed 1D spectrum on the main window: Lorentzian lines (width in Hz) at the given
-        /// ppm and heights, from 10 ppm down over 2048 points of 1/200 ppm, in a data folder of
-        /// its own.
+        /// From the program's start, a processed 1D spectrum: a Bruker FID (TD 2048, 10 ppm at
+        /// 400.13 MHz, the carrier at 0 ppm) of lines at the given ppm, amplitudes and decay time
+        /// t2 (s), opened as the user opens it and transformed with Processing > FT into SI 4096.
+        /// Returns the data folder.
         /// </summary>
-        internal static string Spectrum(double[] ppm, double[] heights, string name, double width = 3.0)
+        internal static string Spectrum(double[] ppm, double[] amplitudes, string name, double t2 = 0.1)
         {
-            SW_main main = Ui.Main;
-            string folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", name) + Path.DirectorySeparatorChar;
-            Directory.CreateDirectory(folder);
-            data_par q = Ui.Get<data_par>("q");
-            q.SI = 2048;
-            q.SF = SF;
-            q.SFO1 = SF;
-            q.SW = q.SI / 200.0;
-            q.offset = 10.0 * SF;
-            q.hzperpt = SF / 200.0;
-            q.data_mode = 0;
-            q.data_folder = folder;
-            Ui.Get<data_par>("p").SI = q.SI;
-            gp.display_mode = 0;
-            gp.data_array = new double[q.SI];
-            gp.i_data_array = new double[q.SI];
-            for (int i = 0; i < q.SI; i++)
-            {
-                double f = q.offset - i * q.hzperpt;
-                for (int n = 0; n < ppm.Length; n++)
-                {
-                    double x = (f - ppm[n] * SF) / width;
-                    gp.data_array[i] += heights[n] / (1 + 4 * x * x);
-                }
-            }
-            util.rescale(gp, q);
-            gp.expt_scale = 0.5 * gp.dysize / gp.data_max;
-            gp.freq1 = q.offset;
-            gp.freq2 = q.offset - (q.SI - 1) * q.hzperpt;
+            double[] fid = BrukerData.Decay(2048, SwHz, ppm.Select(v => v * SF).ToArray(), amplitudes, t2);
+            string path = BrukerData.Write1D(name, fid, 10.0, SF, si: 4096);
+            typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Ui.Main, new object[] { path });
+            Application.DoEvents();
+            Ui.Click("MenuProcessingFT");
             gp.cursor_flag = 0;
-            gp.n_peaks = 0;
-            gp.n_integrals = 0;
             gp.n_traces = 0;
             gp.pp_thresh = 0.05;
             gp.pp_sens = 0.0;
             gp.pp_sign = 0;
-            main.Refresh();
-            return folder;
+            Ui.Main.Refresh();
+            return q.data_folder;
         }
 
         /// <summary>A click of the given mouse button on the spectrum at a frequency (Hz).</summary>
@@ -118,20 +96,21 @@ namespace SpinWorks.Tests
         [Fact]
         public void Pick_peaks_appends_the_peaks_of_the_displayed_region_and_saves_the_list()
         {
-            string folder = Spectrum(Ppm, Heights, "pick");
+            string folder = Spectrum(Ppm, Amplitudes, "pick");
             Ui.Click("MenuPeakPickPosNeg");
             Ui.Click("MenuPeakPickPP");
-            Assert.Equal(new[] { 7.0, 5.0, 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
-            Assert.InRange(gp.peaks[1].intensity, 1.99e6, 2.01e6);
+            Assert.Equal(Ppm, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.InRange(gp.peaks[1].intensity / gp.peaks[0].intensity, 1.99, 2.01);
+            Assert.InRange(gp.peaks[2].intensity / gp.peaks[0].intensity, 2.98, 3.02);
 
             // picking again over a zoomed region adds nothing twice
-            gp.freq1 = 6.0 * SF;
-            gp.freq2 = 1.0 * SF;
+            gp.freq1 = 2.0 * SF;
+            gp.freq2 = -3.0 * SF;
             Ui.Click("MenuPeakPickPP");
             Assert.Equal(3, gp.n_peaks);
             string[] lines = File.ReadAllLines(folder + "peaks.txt");
             Assert.Equal(3 + 3, lines.Length);
-            Assert.Contains("7.0000", lines[3]);
+            Assert.Contains("2.5000", lines[3]);
         }
 
         [Fact]
@@ -140,13 +119,13 @@ namespace SpinWorks.Tests
             Spectrum(Ppm, new[] { 1.0e6, -2.0e6, 3.0e6 }, "sign");
             Ui.Click("MenuPeakPickPosOnly");
             Ui.Click("MenuPeakPickPP");
-            Assert.Equal(new[] { 7.0, 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.Equal(new[] { 2.5, -2.5 }, PeakPpm().Select(v => Math.Round(v, 3)));
 
             Ui.Click("MenuPeakPickClear");
             Assert.Equal(0, gp.n_peaks);
             Ui.Click("MenuPeakPickNegOnly");
             Ui.Click("MenuPeakPickPP");
-            Assert.Equal(new[] { 5.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.Equal(new[] { 1.25 }, PeakPpm().Select(v => Math.Round(v, 3)));
             Assert.True(gp.peaks[0].intensity < 0);
             Ui.Click("MenuPeakPickPosNeg");
         }
@@ -154,18 +133,18 @@ namespace SpinWorks.Tests
         [Fact]
         public void Clear_peaks_in_region_deletes_only_the_peaks_on_display()
         {
-            Spectrum(Ppm, Heights, "clear_region");
+            Spectrum(Ppm, Amplitudes, "clear_region");
             Ui.Click("MenuPeakPickPP");
-            gp.freq1 = 6.0 * SF;
-            gp.freq2 = 1.0 * SF;
+            gp.freq1 = 2.0 * SF;
+            gp.freq2 = -3.0 * SF;
             Ui.Click("MenuPeakPickClearRegion");
-            Assert.Equal(new[] { 7.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.Equal(new[] { 2.5 }, PeakPpm().Select(v => Math.Round(v, 3)));
         }
 
         [Fact]
         public void List_peaks_writes_the_list_and_load_1D_peaks_reads_it_back()
         {
-            string folder = Spectrum(Ppm, Heights, "list");
+            string folder = Spectrum(Ppm, Amplitudes, "list");
             Ui.Click("MenuPeakPickPP");
             File.Delete(folder + "peaks.txt");
             ClickList("MenuPeakPickList");
@@ -182,7 +161,7 @@ namespace SpinWorks.Tests
         [Fact]
         public void Menu_shows_and_takes_back_the_minimum_and_sensitivity_and_toggles_interpolation_and_units()
         {
-            Spectrum(Ppm, Heights, "menu");
+            Spectrum(Ppm, Amplitudes, "menu");
             gp.interp_on = false;
             gp.peak_unit = 0;
             ToolStripMenuItem menu = Ui.Get<ToolStripMenuItem>("MenuPeakPick_PickPeaks");
@@ -201,7 +180,7 @@ namespace SpinWorks.Tests
 
             // a minimum of 0.7 of the largest line leaves only that line
             Ui.Click("MenuPeakPickPP");
-            Assert.Equal(new[] { 2.0 }, PeakPpm().Select(v => Math.Round(v, 3)));
+            Assert.Equal(new[] { -2.5 }, PeakPpm().Select(v => Math.Round(v, 3)));
 
             Ui.Click("MenuPeakPickInterpolation");
             Assert.True(gp.interp_on);
@@ -216,7 +195,7 @@ namespace SpinWorks.Tests
         [Fact]
         public void Digits_for_peaks_and_integrals_are_asked_for()
         {
-            Spectrum(Ppm, Heights, "digits");
+            Spectrum(Ppm, Amplitudes, "digits");
             Ui.Answer(f => { f.Controls.OfType<TextBox>().First().Text = "4"; f.DialogResult = DialogResult.OK; });
             Ui.Click("MenuPeakPickDigits");
             Assert.Equal(4, gp.pp_digits);
@@ -228,11 +207,12 @@ namespace SpinWorks.Tests
         [Fact]
         public void Calibrate_sets_the_shift_of_the_cursor()
         {
-            Spectrum(Ppm, Heights, "calibrate");
+            Spectrum(Ppm, Amplitudes, "calibrate");
             gp.axis_unit = 1;
             gp.interp_on = false;
-            Click(5.0 * SF);
+            Click(1.25 * SF);
             double cursor = gp.new_freq1;
+            double offset = q.offset;
             Ui.Answer(f =>
             {
                 ((CalibrateDialog)f).ref_direct = "4.5";
@@ -240,14 +220,14 @@ namespace SpinWorks.Tests
             });
             Ui.Click("MenuPeakPickCalibrate");
             // the point under the cursor now lies at 4.5 ppm
-            Assert.Equal(4.5 * SF, cursor + (q.offset - 10.0 * SF), 6);
+            Assert.Equal(4.5 * SF, cursor + (q.offset - offset), 6);
             gp.axis_unit = 0;
         }
 
         [Fact]
         public void Integrals_drawn_over_three_lines_come_out_1_2_3_after_calibrating_the_first_to_1()
         {
-            string folder = Spectrum(Ppm, Heights, "integrate");
+            string folder = Spectrum(Ppm, Amplitudes, "integrate");
             Ui.Click("IntegrateButton");
             IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
             foreach (double ppm in Ppm)
@@ -264,7 +244,7 @@ namespace SpinWorks.Tests
             Ui.Get<Button>(dialog, "CalibrateButton").PerformClick();
             Assert.Contains("integ_calibrate_event: number in wrong format", LastLogged());
 
-            Click(7.0 * SF);           // selects the first integral
+            Click(2.5 * SF);           // selects the first integral
             Assert.Equal(0, gp.current_integral);
             dialog.cal = "1";
             Ui.Get<Button>(dialog, "CalibrateButton").PerformClick();
@@ -288,14 +268,14 @@ namespace SpinWorks.Tests
         [Fact]
         public void Integrate_dialog_scales_sets_bias_and_slope_deletes_and_reads_back()
         {
-            string folder = Spectrum(Ppm, Heights, "integ_dialog");
+            string folder = Spectrum(Ppm, Amplitudes, "integ_dialog");
             gp.integ_calibrated = false;
             Ui.Click("IntegrateButton");
             IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
-            Click(7.1 * SF);
-            Click(6.9 * SF);
-            Click(5.1 * SF);
-            Click(4.9 * SF);
+            Click(2.6 * SF);
+            Click(2.4 * SF);
+            Click(1.35 * SF);
+            Click(1.15 * SF);
             Ui.Main.Refresh();
 
             double scale = gp.integ_scale;
@@ -304,7 +284,7 @@ namespace SpinWorks.Tests
             Ui.Get<Button>(dialog, "ScaleDownButton").PerformClick();
             Assert.Equal(scale, gp.integ_scale);
 
-            Click(5.0 * SF);           // the second integral
+            Click(1.25 * SF);          // the second integral
             dialog.BiasTrackBar.Value = 10;
             typeof(TrackBar).GetMethod("OnScroll", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dialog.BiasTrackBar, new object[] { EventArgs.Empty });
             Assert.Equal(10.0, gp.integrals[1].bias);   // 10 × sensitivity 1
@@ -317,7 +297,7 @@ namespace SpinWorks.Tests
 
             // the saved regions are read back with their sums; the first is the reference
             File.WriteAllText(folder + "1D_integ", string.Format(System.Globalization.CultureInfo.InvariantCulture,
-                "{0:F3}  {1:F3}  0.0  0.0\n{2:F3}  {3:F3}  0.0  0.0\n", 7.1 * SF, 6.9 * SF, 5.1 * SF, 4.9 * SF));
+                "{0:F3}  {1:F3}  0.0  0.0\n{2:F3}  {3:F3}  0.0  0.0\n", 2.6 * SF, 2.4 * SF, 1.35 * SF, 1.15 * SF));
             Ui.Click("IntegrateButton");
             dialog = Ui.Get<IntegDialog>("integ_dialog");
             Ui.Get<Button>(dialog, "ReadButton").PerformClick();
@@ -333,12 +313,12 @@ namespace SpinWorks.Tests
         [Fact]
         public void Bin_data_lists_each_bins_share_of_the_total()
         {
-            string folder = Spectrum(Ppm, Heights, "bin");
+            string folder = Spectrum(Ppm, Amplitudes, "bin");
             Ui.Answer(f =>
             {
                 BinningDialog b = (BinningDialog)f;
-                b.bin_start = "8.0";
-                b.bin_end = "0.0";
+                b.bin_start = "4.0";
+                b.bin_end = "-4.0";
                 b.bin_width = "2.0";
                 b.method = 0;
                 f.DialogResult = DialogResult.OK;
@@ -347,7 +327,7 @@ namespace SpinWorks.Tests
             Assert.Equal(2.0, gp.bin_width);
             ClickList("MenuPeakPickBinData");
             string[] rows = File.ReadAllLines(folder + Path.DirectorySeparatorChar + "bin_file.txt");
-            // 8-6, 6-4, 4-2: the lines at 7 and 5 ppm (the 2 ppm line lies on the last edge)
+            // 4 to 2, 2 to 0 and 0 to -2 ppm: the lines at 2.5 and 1.25 ppm, none in the third
             Assert.Equal(4, rows.Length);
             double[] share = rows.Skip(1).Select(r => double.Parse(r.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[2],
                 System.Globalization.CultureInfo.InvariantCulture)).ToArray();
@@ -358,7 +338,7 @@ namespace SpinWorks.Tests
         [Fact]
         public void Stacked_array_is_peak_picked_integrated_and_binned_trace_by_trace()
         {
-            string folder = Spectrum(Ppm, Heights, "stack");
+            string folder = Spectrum(Ppm, Amplitudes, "stack");
             for (int t = 0; t < 2; t++)
             {
                 gp.stack_trace[t] = new trace(gp, q);
@@ -367,15 +347,15 @@ namespace SpinWorks.Tests
             gp.n_traces = 2;
 
             // one cursor: the height at the cursor in each trace
-            Click(2.0 * SF);
+            Click(-2.5 * SF);
             ClickList("MenuPeakPickF2");
             string[] rows = File.ReadAllLines(folder + "stack_peaks.txt");
             Assert.EndsWith("2.0000", rows.Last().Trim());
 
             // the integral regions of the data set, in each trace
             gp.n_integrals = 2;
-            gp.integrals[0] = new integ_info { start = 7.1 * SF, end = 6.9 * SF };
-            gp.integrals[1] = new integ_info { start = 5.1 * SF, end = 4.9 * SF };
+            gp.integrals[0] = new integ_info { start = 2.6 * SF, end = 2.4 * SF };
+            gp.integrals[1] = new integ_info { start = 1.35 * SF, end = 1.15 * SF };
             gp.integ_cal = 1.0;
             ClickList("MenuPeakPick_IntegrateStack");
             rows = File.ReadAllLines(folder + "stack_integ.txt");
@@ -386,8 +366,8 @@ namespace SpinWorks.Tests
             Assert.InRange(second[0] / first[0], 1.999, 2.001);
             Assert.InRange(first[1] / first[0], 1.99, 2.01);
 
-            gp.bin_start = 8.0;
-            gp.bin_end = 0.0;
+            gp.bin_start = 4.0;
+            gp.bin_end = -4.0;
             gp.bin_width = 2.0;
             gp.bin_method = 1;
             ClickList("MenuPeakPickBinArray");
