@@ -363,7 +363,7 @@ namespace SpinWorks
 				do_drag_zoom_FID(e);
 				return;
 			}
-			else if (drag_zoom && Math.Abs(e.X - mouse_down_x) > 10 && Math.Abs(e.Y - mouse_down_y) > 10 && gp.display_mode == 1)
+			else if (drag_zoom && Math.Abs(e.X - mouse_down_x) > 10 && Math.Abs(e.Y - mouse_down_y) > 10 && gp.display_mode == 1 && !gp.integ_mode)
 			{
 				if (inhibit_drag_zoom)
 				{

@@ -376,6 +376,165 @@ namespace SpinWorks.Tests
             gp.n_traces = 0;
         }
 
+        // ---------------------------------------------------------------- 2D
+
+        /// <summary>
+        /// A processed 2D spectrum (64 × 64 points, 4000 Hz both ways from 2000 Hz down) on the
+        /// 2D display: a block of 3 × 3 points of 100 round point (20, 30) and one of 50 round
+        /// (40, 10), [F1, F2]. Returns the data folder.
+        /// </summary>
+        static string Spectrum2D(string name)
+        {
+            SW_main main = Ui.Main;
+            string folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", name) + Path.DirectorySeparatorChar;
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            Directory.CreateDirectory(folder);
+            data_par q = Ui.Get<data_par>("q"), q_f1 = Ui.Get<data_par>("q_f1");
+            foreach (data_par d in new[] { q, q_f1 })
+            {
+                d.SI = 64;
+                d.SF = SF;
+                d.offset = 2000.0;
+                d.hzperpt = 4000.0 / 64;
+            }
+            q.data_mode = 1;
+            q.data_folder = folder;
+            gp.new_data();
+            gp.rows_real = new float[64, 64];
+            for (int di = -1; di <= 1; di++)
+                for (int dj = -1; dj <= 1; dj++)
+                {
+                    gp.rows_real[20 + di, 30 + dj] = 100;
+                    gp.rows_real[40 + di, 10 + dj] = 50;
+                }
+            gp.data_max_2D = 100;
+            gp.data_array = new double[64];
+            gp.display_mode = 1;
+            gp.display_2D = 0;
+            gp.freq1 = gp.freq1_indirect = 2000.0;
+            gp.freq2 = gp.freq2_indirect = 2000.0 - 63 * q.hzperpt;
+            gp.new_2D_view = true;
+            util_2D.calc_default_levels_2D(gp);
+            main.Refresh();
+            Application.DoEvents();
+            return folder;
+        }
+
+        /// <summary>A click of the given mouse button on the 2D plot at point [i (F1), j (F2)].</summary>
+        static void Click2D(double i, double j, MouseButtons button = MouseButtons.Left)
+        {
+            data_par q = Ui.Get<data_par>("q"), q_f1 = Ui.Get<data_par>("q_f1");
+            double f2 = q.offset - j * q.hzperpt, f1 = q_f1.offset - i * q_f1.hzperpt;
+            int x = gp.left_2D + (int)Math.Round((gp.freq1 - f2) / gp.hzperpix);
+            int y = gp.dysize - gp.bottom_2D - (int)Math.Round((gp.freq1_indirect - f1) / gp.hzperpix_f1);
+            Panel panel = Ui.Get<Panel>("DrawingPanel");
+            MouseEventArgs e = new MouseEventArgs(button, 1, x, y, 0);
+            typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { e });
+            typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { e });
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void Load_2D_peak_assignments_reads_the_labelled_peaks_and_lists_them()
+        {
+            string folder = Spectrum2D("load_2D");
+            File.WriteAllText(folder + "2D_peaks",
+                "PEAK 125.0000  750.0000  100.0000 H1\nCOSY  2.50000 1.25000\nTOCSY\nNOESY  3.10000\nHMBC\n#\n" +
+                "PEAK 1375.0000  -500.0000  50.0000 H7 b\nCOSY\nTOCSY  0.90000\nNOESY\nHMBC  120.50000\n#\n");
+            Ui.Click("MenuPeakPick_Load_2D");
+            Assert.Equal(2, gp.n_peaks);
+            Assert.Equal(" H1", gp.peaks[0].label);
+            Assert.Equal(750.0, gp.peaks[0].freq_f1);
+            Assert.Equal(new[] { 2.5, 1.25 }, gp.peaks[0].cosy.Take(gp.peaks[0].n_cosy));
+            Assert.Equal(1, gp.peaks[0].n_noesy);
+            Assert.Equal(" H7 b", gp.peaks[1].label);
+            Assert.Equal(120.5, gp.peaks[1].hmbc[0]);
+
+            ClickList("MenuPeakPickList");
+            string list = File.ReadAllText(folder + Path.DirectorySeparatorChar + "peaks_2D.txt");
+            Assert.Contains("Assignment:  H1", list);
+            Assert.Contains("COSY:    2.500  1.250", list);
+            Assert.Contains("HMBC:    120.500", list);
+        }
+
+        [Fact]
+        public void A_right_click_on_a_2D_peak_edits_its_assignments_and_elsewhere_adds_a_peak()
+        {
+            string folder = Spectrum2D("assign_2D");
+            gp.row_col = 2;
+            Ui.Answer(f =>
+            {
+                PeakAssignmentDlg d = (PeakAssignmentDlg)f;
+                d.label = "H2";
+                d.COSY_text = "4.10\r\n3.95\r\n";
+                f.DialogResult = DialogResult.OK;
+            });
+            Click2D(20, 30, MouseButtons.Right);
+            Assert.Equal(1, gp.n_peaks);
+            Assert.Equal(100.0, gp.peaks[0].intensity);
+            Assert.Equal(new[] { 4.10, 3.95 }, gp.peaks[0].cosy.Take(gp.peaks[0].n_cosy));
+
+            // the same peak again: the dialog shows its assignments, and they are replaced
+            string shown = null;
+            Ui.Answer(f =>
+            {
+                PeakAssignmentDlg d = (PeakAssignmentDlg)f;
+                shown = d.COSY_text;
+                d.COSY_text = "";
+                d.NOESY_text = "1.5";
+                f.DialogResult = DialogResult.OK;
+            });
+            Click2D(20, 30, MouseButtons.Right);
+            Assert.Equal("4.1000\r\n3.9500\r\n", shown);
+            Assert.Equal(1, gp.n_peaks);
+            Assert.Equal(0, gp.peaks[0].n_cosy);
+            Assert.Equal(1.5, gp.peaks[0].noesy[0]);
+            Assert.Contains("NOESY  1.50000", File.ReadAllText(folder + "2D_peaks"));
+            gp.row_col = 0;
+        }
+
+        [Fact]
+        public void Two_dimensional_integrals_are_added_with_labels_scaled_to_the_first_and_read_back()
+        {
+            string folder = Spectrum2D("integrate_2D");
+            Ui.Click("IntegrateButton");
+            IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
+            Label2D(dialog, "A");
+            Click2D(18, 28);
+            Click2D(22, 32);
+            Ui.Get<Button>(dialog, "Integ2D_Button").PerformClick();
+            Label2D(dialog, "B");
+            Click2D(38, 8);
+            Click2D(42, 12);
+            Ui.Get<Button>(dialog, "Integ2D_Button").PerformClick();
+            Assert.Equal(2, gp.n_integrals);
+            Assert.Equal(900.0, gp.integrals[0].value);
+            Assert.Equal(1.0, gp.integrals[0].scaled);
+            Assert.Equal(0.5, gp.integrals[1].scaled);
+            Assert.Equal("B", gp.integrals[1].label);
+
+            ClickList("MenuPeakPickListIntegrals");
+            Assert.Contains("0.5000", File.ReadAllLines(folder + "integ.txt")[5]);
+            dialog.Close();
+            Application.DoEvents();
+            Assert.Equal(2, File.ReadAllLines(folder + "2D_integ").Length);
+
+            Ui.Click("IntegrateButton");
+            dialog = Ui.Get<IntegDialog>("integ_dialog");
+            Ui.Get<Button>(dialog, "DeleteAllButton").PerformClick();
+            Ui.Get<Button>(dialog, "ReadButton").PerformClick();
+            Assert.Equal(2, gp.n_integrals);
+            Assert.Equal(0.5, gp.integrals[1].scaled);
+            Assert.Equal("A", gp.integrals[0].label);
+            dialog.Close();
+            Application.DoEvents();
+        }
+
+        static void Label2D(IntegDialog dialog, string label)
+        {
+            Ui.Get<TextBox>(dialog, "Label2D_TextBox").Text = label;
+        }
+
         // ---------------------------------------------------------------- rules underneath
 
         static global_par Rules(double[] data, out data_par q)
