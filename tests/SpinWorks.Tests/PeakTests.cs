@@ -11,8 +11,17 @@ namespace SpinWorks.Tests
     /// Peak picking, integration and binning: the Peaks and Integrals menu, the Integrate
     /// button's dialog and Edit > Edit Binning Parameters, then the rules underneath.
     /// </summary>
-    public class PeakTests
+    public class PeakTests : IDisposable
     {
+        /// <summary>A 2D test leaves the main window in 1D mode, where the other tests expect it.</summary>
+        public void Dispose()
+        {
+            if (SW_main.gp == null || SW_main.gp.display_mode != 1) return;
+            typeof(SW_main).GetMethod("set1D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Ui.Main, null);
+            SW_main.gp.display_mode = 0;
+            Application.DoEvents();
+        }
+
         const double SF = 400.13;
         const double SwHz = 10.0 * SF;
         // three lines at 2.5, 1.25 and -2.5 ppm (on points of the spectrum) of amplitudes
@@ -379,45 +388,40 @@ namespace SpinWorks.Tests
         // ---------------------------------------------------------------- 2D
 
         /// <summary>
-        /// A processed 2D spectrum (64 × 64 points, 4000 Hz both ways from 2000 Hz down) on the
-        /// 2D display: a block of 3 × 3 points of 100 round point (20, 30) and one of 50 round
-        /// (40, 10), [F1, F2]. Returns the data folder.
+        /// From the program's start, a processed 2D spectrum on the 2D display: a States data set
+        /// (10 ppm both ways, 128 F2 values a FID, 64 increment pairs, SI 128 × 128) of two signals
+        /// of amplitudes 1 and 0.5 at points [F1, F2] = [54, 54] and [69, 79], opened as the user
+        /// opens it and processed with the Process button. Returns the data folder.
         /// </summary>
         static string Spectrum2D(string name)
         {
-            SW_main main = Ui.Main;
-            string folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", name) + Path.DirectorySeparatorChar;
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            Directory.CreateDirectory(folder);
-            data_par q = Ui.Get<data_par>("q"), q_f1 = Ui.Get<data_par>("q_f1");
-            foreach (data_par d in new[] { q, q_f1 })
+            int[] f2_pts = { 10, -15 }, f1_pts = { 10, -5 };    // from the carrier, point 64
+            double[] amps = { 1.0e6, 0.5e6 };
+            double[][] rows = new double[128][];
+            for (int k = 0; k < 64; k++)
             {
-                d.SI = 64;
-                d.SF = SF;
-                d.offset = 2000.0;
-                d.hzperpt = 4000.0 / 64;
-            }
-            q.data_mode = 1;
-            q.data_folder = folder;
-            gp.new_data();
-            gp.rows_real = new float[64, 64];
-            for (int di = -1; di <= 1; di++)
-                for (int dj = -1; dj <= 1; dj++)
+                double t1 = k / SwHz;
+                rows[2 * k] = new double[128];
+                rows[2 * k + 1] = new double[128];
+                for (int n = 0; n < 2; n++)
                 {
-                    gp.rows_real[20 + di, 30 + dj] = 100;
-                    gp.rows_real[40 + di, 10 + dj] = 50;
+                    double[] fid = BrukerData.Decay(128, SwHz, new[] { f2_pts[n] * SwHz / 128 }, new[] { amps[n] }, 0.008);
+                    double arg = 2 * Math.PI * f1_pts[n] * SwHz / 128 * t1, decay = Math.Exp(-t1 / 0.008);
+                    for (int v = 0; v < 128; v++)
+                    {
+                        rows[2 * k][v] += fid[v] * Math.Cos(arg) * decay;
+                        rows[2 * k + 1][v] += fid[v] * Math.Sin(arg) * decay;
+                    }
                 }
-            gp.data_max_2D = 100;
-            gp.data_array = new double[64];
-            gp.display_mode = 1;
-            gp.display_2D = 0;
-            gp.freq1 = gp.freq1_indirect = 2000.0;
-            gp.freq2 = gp.freq2_indirect = 2000.0 - 63 * q.hzperpt;
-            gp.new_2D_view = true;
-            util_2D.calc_default_levels_2D(gp);
-            main.Refresh();
+            }
+            string path = BrukerData.Write2D(name, rows, 10.0, 10.0, SF, SF, fnmode: 4, si: 128, si1: 128);
+            typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Ui.Main, new object[] { path });
             Application.DoEvents();
-            return folder;
+            Ui.Click("ProcessButton");
+            Ui.Main.Refresh();
+            Application.DoEvents();
+            return q.data_folder;
         }
 
         /// <summary>A click of the given mouse button on the 2D plot at point [i (F1), j (F2)].</summary>
@@ -469,9 +473,9 @@ namespace SpinWorks.Tests
                 d.COSY_text = "4.10\r\n3.95\r\n";
                 f.DialogResult = DialogResult.OK;
             });
-            Click2D(20, 30, MouseButtons.Right);
+            Click2D(54, 54, MouseButtons.Right);
             Assert.Equal(1, gp.n_peaks);
-            Assert.Equal(100.0, gp.peaks[0].intensity);
+            Assert.Equal(gp.rows_real[54, 54], gp.peaks[0].intensity);
             Assert.Equal(new[] { 4.10, 3.95 }, gp.peaks[0].cosy.Take(gp.peaks[0].n_cosy));
 
             // the same peak again: the dialog shows its assignments, and they are replaced
@@ -484,7 +488,7 @@ namespace SpinWorks.Tests
                 d.NOESY_text = "1.5";
                 f.DialogResult = DialogResult.OK;
             });
-            Click2D(20, 30, MouseButtons.Right);
+            Click2D(54, 54, MouseButtons.Right);
             Assert.Equal("4.1000\r\n3.9500\r\n", shown);
             Assert.Equal(1, gp.n_peaks);
             Assert.Equal(0, gp.peaks[0].n_cosy);
@@ -500,21 +504,26 @@ namespace SpinWorks.Tests
             Ui.Click("IntegrateButton");
             IntegDialog dialog = Ui.Get<IntegDialog>("integ_dialog");
             Label2D(dialog, "A");
-            Click2D(18, 28);
-            Click2D(22, 32);
+            Click2D(50, 50);
+            Click2D(58, 58);
             Ui.Get<Button>(dialog, "Integ2D_Button").PerformClick();
             Label2D(dialog, "B");
-            Click2D(38, 8);
-            Click2D(42, 12);
+            Click2D(65, 75);
+            Click2D(73, 83);
             Ui.Get<Button>(dialog, "Integ2D_Button").PerformClick();
             Assert.Equal(2, gp.n_integrals);
-            Assert.Equal(900.0, gp.integrals[0].value);
-            Assert.Equal(1.0, gp.integrals[0].scaled);
-            Assert.Equal(0.5, gp.integrals[1].scaled);
+            // the sum of the points of each region, the first the reference
+            integ_info first = gp.integrals[0];
+            Assert.Equal(util_2D.integ_2D(first.point1, first.point2, first.point1_f1, first.point2_f1, gp, q, Ui.Get<data_par>("q_f1")), first.value);
+            Assert.Equal(9 * 9, (first.point2 - first.point1 + 1) * (first.point2_f1 - first.point1_f1 + 1));
+            Assert.Equal(1.0, first.scaled);
+            Assert.InRange(gp.integrals[1].scaled, 0.49, 0.51);
             Assert.Equal("B", gp.integrals[1].label);
 
             ClickList("MenuPeakPickListIntegrals");
-            Assert.Contains("0.5000", File.ReadAllLines(folder + "integ.txt")[5]);
+            string[] row = File.ReadAllLines(folder + "integ.txt")[5].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("B", row.Last());
+            Assert.InRange(double.Parse(row[5], System.Globalization.CultureInfo.InvariantCulture), 0.49, 0.51);
             dialog.Close();
             Application.DoEvents();
             Assert.Equal(2, File.ReadAllLines(folder + "2D_integ").Length);
@@ -524,7 +533,7 @@ namespace SpinWorks.Tests
             Ui.Get<Button>(dialog, "DeleteAllButton").PerformClick();
             Ui.Get<Button>(dialog, "ReadButton").PerformClick();
             Assert.Equal(2, gp.n_integrals);
-            Assert.Equal(0.5, gp.integrals[1].scaled);
+            Assert.InRange(gp.integrals[1].scaled, 0.49, 0.51);
             Assert.Equal("A", gp.integrals[0].label);
             dialog.Close();
             Application.DoEvents();
