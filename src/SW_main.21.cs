@@ -7,10 +7,11 @@ namespace SpinWorks
 {
   public partial class SW_main
   {
-        // Saving: the JCAMP-DX issue (placeholders)
+        // The toolbar's Save button, enabled once data is opened, processed or read back, saves
+        // the processed data as File > Save Processed Data does (1D data also as spectrum.dx).
         private void saveToolStripButton_Click(object sender, EventArgs e)
         {
-            throw new NotImplementedException();
+            MenuFileSaveProcessed_Click(sender, e);
         }
   }
 }

@@ -413,6 +413,7 @@ namespace SpinWorks {
 				dx_util.read_jdx_spect(FileName, gp, p, q);
 			}
 			if (error <= 0) {
+				gp.display_mode = 0;
 				util.show_and_log("Cannot read: " + FileName, " Possible corrupt file");
 				return;
 			}

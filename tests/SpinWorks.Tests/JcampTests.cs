@@ -1,0 +1,283 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace SpinWorks.Tests
+{
+    /// <summary>
+    /// JCAMP-DX files opened and saved through the File menu, the program's own processed data
+    /// format, the XY dump, and the rules of the JCAMP-DX writer and reader.
+    /// </summary>
+    public class JcampTests
+    {
+        static global_par gp { get { return SW_main.gp; } }
+        static data_par q { get { return Ui.Get<data_par>("q"); } }
+
+        /// <summary>A new, empty folder under the temporary folder.</summary>
+        static string Folder(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "spinworks_tests", "jcamp", name);
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Opens a file as the recent files list and File > Open do.</summary>
+        static void Open(string path)
+        {
+            typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Ui.Main, new object[] { path });
+            Application.DoEvents();
+        }
+
+        /// <summary>Answers the next file dialog with a path: types it and presses Open or Save.</summary>
+        static void AnswerFile(string path)
+        {
+            Ui.Answer(f =>
+            {
+                Control[] controls = f.Controls.Cast<Control>().ToArray();
+                // the file name box is the one that takes typing
+                controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            });
+        }
+
+        /// <summary>The text of a message box (Mono keeps it in the form's msgbox_text).</summary>
+        static string MessageText(Form f)
+        {
+            return (string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
+        }
+
+        /// <summary>A Bruker 1D data set of two decaying lines, TD 256, as its fid's path.</summary>
+        static string BrukerFid(string name)
+        {
+            double[] fid = BrukerData.Decay(256, 4001.6, new[] { 500.0, -1200.0 }, new[] { 1.0e6, 5.0e5 });
+            return BrukerData.Write1D(name, fid, sw: 10.0, sfo1: 400.16);
+        }
+
+        // A 13C spectrum as a spectrometer writes it: DIFDUP, y checks, a comment, YFACTOR 0.5.
+        const string Spectrum13C =
+            "##TITLE= hand written 13C\n" +
+            "##JCAMP-DX= 4.24  $$ written by hand\n" +
+            "##DATA TYPE= NMR SPECTRUM\n" +
+            "##ORIGIN= test\n" +
+            "##OWNER= test\n" +
+            "##.OBSERVE FREQUENCY= 100.6\n" +
+            "##.OBSERVE NUCLEUS= ^13C\n" +
+            "##$NS= 64\n" +
+            "##XUNITS= HZ\n" +
+            "##YUNITS= ARBITRARY UNITS\n" +
+            "##XFACTOR= 1.0\n" +
+            "##YFACTOR= 0.5\n" +
+            "##FIRSTX= 2000\n" +
+            "##LASTX= -200\n" +
+            "##NPOINTS= 12\n" +
+            "##FIRSTY= 5\n" +
+            "##XYDATA= (X++(Y..Y))\n" +
+            "2000A0KL%TN\n" +
+            "1000B0k3%ULP\n" +
+            "-200G\n" +
+            "##END=\n";
+
+        static readonly double[] Spectrum13CPoints = { 5, 6, 7.5, 7.5, 7.5, 10, -1.5, -1.5, -1.5, -1.5, 0, 3.5 };
+
+        // A FID as NTUPLES: the real page in SQZ form, the imaginary one in PAC, FACTOR 2.
+        const string Fid1H =
+            "##TITLE= hand written FID\n" +
+            "##JCAMP-DX= 5.01\n" +
+            "##DATA TYPE= NMR FID\n" +
+            "##DATA CLASS= NTUPLES\n" +
+            "##.OBSERVE FREQUENCY= 400.0\n" +
+            "##.OBSERVE NUCLEUS= ^1H\n" +
+            "##.PULSE SEQUENCE= noesy1d\n" +
+            "##$SF= 399.999\n" +
+            "##NTUPLES= NMR FID\n" +
+            "##VAR_NAME= TIME, FID/REAL, FID/IMAG, PAGE NUMBER\n" +
+            "##SYMBOL= X, R, I, N\n" +
+            "##VAR_DIM= 4, 4, 4, 2\n" +
+            "##UNITS= SECONDS, ARBITRARY UNITS, ARBITRARY UNITS,\n" +
+            "##FIRST= 0, 200, 0, 1\n" +
+            "##LAST= 3.0E-4, 0, 20, 2\n" +
+            "##FACTOR= 1, 2, 2, 1\n" +
+            "##PAGE= N=1\n" +
+            "##DATA TABLE= (X++(R..R)), XYDATA\n" +
+            "0A00e0B5@\n" +
+            "##PAGE= N=2\n" +
+            "##DATA TABLE= (X++(I..I)), XYDATA\n" +
+            "0+0+80-40+10\n" +
+            "##END NTUPLES= NMR FID\n" +
+            "##END=\n";
+
+        [Fact]
+        public void File_Open_reads_a_spectrum_and_a_FID_in_JCAMP_DX_with_their_header_values()
+        {
+            string dir = Folder("open");
+            string spect = Path.Combine(dir, "c13.dx");
+            File.WriteAllText(spect, Spectrum13C);
+            AnswerFile(spect);
+            Ui.Click("MenuFileOpen");
+
+            Assert.Equal(global.NMR, gp.display_mode);
+            Assert.Equal(Spectrum13CPoints, gp.data_array);
+            Assert.Null(gp.i_data_array);
+            Assert.Equal("hand written 13C", gp.plot_title);
+            Assert.Equal(100.6, q.SFO1);
+            Assert.Equal("13C", q.NUC1);
+            Assert.Equal(64, q.NS);
+            Assert.Equal(12, q.SI);
+            Assert.Equal(200.0, q.hzperpt, 9);
+            Assert.Equal(2000.0, q.offset, 9);
+            Assert.Equal(2400.0, q.SW * q.SFO1, 9);
+            Assert.Equal(2000.0, gp.freq1, 9);
+            Assert.Equal(-400.0, gp.freq2, 9);
+            Assert.Equal(dir + Path.DirectorySeparatorChar, q.data_folder);
+
+            string fid = Path.Combine(dir, "h1.jdx");
+            File.WriteAllText(fid, Fid1H);
+            Open(fid);
+
+            Assert.Equal(global.SIMP, gp.display_mode);
+            Assert.Equal(new double[] { 200, 0, -100, 160, 50, -80, 0, 20 }, gp.fid);
+            Assert.Equal(8, q.TD);
+            Assert.Equal(1.0e-4, q.dwell, 12);
+            Assert.Equal(25.0, q.SW, 9);
+            Assert.Equal(399.999, q.SF);
+            Assert.Equal(6000.0, q.offset, 6);
+            Assert.Equal("noesy1d", q.pulse_sequence);
+            Assert.Equal(4, gp.data_array.Length);
+        }
+
+        [Fact]
+        public void A_garbled_header_gets_the_programs_message_and_the_program_goes_on()
+        {
+            string dir = Folder("garbled");
+            string path = Path.Combine(dir, "bad.dx");
+            File.WriteAllText(path, Spectrum13C.Replace("##.OBSERVE FREQUENCY= 100.6", "##.OBSERVE FREQUENCY= 10O.6"));
+            string message = null;
+            Ui.Answer(f => { message = MessageText(f); f.Close(); });
+            Open(path);
+
+            Assert.Contains("Cannot read: " + path, message);
+            Assert.Null(gp.data_array);
+
+            // the program goes on: the next file opens
+            File.WriteAllText(path, Spectrum13C);
+            Open(path);
+            Assert.Equal(Spectrum13CPoints, gp.data_array);
+        }
+
+        [Fact]
+        public void Save_As_writes_the_FID_on_display_and_opening_it_gives_the_same_points_and_time_axis()
+        {
+            string fid = BrukerFid("jdx_fid");
+            Open(fid);
+            Assert.Equal(global.SIMP, gp.display_mode);
+            double[] points = (double[])gp.fid.Clone();
+            double dwell = q.dwell, sw = q.SW, sfo1 = q.SFO1;
+
+            string saved = Path.Combine(Folder("saveas"), "fid.dx");
+            AnswerFile(saved);
+            Ui.Click("MenuFileSaveAs");
+            Assert.Equal("JDX data written", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+
+            Open(saved);
+            Assert.Equal(global.SIMP, gp.display_mode);
+            Assert.Equal(256, q.TD);
+            Assert.Equal(points.Length, gp.fid.Length);
+            for (int i = 0; i < points.Length; i++) Assert.Equal(points[i], gp.fid[i], 6);
+            Assert.Equal(dwell, q.dwell, 15);
+            Assert.Equal(sw, q.SW, 12);
+            Assert.Equal(sfo1, q.SFO1);
+            Assert.Equal("test spectrum", gp.plot_title);
+        }
+
+        [Fact]
+        public void Writer_and_reader_keep_points_and_axes_and_the_reader_takes_the_compressed_forms()
+        {
+            global_par g = new global_par { display_mode = global.NMR, plot_title = "round trip" };
+            data_par w = new data_par { SFO1 = 150.9, SF = 150.89, SI = 5, offset = 1234.5, hzperpt = 3.25, NUC1 = "<13C>" };
+            g.data_array = new double[] { 1.5e6, -2.25, 0.0, 987654.321, -3.0e5 };
+            string dir = Folder("rules");
+            string path = Path.Combine(dir, "s.dx");
+            // the reader logs to the program's scratch folder
+            _ = Ui.Main;
+
+            Assert.Equal(5, dx_util.write_jdx(path, g, w));
+            global_par g2 = new global_par();
+            data_par p2 = new data_par(), q2 = new data_par();
+            Assert.Equal(3, dx_util.read_jdx_pars(path, g2, p2, q2));
+            dx_util.read_jdx_spect(path, g2, p2, q2);
+            // the points are whole numbers of YFACTOR (0.01 here: 9 digits of the largest)
+            for (int i = 0; i < 5; i++) Assert.InRange(g2.data_array[i] - g.data_array[i], -0.005, 0.005);
+            Assert.Equal(w.offset, q2.offset, 9);
+            Assert.Equal(w.hzperpt, q2.hzperpt, 9);
+            Assert.Equal(5, q2.SI);
+            Assert.Equal(150.9, q2.SFO1);
+            Assert.Equal("13C", q2.NUC1);
+            // the reference frequency follows from the axis as the calibration keeps it
+            Assert.Equal(q2.offset, (q2.SFO1 - q2.SF) * 1e6 + q2.SW * q2.SFO1 / 2, 6);
+            // no data line is longer than 80 characters
+            Assert.All(File.ReadAllLines(path), l => Assert.True(l.Length <= 80, l));
+
+            // a FID keeps what processing needs beside its points
+            g = new global_par { display_mode = global.SIMP, fid = new double[] { 1, 2, 3, 4, 5, 6 } };
+            w = new data_par { SFO1 = 400.0, SF = 399.9995, TD = 6, SI = 8, dwell = 2.5e-4, GRPDLY = 67.98, DSPFVS = 20, DECIM = 16, AQ_mod = 3 };
+            Assert.Equal(3, dx_util.write_jdx(path, g, w));
+            q2 = new data_par();
+            Assert.Equal(5, dx_util.read_jdx_pars(path, g2, p2, q2));
+            Assert.Equal(67.98, q2.GRPDLY);
+            Assert.Equal(20, q2.DSPFVS);
+            Assert.Equal(16, q2.DECIM);
+            Assert.Equal(2, q2.aq_mode);
+            Assert.Equal(8, p2.SI);
+            Assert.Equal(399.9995, q2.SF);
+            Assert.Equal(10.0, q2.SW, 9);
+
+            // compressed forms: SQZ, DIF, DUP (of a value and of a difference), the y check, a
+            // DIF line of only its check, PAC and AFFN with exponents
+            string[] forms =
+            {
+                "0@ A5 a5 J K% T\n",            // 0 15 -15 -14 -12 -12 -12
+                "5 1E+01 -25E-1 +3-4\n",         // AFFN with exponents and PAC
+                "0A0J\n1A1JV\n3A5\n",           // 10 11 | check 11, 12 12+1+1+1 = 12 13 14 15 | check 15
+            };
+            double[][] expected =
+            {
+                new double[] { 0, 15, -15, -14, -12, -12, -12 },
+                new double[] { 10, -2.5, 3, -4 },
+                new double[] { 10, 11, 12, 13, 14, 15 },
+            };
+            for (int k = 0; k < forms.Length; k++)
+            {
+                File.WriteAllText(path, Spectrum13C.Replace("##NPOINTS= 12", "##NPOINTS= " + expected[k].Length)
+                    .Replace("##YFACTOR= 0.5", "##YFACTOR= 1")
+                    .Replace("2000A0KL%TN\n1000B0k3%ULP\n-200G\n", forms[k]));
+                Assert.Equal(3, dx_util.read_jdx_pars(path, g2, p2 = new data_par(), q2 = new data_par()));
+                dx_util.read_jdx_spect(path, g2, p2, q2);
+                Assert.Equal(expected[k], g2.data_array);
+            }
+
+            // garbled headers are refused
+            string[] garbled =
+            {
+                Spectrum13C.Replace("##TITLE= hand written 13C\n", ""),                 // no title first
+                Spectrum13C.Replace("##NPOINTS= 12", "##NPOINTS= twelve"),
+                Spectrum13C.Replace("##NPOINTS= 12", "##NPOINTS= 13"),                  // fewer points than it says
+                Spectrum13C.Replace("##.OBSERVE FREQUENCY= 100.6\n", ""),
+                Spectrum13C.Replace("##DATA TYPE= NMR SPECTRUM", "##DATA TYPE= INFRARED PEAK TABLE"),
+                Spectrum13C.Replace("##JCAMP-DX= 4.24  $$ written by hand\n", ""),
+                Spectrum13C.Replace("2000A0KL%TN", "2000A0KL%TN#"),
+            };
+            foreach (string text in garbled)
+            {
+                File.WriteAllText(path, text);
+                q2 = new data_par();
+                Assert.Equal(-1, dx_util.read_jdx_pars(path, g2, p2, q2));
+                Assert.Equal(0, q2.SI);
+            }
+        }
+    }
+}
