@@ -11,9 +11,10 @@ namespace SpinWorks
     static class util
     {
         /// <summary>
-        /// The log file, kept in the scratch folder. It is only ever appended to.
+        /// The log file, kept in the scratch folder. Lines are appended; Options > Clear Log File
+        /// empties it.
         /// </summary>
-        const string log_name = "error_log.txt";
+        public const string log_name = "error_log.txt";
 
         //---------------------------------------------
         // logging
