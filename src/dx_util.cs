@@ -268,8 +268,8 @@ namespace SpinWorks
 
         /// <summary>
         /// The real points of a spectrum file, the Hz of its first point and Hz per point, and the
-        /// scale that draws its largest point 150 pixels high (the traces have 200 pixels beside
-        /// the 2D plot). Null when the file holds no spectrum.
+        /// scale that draws its largest point 100 pixels high, as the projections are drawn. Null
+        /// when the file holds no spectrum.
         /// </summary>
         static double[] read_trace(string file_name, out double offset, out double hzperpt, out double scale)
         {
@@ -291,7 +291,7 @@ namespace SpinWorks
             hzperpt = (re.firstx - re.lastx) * hz / (re.npoints - 1);
             double[] y = re.y.GetRange(0, re.npoints).ToArray();
             double max = util.dscan(y, y.Length, 0, y.Length);
-            scale = max > 0.0 ? 150.0 / max : 1.0;
+            scale = max > 0.0 ? 100.0 / max : 1.0;
             return y;
         }
 
@@ -748,7 +748,7 @@ namespace SpinWorks
             }
         }
 
-        // a power of ten that keeps the largest ordinate within 1e9 whole units
+        // a power of ten that makes the largest ordinate 1e8 to 1e9 whole units
         static double factor(double[] y, int start, int step, int n)
         {
             double max = 0.0;

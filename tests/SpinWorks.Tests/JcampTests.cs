@@ -195,6 +195,83 @@ namespace SpinWorks.Tests
         }
 
         [Fact]
+        public void Save_writes_the_processed_spectrum_and_opening_it_gives_the_same_points_and_frequency_axis()
+        {
+            Open(BrukerFid("jdx_spect"));
+            Ui.Click("MenuProcessingFT");
+            Assert.Equal(global.NMR, gp.display_mode);
+            double[] points = (double[])gp.data_array.Clone();
+            double offset = q.offset, hzperpt = q.hzperpt, sw = q.SW, freq2 = gp.freq2;
+            string folder = q.data_folder;
+
+            Ui.Click("MenuFileSave");
+            Assert.Equal("JDX data written to  spectrum.dx", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+
+            Open(folder + "spectrum.dx");
+            Assert.Equal(global.NMR, gp.display_mode);
+            Assert.Equal(points.Length, q.SI);
+            // whole numbers of YFACTOR, a power of ten that keeps 8 or 9 digits of the largest point
+            double max = points.Max(v => Math.Abs(v));
+            for (int i = 0; i < points.Length; i++) Assert.InRange(gp.data_array[i] - points[i], -5e-9 * max, 5e-9 * max);
+            Assert.Equal(offset, q.offset, 9);
+            Assert.Equal(hzperpt, q.hzperpt, 9);
+            Assert.Equal(sw, q.SW, 9);
+            Assert.Equal(offset, gp.freq1, 9);
+            Assert.Equal(freq2, gp.freq2, 9);
+        }
+
+        [Fact]
+        public void Processed_data_is_saved_read_back_equal_and_deleted_and_the_toolbar_Save_saves_it()
+        {
+            Open(BrukerFid("jdx_proc"));
+            Ui.Click("MenuProcessingFT");
+            double[] real = (double[])gp.data_array.Clone();
+            double[] imag = (double[])gp.i_data_array.Clone();
+            string folder = q.data_folder;
+            string[] files = { "1D_par", "1D_real", "1D_imag", "spectrum.dx" };
+
+            Ui.Click("MenuFileSaveProcessed");
+            Assert.All(files, f => Assert.True(File.Exists(folder + f), f));
+
+            // opening the data set again gives the FID; reading the processed data the spectrum
+            Open(folder + "fid");
+            Assert.Equal(global.SIMP, gp.display_mode);
+            Ui.Click("MenuFileReadProcessed");
+            Assert.Equal(global.NMR, gp.display_mode);
+            Assert.Equal(real, gp.data_array);
+            Assert.Equal(imag, gp.i_data_array);
+            Assert.Equal("Processed Data Loaded", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+
+            Ui.Click("MenuFileDeleteProcessed");
+            Assert.All(files.Take(3), f => Assert.False(File.Exists(folder + f), f));
+
+            Ui.Click("saveToolStripButton");
+            Assert.All(files, f => Assert.True(File.Exists(folder + f), f));
+        }
+
+        [Fact]
+        public void Dump_XY_writes_the_points_in_view_with_their_frequencies()
+        {
+            Open(BrukerFid("jdx_dump"));
+            Ui.Click("MenuProcessingFT");
+            gp.axis_unit = 0;
+            // the view: points 10 to 20 (the points of the edges are cut to whole numbers)
+            gp.freq1 = q.offset - 10.5 * q.hzperpt;
+            gp.freq2 = q.offset - 20.5 * q.hzperpt;
+            string path = Path.Combine(Folder("dump"), "xy.txt");
+            AnswerFile(path);
+            Ui.Click("MenuFileDumpXY");
+
+            string[] lines = File.ReadAllLines(path);
+            Assert.Equal("ti: test spectrum", lines[0]);
+            Assert.Equal("##frequency 400.1600000", lines[1]);
+            Assert.Equal(2 + 11, lines.Length);
+            string[] first = lines[2].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(q.offset - 10 * q.hzperpt, double.Parse(first[0], System.Globalization.CultureInfo.InvariantCulture), 3);
+            Assert.Equal(gp.data_array[10] / 1000.0, double.Parse(first[1], System.Globalization.CultureInfo.InvariantCulture), 3);
+        }
+
+        [Fact]
         public void Writer_and_reader_keep_points_and_axes_and_the_reader_takes_the_compressed_forms()
         {
             global_par g = new global_par { display_mode = global.NMR, plot_title = "round trip" };
