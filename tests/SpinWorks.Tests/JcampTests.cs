@@ -13,7 +13,8 @@ namespace SpinWorks.Tests
     /// </summary>
     public class JcampTests
     {
-        static global_par gp { get { return SW_main.gp; } }
+        // the program's state, once the main window has made it
+        static global_par gp { get { return Ui.Main == null ? null : SW_main.gp; } }
         static data_par q { get { return Ui.Get<data_par>("q"); } }
 
         /// <summary>A new, empty folder under the temporary folder.</summary>
@@ -271,6 +272,133 @@ namespace SpinWorks.Tests
             Assert.Equal(gp.data_array[10] / 1000.0, double.Parse(first[1], System.Globalization.CultureInfo.InvariantCulture), 3);
         }
 
+        /// <summary>
+        /// Sets both trace selectors of the toolbar (0 off, 1 a trace read from a file). Their
+        /// handlers belong to the 2D display issue and are placeholders that throw once the index
+        /// has changed; setting the index here first lets a job that sets the same index run.
+        /// </summary>
+        static void Selectors(int index)
+        {
+            foreach (string name in new[] { "F2_trace", "F1_trace" })
+            {
+                ToolStripComboBox selector = Ui.Get<ToolStripComboBox>(name);
+                try
+                {
+                    selector.SelectedIndex = index;
+                }
+                catch (NotImplementedException)
+                {
+                }
+            }
+        }
+
+        /// <summary>Leaves the 2D display for a 1D spectrum, as the other tests start.</summary>
+        static void Back1D()
+        {
+            string path = Path.Combine(Folder("back1d"), "c13.dx");
+            File.WriteAllText(path, Spectrum13C);
+            Open(path);
+        }
+
+        /// <summary>
+        /// A small States 2D data set with one signal, opened and processed with the Process
+        /// button. The traces beside the plot are off, as a new data set starts.
+        /// </summary>
+        static void Processed2D(string name)
+        {
+            const int td2 = 64, td1 = 32;
+            double sw_hz = 10.0 * 400.13;
+            double[][] rows = new double[td1][];
+            for (int k = 0; k < td1 / 2; k++)
+            {
+                double[] fid = BrukerData.Decay(td2, sw_hz, new[] { 600.0 }, new[] { 1.0e6 }, 0.02);
+                double arg = 2 * Math.PI * -400.0 * k / sw_hz, decay = Math.Exp(-k / sw_hz / 0.02);
+                rows[2 * k] = fid.Select(v => v * Math.Cos(arg) * decay).ToArray();
+                rows[2 * k + 1] = fid.Select(v => v * Math.Sin(arg) * decay).ToArray();
+            }
+            gp.f1_trace_on = gp.f2_trace_on = false;
+            gp.f1_from_scan = gp.f2_from_scan = false;
+            Selectors(0);
+            Open(BrukerData.Write2D(name, rows, fnmode: 4, si: 64, si1: 32));
+            Ui.Click("ProcessButton");
+            Assert.Equal(global.M2D, gp.display_mode);
+        }
+
+        [Fact]
+        public void Displayed_rows_and_columns_saved_as_JCAMP_DX_are_read_as_F2_and_F1_traces_and_the_projections_are_saved()
+        {
+            Processed2D("jdx_2d");
+            data_par q_f1 = Ui.Get<data_par>("q_f1");
+            string folder = q.data_folder;
+            gp.nslices = 2;
+            gp.slice_no[0] = 5;
+            gp.slice_no[1] = 20;
+
+            Ui.Click("MenuFileSaveRows");
+            Ui.Click("MenuFileSaveColumns");
+
+            // a row is read as the F2 trace, a column as the F1 trace, each with its own axis
+            Selectors(1);
+            AnswerFile(folder + "row20.dx");
+            Ui.Click("MenuFileReadF2");
+            Assert.True(gp.f2_trace_on);
+            Assert.Equal(folder + "row20.dx", gp.f2_trace_path);
+            Assert.Equal(q.SI, gp.size_f2_trace);
+            Assert.Equal(q.offset, gp.offset_f2_trace, 6);
+            Assert.Equal(q.hzperpt, gp.hzperpt_f2_trace, 9);
+            double max = util_2D.max_2D(gp, q, q_f1);
+            for (int j = 0; j < q.SI; j++) Assert.InRange(gp.f2_trace[j] - gp.rows_real[20, j], -5e-9 * max, 5e-9 * max);
+            AnswerFile(folder + "column5.dx");
+            Ui.Click("MenuFileReadF1");
+            Assert.True(gp.f1_trace_on);
+            Assert.False(gp.f1_from_scan);
+            Assert.Equal(q_f1.SI, gp.size_f1_trace);
+            Assert.Equal(q_f1.offset, gp.offset_f1_trace, 6);
+            Assert.Equal(q_f1.hzperpt, gp.hzperpt_f1_trace, 9);
+            for (int i = 0; i < q_f1.SI; i++) Assert.InRange(gp.f1_trace[i] - gp.rows_real[i, 5], -5e-9 * max, 5e-9 * max);
+            Assert.True(File.Exists(folder + "row5.dx") && File.Exists(folder + "column20.dx"));
+
+            // the projections are written beside the data as they are drawn
+            Ui.Click("MenuProcessing2D_F2Proj");
+            double[] projection = (double[])gp.f2_trace.Clone();
+            Assert.Equal(q.SI, dx_util.read_jdx_f2(folder + "f2_proj.dx", gp));
+            for (int j = 0; j < q.SI; j++) Assert.InRange(gp.f2_trace[j] - projection[j], -5e-9 * max, 5e-9 * max);
+            Ui.Click("MenuProcessing2D_F1Proj");
+            projection = (double[])gp.f1_trace.Clone();
+            Assert.Equal(q_f1.SI, dx_util.read_jdx_f1(folder + "f1_proj.dx", gp));
+            for (int i = 0; i < q_f1.SI; i++) Assert.InRange(gp.f1_trace[i] - projection[i], -5e-9 * max, 5e-9 * max);
+            gp.f1_trace_on = gp.f2_trace_on = false;
+            Selectors(0);
+            Back1D();
+        }
+
+        [Fact]
+        public void Processed_2D_data_is_saved_read_back_equal_and_deleted()
+        {
+            Processed2D("jdx_2d_proc");
+            float[,] rows = (float[,])gp.rows_real.Clone();
+            string folder = q.data_folder;
+            string[] files = { "2D_par", "2D_rr" };
+
+            Ui.Click("MenuFileSaveProcessed");
+            Assert.Equal("2D Processed data saved", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+            Assert.All(files, f => Assert.True(File.Exists(folder + f), f));
+
+            Open(folder + "ser");
+            Ui.Click("MenuFileReadProcessed");
+            Assert.Equal(global.M2D, gp.display_mode);
+            // the program's own 2D format keeps whole numbers (the values cut toward zero)
+            Assert.Equal(rows.GetLength(0), gp.rows_real.GetLength(0));
+            Assert.Equal(rows.GetLength(1), gp.rows_real.GetLength(1));
+            for (int i = 0; i < rows.GetLength(0); i++)
+                for (int j = 0; j < rows.GetLength(1); j++)
+                    Assert.Equal(Math.Truncate(rows[i, j]), gp.rows_real[i, j]);
+
+            Ui.Click("MenuFileDeleteProcessed");
+            Assert.All(files, f => Assert.False(File.Exists(folder + f), f));
+            Back1D();
+        }
+
         [Fact]
         public void Writer_and_reader_keep_points_and_axes_and_the_reader_takes_the_compressed_forms()
         {
@@ -280,7 +408,7 @@ namespace SpinWorks.Tests
             string dir = Folder("rules");
             string path = Path.Combine(dir, "s.dx");
             // the reader logs to the program's scratch folder
-            _ = Ui.Main;
+            Assert.NotNull(gp);
 
             Assert.Equal(5, dx_util.write_jdx(path, g, w));
             global_par g2 = new global_par();
