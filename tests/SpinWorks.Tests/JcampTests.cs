@@ -272,24 +272,11 @@ namespace SpinWorks.Tests
             Assert.Equal(gp.data_array[10] / 1000.0, double.Parse(first[1], System.Globalization.CultureInfo.InvariantCulture), 3);
         }
 
-        /// <summary>
-        /// Sets both trace selectors of the toolbar (0 off, 1 a trace read from a file). Their
-        /// handlers belong to the 2D display issue and are placeholders that throw once the index
-        /// has changed; setting the index here first lets a job that sets the same index run.
-        /// </summary>
-        static void Selectors(int index)
+        /// <summary>Turns both traces beside the 2D plot off with the toolbar's selectors.</summary>
+        static void TracesOff()
         {
-            foreach (string name in new[] { "F2_trace", "F1_trace" })
-            {
-                ToolStripComboBox selector = Ui.Get<ToolStripComboBox>(name);
-                try
-                {
-                    selector.SelectedIndex = index;
-                }
-                catch (NotImplementedException)
-                {
-                }
-            }
+            Ui.Get<ToolStripComboBox>("F2_trace").SelectedIndex = 0;
+            Ui.Get<ToolStripComboBox>("F1_trace").SelectedIndex = 0;
         }
 
         /// <summary>Leaves the 2D display for a 1D spectrum, as the other tests start.</summary>
@@ -302,7 +289,7 @@ namespace SpinWorks.Tests
 
         /// <summary>
         /// A small States 2D data set with one signal, opened and processed with the Process
-        /// button. The traces beside the plot are off, as a new data set starts.
+        /// button.
         /// </summary>
         static void Processed2D(string name)
         {
@@ -316,9 +303,6 @@ namespace SpinWorks.Tests
                 rows[2 * k] = fid.Select(v => v * Math.Cos(arg) * decay).ToArray();
                 rows[2 * k + 1] = fid.Select(v => v * Math.Sin(arg) * decay).ToArray();
             }
-            gp.f1_trace_on = gp.f2_trace_on = false;
-            gp.f1_from_scan = gp.f2_from_scan = false;
-            Selectors(0);
             Open(BrukerData.Write2D(name, rows, fnmode: 4, si: 64, si1: 32));
             Ui.Click("ProcessButton");
             Assert.Equal(global.M2D, gp.display_mode);
@@ -338,7 +322,6 @@ namespace SpinWorks.Tests
             Ui.Click("MenuFileSaveColumns");
 
             // a row is read as the F2 trace, a column as the F1 trace, each with its own axis
-            Selectors(1);
             AnswerFile(folder + "row20.dx");
             Ui.Click("MenuFileReadF2");
             Assert.True(gp.f2_trace_on);
@@ -367,8 +350,7 @@ namespace SpinWorks.Tests
             projection = (double[])gp.f1_trace.Clone();
             Assert.Equal(q_f1.SI, dx_util.read_jdx_f1(folder + "f1_proj.dx", gp));
             for (int i = 0; i < q_f1.SI; i++) Assert.InRange(gp.f1_trace[i] - projection[i], -5e-9 * max, 5e-9 * max);
-            gp.f1_trace_on = gp.f2_trace_on = false;
-            Selectors(0);
+            TracesOff();
             Back1D();
         }
 
