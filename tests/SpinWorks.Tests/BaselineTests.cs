@@ -1,0 +1,139 @@
+using System;
+using Xunit;
+
+namespace SpinWorks.Tests
+{
+    /// <summary>
+    /// Baseline correction: the jobs from the program's start, then the rules of each correction.
+    /// </summary>
+    public class BaselineTests
+    {
+        const int SI = 2048;
+        static readonly int[] peak_at = { 500, 900, 1500 };
+        static readonly double[] peak_height = { 1000.0, 400.0, 700.0 };
+
+        // Lorentzians of 3 points half width: real (absorption) and imaginary (dispersion) parts,
+        // with a little noise.
+        static void Peaks(out double[] re, out double[] im, int seed = 1)
+        {
+            Random r = new Random(seed);
+            re = new double[SI];
+            im = new double[SI];
+            for (int i = 0; i < SI; i++)
+            {
+                for (int k = 0; k < peak_at.Length; k++)
+                {
+                    double d = (i - peak_at[k]) / 3.0;
+                    re[i] += peak_height[k] / (1.0 + d * d);
+                    im[i] += peak_height[k] * d / (1.0 + d * d);
+                }
+                re[i] += r.NextDouble() - 0.5;
+                im[i] += r.NextDouble() - 0.5;
+            }
+        }
+
+        static double Cubic(int i)
+        {
+            double t = i / (double)SI;
+            return 50.0 - 80.0 * t + 120.0 * t * t - 60.0 * t * t * t;
+        }
+
+        // The baseline is gone: every point lies within tol of the spectrum without it, so the
+        // baseline regions lie near zero and the peaks keep their heights.
+        static void AssertRemoved(double[] data, double[] clean, double tol)
+        {
+            for (int i = 0; i < SI; i++)
+                Assert.True(Math.Abs(data[i] - clean[i]) < tol, $"point {i}: {data[i]} for {clean[i]}");
+        }
+
+        static global_par Picked(double[] re, params int[] points)
+        {
+            global_par gp = new global_par { data_array = re, abs_degree = 3 };
+            foreach (int x in points)
+            {
+                gp.baseline_x[gp.n_bl_pts] = x;
+                gp.baseline_sig[gp.n_bl_pts] = 1.0;
+                gp.n_bl_pts++;
+            }
+            return gp;
+        }
+
+        // The peaks with a baseline added to the real part; clean keeps them without it.
+        static double[] With(Func<int, double> line, out double[] clean, out double[] im, int seed = 1)
+        {
+            Peaks(out clean, out im, seed);
+            double[] re = new double[SI];
+            for (int i = 0; i < SI; i++) re[i] = clean[i] + line(i);
+            return re;
+        }
+
+        [Fact]
+        public void Least_squares_and_spline_take_a_cubic_baseline_through_the_picked_points_away_and_keep_the_peaks()
+        {
+            data_par q = new data_par { SI = SI };
+            // points in any order, two of them at the ends of the data
+            int[] points = { 1200, 0, 300, 700, 2047, 1100, 1800, 1300, 2000, 100 };
+
+            global_par gp = Picked(With(Cubic, out double[] clean, out _), points);
+            baseline.bl_corr(gp, q);
+            AssertRemoved(gp.data_array, clean, 1.0);
+
+            gp = Picked(With(Cubic, out clean, out _), points);
+            baseline.bl_corr_spline(gp, q);
+            AssertRemoved(gp.data_array, clean, 1.0);
+
+            // the degree is held to what the points allow: two points give a straight line
+            gp = Picked(With(i => 20.0 - 0.01 * i, out clean, out _), 100, 1900);
+            gp.abs_degree = 5;
+            baseline.bl_corr(gp, q);
+            AssertRemoved(gp.data_array, clean, 1.0);
+
+            // one point: an offset
+            gp = Picked(With(i => 20.0, out clean, out _), 1200);
+            baseline.bl_corr_spline(gp, q);
+            AssertRemoved(gp.data_array, clean, 1.0);
+        }
+
+        [Fact]
+        public void Whittaker_finds_the_baseline_itself_and_takes_a_curved_baseline_away_keeping_the_peaks()
+        {
+            double[] re = With(Cubic, out double[] clean, out double[] im);
+            double[] im_before = (double[])im.Clone();
+            baseline.whittaker_bl(re, im, SI, 8, 3.0, 1.0e5);
+            AssertRemoved(re, clean, 2.0);
+            Assert.Equal(im_before, im);
+
+            // unset parameters (0) take the defaults
+            re = With(i => 30.0 + 0.02 * i, out clean, out im, 2);
+            baseline.whittaker_bl(re, im, SI, 0, 0.0, 0.0);
+            AssertRemoved(re, clean, 2.0);
+        }
+
+        [Fact]
+        public void Drift_correction_takes_a_sloped_baseline_away_from_a_spectrum_and_from_a_column_of_rows()
+        {
+            double[] re = With(i => 40.0 - 0.03 * i, out double[] clean, out _);
+            baseline.drift_corr(re, SI);
+            AssertRemoved(re, clean, 0.5);
+
+            // column 1 of 2048 rows of 3 points; columns 0 and 2 stay as they were
+            re = With(i => -25.0 + 0.02 * i, out clean, out _);
+            float[,] rows = new float[SI, 3];
+            for (int i = 0; i < SI; i++)
+            {
+                rows[i, 0] = 7f;
+                rows[i, 1] = (float)re[i];
+                rows[i, 2] = 9f;
+            }
+            baseline.drift_corr(rows, 1, SI);
+            double[] column = new double[SI];
+            for (int i = 0; i < SI; i++)
+            {
+                column[i] = rows[i, 1];
+                Assert.Equal(7f, rows[i, 0]);
+                Assert.Equal(9f, rows[i, 2]);
+            }
+            AssertRemoved(column, clean, 0.5);
+        }
+    }
+}
