@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SpinWorks.Tests
@@ -8,6 +10,143 @@ namespace SpinWorks.Tests
     /// </summary>
     public class BaselineTests
     {
+        // ---- jobs, from the program's start ----
+
+        // A processed spectrum: a FID of three peaks (at points 410, 922 and 1536 of 2048) is
+        // written, opened and transformed; clean is the spectrum then, and the data get a cubic
+        // baseline of 5 % of the largest peak (or the baseline given, in units of that peak).
+        static double[] Processed(string name, out double[] clean, Func<double, double> line = null, int expno = 1)
+        {
+            if (line == null) line = t => 0.05 * (1.0 - 1.6 * t + 2.4 * t * t - 1.2 * t * t * t);
+            double[] fid = BrukerData.Decay(2048, 4001.3, new[] { -1000.0, 200.0, 1200.0 },
+                new[] { 100000.0, 40000.0, 70000.0 }, 0.05);
+            Random r = new Random(expno);
+            for (int i = 0; i < fid.Length; i++) fid[i] += 100.0 * (r.NextDouble() - 0.5);
+            string path = BrukerData.Write1D(name, fid, si: SI, expno: expno);
+            Open(path);
+            SW_main.gp.auto_save = false;
+            Ui.Click("MenuProcessingFT");
+            double[] data = SW_main.gp.data_array;
+            clean = (double[])data.Clone();
+            double max = 0.0;
+            foreach (double v in data) max = Math.Max(max, Math.Abs(v));
+            for (int i = 0; i < SI; i++) data[i] += max * line(i / (double)SI);
+            return data;
+        }
+
+        static void Open(string path)
+        {
+            typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Ui.Main, new object[] { path });
+            Application.DoEvents();
+        }
+
+        // The corrected spectrum lies within 0.2 % of the largest peak of the clean one
+        // everywhere: baseline near zero, peak heights kept.
+        static void AssertCorrected(double[] data, double[] clean)
+        {
+            double max = 0.0;
+            foreach (double v in clean) max = Math.Max(max, Math.Abs(v));
+            AssertRemoved(data, clean, 0.002 * max);
+        }
+
+        // Baseline points picked as the user does: the BL Point button, a click on the spectrum
+        // at each point, and the button again to return.
+        static void Pick(params int[] points)
+        {
+            global_par gp = SW_main.gp;
+            data_par q = Ui.Get<data_par>("q");
+            Panel panel = Ui.Get<Panel>("DrawingPanel");
+            MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic);
+            MethodInfo up = typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic);
+            Ui.Click("BL_PointButton");
+            Assert.True(gp.bpt_mode);
+            foreach (int k in points)
+            {
+                int x = (int)Math.Round((gp.freq1 - (q.offset - k * q.hzperpt)) / gp.hzperpix);
+                MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, x, 100, 0);
+                down.Invoke(panel, new object[] { e });
+                up.Invoke(panel, new object[] { e });
+            }
+            Ui.Click("BL_PointButton");
+            Assert.False(gp.bpt_mode);
+        }
+
+        // The text of a message box (Mono keeps it in a field of its form).
+        static string Said(Form box)
+        {
+            FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            return text == null ? box.Text : (string)text.GetValue(box);
+        }
+
+        static readonly int[] baseline_points = { 20, 200, 300, 650, 800, 1200, 1350, 1750, 2030 };
+
+        [Fact]
+        public void Points_picked_with_the_BL_Point_button_then_least_squares_correction()
+        {
+            Processed("bl_ls", out double[] clean);
+            global_par gp = SW_main.gp;
+            Pick(baseline_points);
+            Assert.Equal(baseline_points.Length, gp.n_bl_pts);
+            for (int k = 0; k < gp.n_bl_pts; k++)
+                Assert.InRange(gp.baseline_x[k], baseline_points[k] - 2.0, baseline_points[k] + 2.0);
+            Assert.Equal("BL Points", Ui.Get<Button>("BL_PointButton").Text);
+
+            gp.abs_degree = 3;
+            Ui.Click("MenuProcessingABS_LS");
+            AssertCorrected(gp.data_array, clean);
+            Assert.Equal("Baseline Correction Finished", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+        }
+
+        [Fact]
+        public void Spline_correction_through_the_picked_points()
+        {
+            Processed("bl_spline", out double[] clean);
+            global_par gp = SW_main.gp;
+            Pick(baseline_points);
+            Ui.Click("MenuProcessingABS_Spline");
+            AssertCorrected(gp.data_array, clean);
+        }
+
+        [Fact]
+        public void Cleared_points_leave_the_corrections_nothing_to_go_by_and_they_say_so()
+        {
+            Processed("bl_clear", out double[] clean);
+            global_par gp = SW_main.gp;
+            Pick(baseline_points);
+            Ui.Click("MenuProcessingClearPoints");
+            Assert.Equal(0, gp.n_bl_pts);
+            double[] before = (double[])gp.data_array.Clone();
+            string said = null;
+            foreach (string item in new[] { "MenuProcessingABS_LS", "MenuProcessingABS_Spline" })
+            {
+                Ui.Answer(f => { said = Said(f); f.Close(); });
+                Ui.Click(item);
+                Assert.Contains("No baseline points defined", said);
+                Assert.Equal(before, gp.data_array);
+            }
+        }
+
+        [Fact]
+        public void Fully_automatic_correction_of_a_curved_baseline()
+        {
+            Processed("bl_fabs", out double[] clean);
+            global_par gp = SW_main.gp;
+            Ui.Click("MenuProcessingFABS");
+            AssertCorrected(gp.data_array, clean);
+        }
+
+        [Fact]
+        public void Drift_correction_of_a_sloped_baseline()
+        {
+            Processed("bl_drift", out double[] clean, t => 0.04 - 0.07 * t);
+            global_par gp = SW_main.gp;
+            Ui.Click("MenuProcessingDriftCorrect");
+            AssertCorrected(gp.data_array, clean);
+        }
+
+        // ---- rules ----
+
         const int SI = 2048;
         static readonly int[] peak_at = { 500, 900, 1500 };
         static readonly double[] peak_height = { 1000.0, 400.0, 700.0 };
