@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -145,6 +146,119 @@ namespace SpinWorks.Tests
             AssertCorrected(gp.data_array, clean);
         }
 
+        // A stacked array: three rows of a ser (the peaks at 1, 2 and 3 times the height)
+        // processed by Process Array (Bruker); clean keeps the traces, which then get an offset,
+        // a slope and a cubic baseline. The spectrum shown is the first trace.
+        static void Stacked(string name, out double[][] clean)
+        {
+            double[][] rows = new double[3][];
+            for (int t = 0; t < 3; t++)
+            {
+                rows[t] = BrukerData.Decay(2048, 4001.3, new[] { -1000.0, 200.0, 1200.0 },
+                    new[] { 100000.0 * (t + 1), 40000.0 * (t + 1), 70000.0 * (t + 1) }, 0.05);
+                Random r = new Random(t);
+                for (int i = 0; i < rows[t].Length; i++) rows[t][i] += 100.0 * (r.NextDouble() - 0.5);
+            }
+            Open(BrukerData.Write2D(name, rows));
+            global_par gp = SW_main.gp;
+            gp.auto_save = false;
+            Ui.Click("MenuProcessingProcessArrayBruker");
+            Assert.Equal(3, gp.n_traces);
+            Func<double, double>[] lines = { t => 0.03, t => 0.04 - 0.07 * t, t => 0.05 * (1.0 - 1.6 * t + 2.4 * t * t - 1.2 * t * t * t) };
+            clean = new double[3][];
+            for (int t = 0; t < 3; t++)
+            {
+                double[] data = gp.stack_trace[t].data;
+                clean[t] = (double[])data.Clone();
+                double max = 0.0;
+                foreach (double v in data) max = Math.Max(max, Math.Abs(v));
+                for (int i = 0; i < data.Length; i++) data[i] += max * lines[t](i / (double)data.Length);
+            }
+            Array.Copy(gp.stack_trace[0].data, gp.data_array, gp.stack_trace[0].data.Length);
+        }
+
+        // every trace corrected, and the first one shown
+        static void AssertStackCorrected(double[][] clean)
+        {
+            global_par gp = SW_main.gp;
+            for (int t = 0; t < 3; t++)
+                AssertCorrected(gp.stack_trace[t].data, clean[t]);
+            Assert.Equal(gp.stack_trace[0].data, gp.data_array);
+            gp.n_traces = 0;
+        }
+
+        // the baseline points for SI 1024 (peaks at 205, 461 and 768)
+        static readonly int[] array_points = { 10, 100, 150, 325, 400, 600, 675, 875, 1015 };
+
+        [Fact]
+        public void Least_squares_correction_of_a_stacked_array_with_the_points_picked_on_the_first_trace()
+        {
+            Stacked("bl_ls_array", out double[][] clean);
+            Pick(array_points);
+            SW_main.gp.abs_degree = 3;
+            Ui.Click("MenuProcessingLS_BaselineCorrectArray");
+            AssertStackCorrected(clean);
+        }
+
+        [Fact]
+        public void Spline_correction_of_a_stacked_array()
+        {
+            Stacked("bl_spline_array", out double[][] clean);
+            Pick(array_points);
+            Ui.Click("MenuProcessingSplineBaselineCorrectArray");
+            AssertStackCorrected(clean);
+        }
+
+        [Fact]
+        public void Automatic_correction_of_a_stacked_array()
+        {
+            Stacked("bl_auto_array", out double[][] clean);
+            Ui.Click("MenuProcessingABC_Series");
+            AssertStackCorrected(clean);
+        }
+
+        [Fact]
+        public void Automatic_correction_of_a_series_of_Bruker_experiments_saves_each_corrected()
+        {
+            // experiments 1 to 3 processed and saved by Process Series of ExNo; each saved
+            // spectrum then gets a baseline
+            string first = null;
+            for (int expno = 1; expno <= 3; expno++)
+            {
+                double[] fid = BrukerData.Decay(2048, 4001.3, new[] { -1000.0, 200.0, 1200.0 },
+                    new[] { 100000.0, 40000.0 * expno, 70000.0 }, 0.05);
+                string path = BrukerData.Write1D("bl_series", fid, si: SI, expno: expno);
+                if (expno == 1) first = path;
+            }
+            Open(first);
+            SW_main.gp.auto_save = false;
+            Ui.Click("MenuProcessingBrukerExNo");
+            string set = Path.GetDirectoryName(Path.GetDirectoryName(first));
+            double[][] clean = new double[4][];
+            for (int expno = 1; expno <= 3; expno++)
+            {
+                double[] data = Saved(set, expno);
+                clean[expno] = (double[])data.Clone();
+                double max = 0.0;
+                foreach (double v in data) max = Math.Max(max, Math.Abs(v));
+                using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(set, expno.ToString(), "1D_real"))))
+                    for (int i = 0; i < SI; i++) w.Write(data[i] + max * (0.02 * expno - 0.05 * i / SI));
+            }
+
+            Ui.Click("MenuProcessingAutoBaseline_Series");
+            Assert.Equal("3 spectra processed", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+            for (int expno = 1; expno <= 3; expno++)
+                AssertCorrected(Saved(set, expno), clean[expno]);
+        }
+
+        static double[] Saved(string set, int expno)
+        {
+            byte[] bytes = File.ReadAllBytes(Path.Combine(set, expno.ToString(), "1D_real"));
+            double[] data = new double[bytes.Length / 8];
+            for (int i = 0; i < data.Length; i++) data[i] = BitConverter.ToDouble(bytes, 8 * i);
+            return data;
+        }
+
         // ---- rules ----
 
         const int SI = 2048;
@@ -181,7 +295,8 @@ namespace SpinWorks.Tests
         // baseline regions lie near zero and the peaks keep their heights.
         static void AssertRemoved(double[] data, double[] clean, double tol)
         {
-            for (int i = 0; i < SI; i++)
+            Assert.Equal(clean.Length, data.Length);
+            for (int i = 0; i < data.Length; i++)
                 Assert.True(Math.Abs(data[i] - clean[i]) < tol, $"point {i}: {data[i]} for {clean[i]}");
         }
 
