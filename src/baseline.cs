@@ -244,18 +244,44 @@ namespace SpinWorks
                 rows[i, column] = (float)data[i];
         }
 
+        // sum[k] = y[0] + ... + y[k-1]
+        static double[] running_sum(double[] y, int n)
+        {
+            double[] sum = new double[n + 1];
+            for (int i = 0; i < n; i++)
+                sum[i + 1] = sum[i] + y[i];
+            return sum;
+        }
+
+        // The Haar derivative of width w at point i, sum over k = 1..w of y[i+k] - y[i-k], less
+        // what the mean slope over 4 w points either side gives it, so that a smooth baseline
+        // does not count as signal. Near the ends both widths shrink to the points there are.
+        static double derivative(double[] sum, int i, int n, int w)
+        {
+            int e = Math.Min(i, n - 1 - i);
+            int ww = Math.Min(w, e);
+            int ll = Math.Min(4 * w, e);
+            if (ll == 0)
+                return 0.0;
+            double d = (sum[i + 1 + ww] - sum[i + 1]) - (sum[i] - sum[i - ww]);
+            double slope = ((sum[i + 1 + ll] - sum[i + 1]) - (sum[i] - sum[i - ll])) / ll / (ll + 1);
+            return d - ww * (ww + 1) * slope;
+        }
+
         /// <summary>
         /// Fully automatic baseline correction of the real part data (n points), with the
         /// imaginary part i_data helping to find the baseline; i_data is not changed.
         /// Baseline points are found from the power of the smoothed first derivative of the
         /// complex spectrum: the derivative at point i is the sum over k = 1..filter of
-        /// y[i+k] - y[i-k] (a Haar wavelet of width filter), for the real and the imaginary part.
+        /// y[i+k] - y[i-k] (a Haar wavelet of width filter), less the part the mean slope around
+        /// the point gives it, for the real and the imaginary part.
         /// A point whose derivative amplitude is above thresh times its noise level (taken from
         /// the median power) is a signal point, and so are the filter points on either side of
         /// it. A Whittaker smoother with smoothing lambda, fitted to the baseline points only,
         /// then gives the baseline that is subtracted:
         /// minimum of sum w_i (y_i - z_i)^2 + lambda * sum (z_i - 2 z_(i+1) + z_(i+2))^2.
-        /// Values of 0 or less take the defaults: filter 8 points, thresh 3, lambda 100000.
+        /// Values of 0 or less take the defaults: filter 8 points, thresh 3, and lambda (n/64)^4
+        /// (at least 100), which smooths over about n/64 points (1048576 for 2048 points).
         /// </summary>
         public static void whittaker_bl(double[] data, double[] i_data, int n, int filter, double thresh, double lambda)
         {
@@ -264,22 +290,18 @@ namespace SpinWorks
             if (thresh <= 0.0)
                 thresh = 3.0;
             if (lambda <= 0.0)
-                lambda = 100000.0;
+                lambda = Math.Max(100.0, Math.Pow(n / 64.0, 4));
             if (n < 3)
                 return;
 
             // derivative power
             double[] power = new double[n];
+            double[] sum_r = running_sum(data, n);
+            double[] sum_i = running_sum(i_data, n);
             for (int i = 0; i < n; i++)
             {
-                double dr = 0.0, di = 0.0;
-                for (int k = 1; k <= filter; k++)
-                {
-                    int up = Math.Min(i + k, n - 1);
-                    int down = Math.Max(i - k, 0);
-                    dr += data[up] - data[down];
-                    di += i_data[up] - i_data[down];
-                }
+                double dr = derivative(sum_r, i, n, filter);
+                double di = derivative(sum_i, i, n, filter);
                 power[i] = dr * dr + di * di;
             }
             // the noise power is spread like a chi-squared of two degrees of freedom, whose mean

@@ -259,6 +259,97 @@ namespace SpinWorks.Tests
             return data;
         }
 
+        // A processed 2D data set: States (FnMODE 4), 256 x 256 points, two signals (at rows 88
+        // and 108, columns 88 and 188) and a little noise, processed with the Process button. clean keeps the matrix; the rows (along F2)
+        // or the columns (along F1) then get a baseline of 3 % of the largest point, a line
+        // or a cubic that grows from the first row (column) to the last.
+        static float[,] Processed2D(string name, bool along_f1, bool cubic, out float[,] clean)
+        {
+            const int td2 = 256, td1 = 128, si = 256;
+            double sw_hz = 10.0 * 400.13;
+            double[] f2 = { 40 * sw_hz / si, -60 * sw_hz / si }, f1 = { 40 * sw_hz / si, 20 * sw_hz / si }, amp = { 1.0e6, 0.5e6 };
+            Random r = new Random(2);
+            double[][] rows = new double[td1][];
+            for (int k = 0; k < td1 / 2; k++)
+            {
+                rows[2 * k] = new double[td2];
+                rows[2 * k + 1] = new double[td2];
+                for (int n = 0; n < amp.Length; n++)
+                {
+                    double[] fid = BrukerData.Decay(td2, sw_hz, new[] { f2[n] }, new[] { amp[n] }, 0.006);
+                    double arg = 2 * Math.PI * f1[n] * k / sw_hz, decay = Math.Exp(-k / sw_hz / 0.003);
+                    for (int v = 0; v < td2; v++)
+                    {
+                        rows[2 * k][v] += fid[v] * Math.Cos(arg) * decay;
+                        rows[2 * k + 1][v] += fid[v] * Math.Sin(arg) * decay;
+                    }
+                }
+                for (int v = 0; v < td2; v++)
+                {
+                    rows[2 * k][v] += 200.0 * (r.NextDouble() - 0.5);
+                    rows[2 * k + 1][v] += 200.0 * (r.NextDouble() - 0.5);
+                }
+            }
+            Open(BrukerData.Write2D(name, rows, fnmode: 4, si: si, si1: si));
+            global_par gp = SW_main.gp;
+            gp.auto_save = false;
+            Ui.Click("ProcessButton");
+            Assert.Equal(2, gp.dimensions_processed);
+            clean = (float[,])gp.rows_real.Clone();
+            double max = 0.0;
+            foreach (float v in clean) max = Math.Max(max, Math.Abs(v));
+            for (int i = 0; i < si; i++)
+                for (int j = 0; j < si; j++)
+                {
+                    double t = (along_f1 ? i : j) / (double)si, grow = 1.0 + (along_f1 ? j : i) / (double)si;
+                    double line = cubic ? 1.0 - 1.6 * t + 2.4 * t * t - 1.2 * t * t * t : 0.5 - t;
+                    gp.rows_real[i, j] += (float)(0.03 * max * grow * line);
+                }
+            return gp.rows_real;
+        }
+
+        // Away from the rows and columns of the two signals the matrix lies within 0.3 % of the
+        // largest point of zero, and the signals keep their heights to within 1 %.
+        static void AssertCorrected2D(float[,] rows, float[,] clean)
+        {
+            int[] at_i = { 88, 108 }, at_j = { 88, 188 };
+            double max = 0.0;
+            foreach (float v in clean) max = Math.Max(max, Math.Abs(v));
+            for (int i = 0; i < clean.GetLength(0); i++)
+                for (int j = 0; j < clean.GetLength(1); j++)
+                {
+                    bool ridge = false;
+                    for (int n = 0; n < 2; n++) ridge |= Math.Abs(i - at_i[n]) < 30 || Math.Abs(j - at_j[n]) < 30;
+                    if (!ridge) Assert.True(Math.Abs(rows[i, j]) < 0.003 * max, $"point {i}, {j}: {rows[i, j]}");
+                }
+            for (int n = 0; n < 2; n++)
+                Assert.InRange(rows[at_i[n], at_j[n]] / clean[at_i[n], at_j[n]], 0.99, 1.01);
+        }
+
+        [Fact]
+        public void Baseline_correction_of_a_2D_spectrum_along_F2_and_along_F1()
+        {
+            float[,] rows = Processed2D("bl_2d_f2", false, true, out float[,] clean);
+            Ui.Click("MenuProcessing2D_BC_F2");
+            AssertCorrected2D(SW_main.gp.rows_real, clean);
+
+            rows = Processed2D("bl_2d_f1", true, true, out clean);
+            Ui.Click("MenuProcessing2D_BC_F1");
+            AssertCorrected2D(SW_main.gp.rows_real, clean);
+        }
+
+        [Fact]
+        public void Drift_correction_of_a_2D_spectrum_along_F2_and_along_F1()
+        {
+            float[,] rows = Processed2D("dc_2d_f2", false, false, out float[,] clean);
+            Ui.Click("MenuProcessing2D_DC_F2");
+            AssertCorrected2D(SW_main.gp.rows_real, clean);
+
+            rows = Processed2D("dc_2d_f1", true, false, out clean);
+            Ui.Click("MenuProcessing2D_DC_F1");
+            AssertCorrected2D(SW_main.gp.rows_real, clean);
+        }
+
         // ---- rules ----
 
         const int SI = 2048;
