@@ -42,6 +42,13 @@ namespace SpinWorks.Tests
             Application.DoEvents();
         }
 
+        // A small 1D data set opened after the 2D ones, so the window is left as other tests
+        // expect it.
+        static void Back1D()
+        {
+            Open(BrukerData.Write1D("bl_back", BrukerData.Decay(256, 4001.3, new[] { 100.0 }, new[] { 1.0e5 })));
+        }
+
         // The corrected spectrum lies within 0.2 % of the largest peak of the clean one
         // everywhere: baseline near zero, peak heights kept.
         static void AssertCorrected(double[] data, double[] clean)
@@ -185,6 +192,7 @@ namespace SpinWorks.Tests
                 AssertCorrected(gp.stack_trace[t].data, clean[t]);
             Assert.Equal(gp.stack_trace[0].data, gp.data_array);
             gp.n_traces = 0;
+            Back1D();
         }
 
         // the baseline points for SI 1024 (peaks at 205, 461 and 768)
@@ -263,7 +271,7 @@ namespace SpinWorks.Tests
         // and 108, columns 88 and 188) and a little noise, processed with the Process button. clean keeps the matrix; the rows (along F2)
         // or the columns (along F1) then get a baseline of 3 % of the largest point, a line
         // or a cubic that grows from the first row (column) to the last.
-        static float[,] Processed2D(string name, bool along_f1, bool cubic, out float[,] clean)
+        static void Processed2D(string name, bool along_f1, bool cubic, out float[,] clean)
         {
             const int td2 = 256, td1 = 128, si = 256;
             double sw_hz = 10.0 * 400.13;
@@ -305,7 +313,6 @@ namespace SpinWorks.Tests
                     double line = cubic ? 1.0 - 1.6 * t + 2.4 * t * t - 1.2 * t * t * t : 0.5 - t;
                     gp.rows_real[i, j] += (float)(0.03 * max * grow * line);
                 }
-            return gp.rows_real;
         }
 
         // Away from the rows and columns of the two signals the matrix lies within 0.3 % of the
@@ -329,25 +336,27 @@ namespace SpinWorks.Tests
         [Fact]
         public void Baseline_correction_of_a_2D_spectrum_along_F2_and_along_F1()
         {
-            float[,] rows = Processed2D("bl_2d_f2", false, true, out float[,] clean);
+            Processed2D("bl_2d_f2", false, true, out float[,] clean);
             Ui.Click("MenuProcessing2D_BC_F2");
             AssertCorrected2D(SW_main.gp.rows_real, clean);
 
-            rows = Processed2D("bl_2d_f1", true, true, out clean);
+            Processed2D("bl_2d_f1", true, true, out clean);
             Ui.Click("MenuProcessing2D_BC_F1");
             AssertCorrected2D(SW_main.gp.rows_real, clean);
+            Back1D();
         }
 
         [Fact]
         public void Drift_correction_of_a_2D_spectrum_along_F2_and_along_F1()
         {
-            float[,] rows = Processed2D("dc_2d_f2", false, false, out float[,] clean);
+            Processed2D("dc_2d_f2", false, false, out float[,] clean);
             Ui.Click("MenuProcessing2D_DC_F2");
             AssertCorrected2D(SW_main.gp.rows_real, clean);
 
-            rows = Processed2D("dc_2d_f1", true, false, out clean);
+            Processed2D("dc_2d_f1", true, false, out clean);
             Ui.Click("MenuProcessing2D_DC_F1");
             AssertCorrected2D(SW_main.gp.rows_real, clean);
+            Back1D();
         }
 
         // ---- rules ----
