@@ -3,8 +3,8 @@ using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 
-// Windows Forms under Mono is not safe across threads.
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+// Windows Forms under Mono is not safe across threads: one test at a time, all on one thread.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true, MaxParallelThreads = 1)]
 
 namespace SpinWorks.Tests
 {
