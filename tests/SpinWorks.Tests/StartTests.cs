@@ -10,7 +10,7 @@ namespace SpinWorks.Tests
     public class StartTests
     {
         [Fact]
-        public void Main_window_opens_with_its_menus_and_buttons_and_closing_it_ends_the_run()
+        public void Main_window_opens_with_its_menus_and_buttons_and_closes_when_the_exit_is_confirmed()
         {
             // A second main window replaces the program's statics and hands the processing
             // progress to itself; they are put back afterwards for the window the other tests use.
@@ -25,17 +25,14 @@ namespace SpinWorks.Tests
             {
                 Directory.CreateDirectory("Temp");
                 SW_main form = new SW_main(new string[0]);
-                int menus = 0;
-                bool buttons = false;
-                form.Shown += (s, e) =>
-                {
-                    menus = Ui.Get<MenuStrip>(form, "MenuStrip").Items.Count;
-                    buttons = Ui.Get<Button>(form, "ProcessButton").Visible;
-                    // the program asks before it exits
-                    Ui.Answer(f => f.DialogResult = DialogResult.Yes);
-                    form.Close();
-                };
-                Application.Run(form);
+                form.Show();
+                Application.DoEvents();
+                int menus = Ui.Get<MenuStrip>(form, "MenuStrip").Items.Count;
+                bool buttons = Ui.Get<Button>(form, "ProcessButton").Visible;
+                // the program asks before it exits; the window is then gone, which ends
+                // Program's Application.Run
+                Ui.Answer(f => f.DialogResult = DialogResult.Yes);
+                form.Close();
                 Assert.Equal(10, menus);
                 Assert.True(buttons);
                 Assert.True(form.IsDisposed);

@@ -36,6 +36,10 @@ namespace SpinWorks.Tests
         static void Spectrum(string name, double amplitude = 1.0, int expno = 1)
         {
             Ui.Main.Show();
+            // the drawing size follows the panel again, as after a resize (opening from the
+            // command line sets it to 900 pixels)
+            typeof(SW_main).GetMethod("SW_main_Resize", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
+                .Invoke(Ui.Main, null);
             Gp.show_spectrum = true;
             Gp.show_simulated = true;
             Gp.stack_y_offset = 0;
