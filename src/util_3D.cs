@@ -12,6 +12,10 @@ public static void load_XY_plane(int plane, float[, ,] cube, global_par gp, data
 // loads XY plane from the cube to prepare for the processing
 {
     int i, j;
+    // the plane processing (Hilbert transform, phasing, baseline) works on all four quadrants,
+    // which the Y or Z transform and the reading of a processed cube release
+    if (gp.rows_imag == null || gp.irows_real == null || gp.irows_imag == null)
+        util_2D.alloc_rows(q_f2.SI, q.SI, gp, q, q_f2);
     for (i = 0; i < q.SI; i++)
         for (j = 0; j < q_f2.SI; j++)
             gp.rows_real[j, i] = cube[i, j, plane];
@@ -21,6 +25,8 @@ public static void load_XZ_plane(int plane, float[, ,] cube, global_par gp, data
 // loads XZ plane from the cube to prepare for the processing
 {
     int i, j;
+    if (gp.rows_imag == null || gp.irows_real == null || gp.irows_imag == null)
+        util_2D.alloc_rows(q_f1.SI, q.SI, gp, q, q_f1);
     for (i = 0; i < q.SI; i++)
         for (j = 0; j < q_f1.SI; j++)
             gp.rows_real[j, i] = cube[i, plane, j];
