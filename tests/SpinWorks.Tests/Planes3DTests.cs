@@ -379,5 +379,56 @@ namespace SpinWorks.Tests
             Assert.Contains("3D_par", texts[0]);
             Assert.Contains(texts, t => t.StartsWith("load_plane_3D(): no real-real data???"));
         }
+
+        [Fact]
+        public void Planes_are_read_kept_and_put_back_by_their_number()
+        {
+            // the ser, Y (acqu2s) increments within each Z (acqu3s) increment, as the AQSEQ 0
+            // readers take it: value = row number * 1000 + point
+            const int td = 8, tdy = 4, tdz = 6;
+            global_par gp = new global_par();
+            data_par q = new data_par { TD = td, SI = td, data_type = 0, data_folder = Path.Combine(Path.GetTempPath(), "spinworks_tests", "p3d_rules") + Path.DirectorySeparatorChar };
+            data_par q_f2 = new data_par { TD = tdy, SI = tdy }, q_f1 = new data_par { TD = tdz, SI = tdz };
+            gp.ser_buffer = new byte[tdz * tdy * 256 * 4];
+            for (int row = 0; row < tdz * tdy; row++)
+                for (int v = 0; v < td; v++)
+                    BitConverter.GetBytes(row * 1000 + v).CopyTo(gp.ser_buffer, (row * 256 + v) * 4);
+            gp.ser = new double[tdy, td];
+            file_util.get_ser_XY_321(3, gp, q, q_f1, q_f2);         // XY plane 3: the Y rows of Z increment 3
+            for (int y = 0; y < tdy; y++) Assert.Equal((3 * tdy + y) * 1000 + 5, gp.ser[y, 5]);
+            gp.ser = new double[tdz, td];
+            file_util.get_ser_XZ_321(2, gp, q, q_f1, q_f2);         // XZ plane 2: the Z rows of Y increment 2
+            for (int z = 0; z < tdz; z++) Assert.Equal((z * tdy + 2) * 1000 + 5, gp.ser[z, 5]);
+
+            // planes of the cube [X, Y, Z]: XY plane z holds [y, x], XZ plane y holds [z, x]
+            float[,,] cube = new float[td, tdy, tdz];
+            for (int x = 0; x < td; x++)
+                for (int y = 0; y < tdy; y++)
+                    for (int z = 0; z < tdz; z++)
+                        cube[x, y, z] = x + 100 * y + 10000 * z;
+            util_3D.load_XY_plane(4, cube, gp, q, q_f2);
+            Assert.Equal(new[] { tdy, td }, new[] { gp.rows_real.GetLength(0), gp.rows_real.GetLength(1) });
+            Assert.Equal(7 + 100 * 3 + 40000, gp.rows_real[3, 7]);
+            // made ready for the plane processing: the imaginary quadrants are there
+            Assert.Equal(gp.rows_real.Length, gp.irows_imag.Length);
+            gp.rows_real[3, 7] = -1;
+            util_3D.store_XY_plane(4, cube, gp, q, q_f2);
+            Assert.Equal(-1, cube[7, 3, 4]);
+            Assert.Equal(7 + 100 * 3 + 30000, cube[7, 3, 3]);
+            gp.rows_real = gp.rows_imag = gp.irows_real = gp.irows_imag = null;
+            util_3D.load_XZ_plane(2, cube, gp, q, q_f1);
+            Assert.Equal(new[] { tdz, td }, new[] { gp.rows_real.GetLength(0), gp.rows_real.GetLength(1) });
+            Assert.Equal(1 + 200 + 50000, gp.rows_real[5, 1]);
+
+            // a plane saved to disk comes back from the file of its number and kind
+            Directory.CreateDirectory(q.data_folder);
+            file_util_3D.save_plane_3D(0, 2, gp, q, q_f1);
+            Assert.True(File.Exists(q.data_folder + Path.Combine("SW_3D", "3D_XZt_rr.2")));
+            float[,] kept = (float[,])gp.rows_real.Clone();
+            util_3D.load_XZ_plane(0, cube, gp, q, q_f1);
+            Assert.NotEqual(kept, gp.rows_real);
+            file_util_3D.load_plane_XZt(2, gp, q, q_f1);
+            Assert.Equal(kept, gp.rows_real);
+        }
     }
 }
