@@ -38,7 +38,7 @@ namespace SpinWorks.Tests
             Ui.Main.Show();
             // the drawing size follows the panel again, as after a resize (opening from the
             // command line sets it to 900 pixels)
-            typeof(SW_main).GetMethod("SW_main_Resize", BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null)
+            typeof(SW_main).GetMethod("SW_main_Resize", BindingFlags.Instance | BindingFlags.NonPublic, null, System.Type.EmptyTypes, null)
                 .Invoke(Ui.Main, null);
             Gp.show_spectrum = true;
             Gp.show_simulated = true;
