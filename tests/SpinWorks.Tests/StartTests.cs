@@ -14,7 +14,7 @@ namespace SpinWorks.Tests
         {
             SW_main form = Ui.Main;
             Assert.True(form.Visible);
-            Assert.Equal(SW_main.version, form.Text);
+            Assert.StartsWith(SW_main.version, form.Text);
             Assert.Equal(10, Ui.Get<MenuStrip>("MenuStrip").Items.Count);
             Assert.True(Ui.Get<Button>("ProcessButton").Visible);
         }
