@@ -12,7 +12,7 @@ namespace SpinWorks
     {
         private const int MAX_VISIBLE_HEIGHT = 480;
         private Panel scroll_panel;
-        private TableLayoutPanel table;
+        protected TableLayoutPanel table;
         public Label[] coupling_label;
         public TextBox[] coupling;
         public CheckBox[] coupling_iterate;
