@@ -561,6 +561,7 @@ namespace SpinWorks {
 				return;
 			}
 			p.SI = q.SI;
+			gp.display_mode = 0;
 			gp.freq1 = q.offset;
 			gp.freq2 = q.offset - q.SW*q.SFO1;
 			gp.cursor_flag = 0;
@@ -594,6 +595,7 @@ namespace SpinWorks {
 			// The parameter file is always acqu.par beside the data file, and its read result is
 			// not checked.
 			file_util_Magritek.get_par(parfile, gp, p, q, p_f1, q_f1);
+			p.SI = q.SI;
 			util.free_proc(gp);
 			util.free_calc(gp);
 			util.alloc_proc(gp, p, q);
@@ -617,7 +619,6 @@ namespace SpinWorks {
 			}
 			gp.freq1 = q.offset;
 			gp.freq2 = q.offset - q.SW*q.SFO1;
-			p.SI = q.SI;
 			gp.cursor_flag = 0;
 			if (q.data_mode == 1) {
 				p_f1.SI = q_f1.SI;

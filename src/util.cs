@@ -202,11 +202,13 @@ namespace SpinWorks
         // scales
 
         /// <summary>
-        /// The largest magnitude in array[start] .. array[end - 1], never reading past n points.
+        /// The largest magnitude in array[start] .. array[end - 1], never reading past n points; 0
+        /// where there is no array (a failed read releases it).
         /// </summary>
         public static double dscan(double[] array, int n, int start, int end)
         {
             double max = 0.0;
+            if (array == null) return max;
             for (int i = start; i < end && i < n; i++)
             {
                 if (Math.Abs(array[i]) > max) max = Math.Abs(array[i]);
@@ -225,14 +227,41 @@ namespace SpinWorks
 
         /// <summary>
         /// Sets data_max to the largest magnitude of the spectrum, which the callers then use to
-        /// set the vertical scale.
+        /// set the vertical scale, and data_noise, which peak picking cuts at.
         /// </summary>
         public static void rescale(global_par gp, data_par q)
         {
             if (gp.data_array != null)
             {
                 gp.data_max = dscan(gp.data_array, q.SI, 0, q.SI);
+                gp.data_noise = noise_1D(gp.data_array, Math.Min(q.SI, gp.data_array.Length));
             }
+        }
+
+        /// <summary>
+        /// Noise of the spectrum, as util_2D.noise_2D finds it in 2D: the spectrum is cut into 64
+        /// segments and the smallest standard deviation of a segment is taken, a segment without
+        /// peaks holding noise only.
+        /// </summary>
+        public static double noise_1D(double[] data, int n)
+        {
+            const int segments = 64;
+            double noise = double.MaxValue;
+            for (int s = 0; s < segments; s++)
+            {
+                int i1 = s * n / segments, i2 = (s + 1) * n / segments;
+                if (i2 - i1 < 2) continue;
+                double sum = 0.0, sum2 = 0.0;
+                for (int i = i1; i < i2; i++)
+                {
+                    sum += data[i];
+                    sum2 += data[i] * data[i];
+                }
+                double mean = sum / (i2 - i1);
+                double sd = Math.Sqrt(Math.Max(sum2 / (i2 - i1) - mean * mean, 0.0));
+                if (sd < noise) noise = sd;
+            }
+            return noise == double.MaxValue ? 0.0 : noise;
         }
 
         //---------------------------------------------

@@ -38,9 +38,11 @@ namespace SpinWorks.Tests
         /// t2 (s), opened as the user opens it and transformed with Processing > FT into SI 4096.
         /// Returns the data folder.
         /// </summary>
-        internal static string Spectrum(double[] ppm, double[] amplitudes, string name, double t2 = 0.1)
+        internal static string Spectrum(double[] ppm, double[] amplitudes, string name, double t2 = 0.1, double noise = 0.0)
         {
             double[] fid = BrukerData.Decay(2048, SwHz, ppm.Select(v => v * SF).ToArray(), amplitudes, t2);
+            Random random = new Random(1);
+            for (int i = 0; i < fid.Length; i++) fid[i] += noise * (random.NextDouble() - 0.5);
             string path = BrukerData.Write1D(name, fid, 10.0, SF, si: 4096);
             typeof(SW_main).GetMethod("OpenSelectedFile", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(Ui.Main, new object[] { path });
@@ -120,6 +122,20 @@ namespace SpinWorks.Tests
             string[] lines = File.ReadAllLines(folder + "peaks.txt");
             Assert.Equal(3 + 3, lines.Length);
             Assert.Contains("2.5000", lines[3]);
+        }
+
+        [Fact]
+        public void Sensitivity_keeps_the_noise_of_a_1D_spectrum_out_of_the_peaks()
+        {
+            Spectrum(Ppm, Amplitudes, "pick_noise", noise: 2.0e5);
+            // the minimum at the noise's standard deviation, which many noise maxima pass
+            double[] edge = gp.data_array.Take(400).ToArray();
+            double sd = Math.Sqrt(edge.Select(v => v * v).Average() - Math.Pow(edge.Average(), 2));
+            gp.pp_thresh = sd / gp.data_max;
+            gp.pp_sens = 5.0;
+            gp.pp_sign = 1;
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(Ppm, PeakPpm().Select(v => Math.Round(v, 2)));
         }
 
         [Fact]
@@ -459,6 +475,18 @@ namespace SpinWorks.Tests
             Assert.Contains("Assignment:  H1", list);
             Assert.Contains("COSY:    2.500  1.250", list);
             Assert.Contains("HMBC:    120.500", list);
+        }
+
+        [Fact]
+        public void Pick_peaks_on_a_2D_spectrum_adds_nothing_and_says_so()
+        {
+            string folder = Spectrum2D("pick_2D");
+            File.Delete(folder + "peaks.txt");
+            int n = gp.n_peaks;
+            Ui.Click("MenuPeakPickPP");
+            Assert.Equal(n, gp.n_peaks);
+            Assert.False(File.Exists(folder + "peaks.txt"));
+            Assert.Contains("right mouse button", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
         }
 
         [Fact]
