@@ -234,8 +234,12 @@ namespace SpinWorks.Tests
             Ui.Click("MenuFileSaveProcessed");
             Assert.All(files, f => Assert.True(File.Exists(folder + f), f));
 
-            // opening the data set again gives the FID; reading the processed data the spectrum
-            Open(folder + "fid");
+            // opening the data set again gives the FID (with auto-load off, which the registry
+            // may have on); reading the processed data the spectrum
+            bool auto_load = gp.auto_load;
+            gp.auto_load = false;
+            try { Open(folder + "fid"); }
+            finally { gp.auto_load = auto_load; }
             Assert.Equal(global.SIMP, gp.display_mode);
             Ui.Click("MenuFileReadProcessed");
             Assert.Equal(global.NMR, gp.display_mode);

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Xunit;
 
 namespace SpinWorks.Tests
@@ -12,47 +10,13 @@ namespace SpinWorks.Tests
     /// </summary>
     public class OptionsTests
     {
-        static readonly string key_name = string.Format("Software{0}SpinWorks Software{0}SpinWorks_4", Path.DirectorySeparatorChar);
-
-        /// <summary>
-        /// The program's registry key as it is (null when it does not exist), to put back after a
-        /// test that changes it: the registry is the user's, shared with every other run.
-        /// </summary>
-        static Dictionary<string, Tuple<object, RegistryValueKind>> SaveKey()
-        {
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(key_name))
-            {
-                if (key == null) return null;
-                var values = new Dictionary<string, Tuple<object, RegistryValueKind>>();
-                foreach (string name in key.GetValueNames())
-                    values[name] = Tuple.Create(key.GetValue(name), key.GetValueKind(name));
-                return values;
-            }
-        }
-
-        static void RestoreKey(Dictionary<string, Tuple<object, RegistryValueKind>> values)
-        {
-            if (values == null)
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(key_name, false);
-                return;
-            }
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(key_name))
-            {
-                foreach (string name in key.GetValueNames())
-                    if (!values.ContainsKey(name)) key.DeleteValue(name);
-                foreach (var v in values)
-                    key.SetValue(v.Key, v.Value.Item1, v.Value.Item2);
-            }
-        }
-
         [Fact]
         public void Start_up_options_set_from_the_menu_are_read_back_at_the_next_start()
         {
             SW_main main = Ui.Main;
             global_par gp = SW_main.gp;
             data_par q = Ui.Get<data_par>("q");
-            var saved_key = SaveKey();
+            var saved_key = Ui.SaveKey();
             string old_base = SW_main.base_folder, old_gp_base = gp.base_folder;
             bool old_load = gp.auto_load, old_save = gp.auto_save, old_a4 = gp.a4_paper, old_ex = SW_main.use_exdialog;
             int old_font = SW_main.font_height, old_width = SW_main.window_width, old_height = SW_main.window_height;
@@ -106,7 +70,7 @@ namespace SpinWorks.Tests
             }
             finally
             {
-                RestoreKey(saved_key);
+                Ui.RestoreKey(saved_key);
                 SW_main.base_folder = old_base;
                 gp.base_folder = old_gp_base;
                 gp.auto_load = old_load;
