@@ -42,13 +42,14 @@ namespace SpinWorks
         /// <summary>
         /// Picks the peaks of the displayed region and appends them to the list; a peak already
         /// in the list at the same frequency is kept once. The list is kept in descending
-        /// frequency and saved to peaks.txt. A 2D spectrum has no automatic picking.
+        /// frequency and saved to peaks.txt. A 2D spectrum has no automatic picking: its peaks
+        /// are set with the right mouse button in label mode.
         /// </summary>
         private void MenuPeakPickPP_Click(object sender, EventArgs e)
         {
             if (gp.display_mode == 1)
             {
-                StatusStripLabel2.Text = "2D peaks are set with the right mouse button in label mode";
+                StatusStripLabel2.Text = "No peak picking in 2D";
                 return;
             }
             int n = PeakPick.find_peaks(gp.freq1, gp.freq2, gp.pp_sens, gp.pp_thresh, q.SI, gp, q);

@@ -342,6 +342,7 @@ namespace SpinWorks
 				q.SF = q.SFO1 - (q.offset - (Bandwidth / 2)) / 1.0e6;
 
 				q.SI = q.TD;
+				q.hzperpt = Bandwidth / q.SI;
 
 				if (q.data_mode == 1)
 				{

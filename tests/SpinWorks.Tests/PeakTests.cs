@@ -486,7 +486,7 @@ namespace SpinWorks.Tests
             Ui.Click("MenuPeakPickPP");
             Assert.Equal(n, gp.n_peaks);
             Assert.False(File.Exists(folder + "peaks.txt"));
-            Assert.Contains("right mouse button", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
+            Assert.Equal("No peak picking in 2D", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace SpinWorks.Tests
 {
     public class PrintTests
     {
-        static global_par gp { get { return SW_main.gp; } }
+        static global_par gp { get { return Ui.Main == null ? null : SW_main.gp; } }
 
         /// <summary>
         /// The first page that the print preview of the program's document shows.
