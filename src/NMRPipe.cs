@@ -729,10 +729,11 @@ namespace SpinWorks {
             string s_title;
             try {
                 char[] chars_title = new char[SIZE_TITLE];
-                // Text fields are stored as 4-byte words, so each word is reversed back before the
-                // bytes are read as characters. This runs after the global swap, so a swapped file
-                // gets its text reversed twice, which restores the original byte order. The
+                // Text fields are stored as 4-byte words. When the file was swapped, each word is
+                // reversed back before the bytes are read as characters, so its text is reversed
+                // twice, which restores the original byte order. The
                 // 60-byte title is 15 whole words.
+                if (swapped)
                 for (i = 0; i < SIZE_TITLE; i += 4) {
                     file_util.rev_bytes(read_buffer, FDTITLE * 4 + i);
                 }
@@ -751,10 +752,12 @@ namespace SpinWorks {
             try {
                 char[] char_label1 = new char[SIZE_NDLABEL];
 
-                // The 8-byte label is two words, so both are reversed. Unlike the F2 and F3
+                // The 8-byte label is two words, so both are reversed when swapped. Unlike the F2 and F3
                 // labels, this one is not trimmed, so the title keeps any padding spaces.
-                file_util.rev_bytes(read_buffer, FDF1LABEL * 4);
-                file_util.rev_bytes(read_buffer, FDF1LABEL * 4 + 4);
+                if (swapped) {
+                    file_util.rev_bytes(read_buffer, FDF1LABEL * 4);
+                    file_util.rev_bytes(read_buffer, FDF1LABEL * 4 + 4);
+                }
                 // interpret '\0' as ' '
                 for (i = 0; i < SIZE_NDLABEL; i++) {
                     // NUL padding becomes a space so the label prints cleanly and can be trimmed.
@@ -772,8 +775,10 @@ namespace SpinWorks {
             string s_flabel;
             try {
                 char[] char_flabel = new char[SIZE_NDLABEL];
-                file_util.rev_bytes(read_buffer, FDF2LABEL * 4);
-                file_util.rev_bytes(read_buffer, FDF2LABEL * 4 + 4);
+                if (swapped) {
+                    file_util.rev_bytes(read_buffer, FDF2LABEL * 4);
+                    file_util.rev_bytes(read_buffer, FDF2LABEL * 4 + 4);
+                }
                 for (i = 0; i < SIZE_NDLABEL; i++) {
                     if (read_buffer[FDF2LABEL * 4 + i] == 0) char_flabel[i] = ' ';
                     else char_flabel[i] = (char)read_buffer[FDF2LABEL * 4 + i];
@@ -790,8 +795,10 @@ namespace SpinWorks {
             string s_f3label;
             try {
                 char[] char_f3label = new char[SIZE_NDLABEL];
-                file_util.rev_bytes(read_buffer, FDF3LABEL * 4);
-                file_util.rev_bytes(read_buffer, FDF3LABEL * 4 + 4);
+                if (swapped) {
+                    file_util.rev_bytes(read_buffer, FDF3LABEL * 4);
+                    file_util.rev_bytes(read_buffer, FDF3LABEL * 4 + 4);
+                }
                 for (i = 0; i < SIZE_NDLABEL; i++) {
                     if (read_buffer[FDF3LABEL * 4 + i] == 0) char_f3label[i] = ' ';
                     else char_f3label[i] = (char)read_buffer[FDF3LABEL * 4 + i];
@@ -1144,9 +1151,10 @@ namespace SpinWorks {
             try {
                 char[] chars_title = new char[SIZE_TITLE];
                 for (i = 0; i < SIZE_TITLE; i += 4) {
-                    // 297 is FDTITLE. The words are reversed back after the global swap, as in the
-                    // 2D reader.
-                    file_util.rev_bytes(read_buffer, 297 * 4 + i);
+                    // 297 is FDTITLE. The words of a swapped file are reversed back after the
+                    // global swap, as in the 2D reader.
+                    if (swapped)
+                        file_util.rev_bytes(read_buffer, 297 * 4 + i);
                 }
                 for (i = 0; i < SIZE_TITLE; i++) {
                     chars_title[i] = (char)read_buffer[297 * 4 + 0 + i];
@@ -1164,8 +1172,10 @@ namespace SpinWorks {
             string s_flabel;
             try {
                 char[] char_flabel = new char[SIZE_NDLABEL];
-                file_util.rev_bytes(read_buffer, FDF2LABEL * 4);
-                file_util.rev_bytes(read_buffer, FDF2LABEL * 4 + 4);
+                if (swapped) {
+                    file_util.rev_bytes(read_buffer, FDF2LABEL * 4);
+                    file_util.rev_bytes(read_buffer, FDF2LABEL * 4 + 4);
+                }
                 for (i = 0; i < SIZE_NDLABEL; i++) {
                     if (read_buffer[FDF2LABEL * 4 + i] == 0) char_flabel[i] = ' ';
                     else char_flabel[i] = (char)read_buffer[FDF2LABEL * 4 + i];
