@@ -151,7 +151,7 @@ namespace SpinWorks
                 cutoff_max = gp.pp_thresh * gp.data_max;
 
 
-                for (i = low; i <= high; i++)
+                for (i = Math.Max(low, 1); i <= Math.Min(high, gp.data_array.Length - 2); i++)
                 {
                     if (gp.pp_sign == 0) //auto
                     {
@@ -230,7 +230,7 @@ namespace SpinWorks
 
             //look for an inverted peak first
             i = (low + high) / 2 - 1;
-            for (; i <= high; i++)
+            for (i = Math.Max(i, 1); i <= Math.Min(high, gp.data_array.Length - 2); i++)
             {
                 if (gp.data_array[i] - gp.data_array[i - 1] > cutoff_noise &&
                     gp.data_array[i] - gp.data_array[i + 1] > cutoff_noise &&
@@ -249,7 +249,7 @@ namespace SpinWorks
             }
 	        //look now for normal peak
             i = (low + high) / 2 + 1;
-            for (; i >= low; i--)
+            for (i = Math.Min(i, gp.data_array.Length - 2); i >= Math.Max(low, 1); i--)
             {
                 if (gp.data_array[i] - gp.data_array[i - 1] > cutoff_noise &&
                     gp.data_array[i] - gp.data_array[i + 1] > cutoff_noise &&
