@@ -800,10 +800,10 @@ namespace SpinWorks
     public static void do_ps_2D_f1(int n, global_par gp, data_par p, data_par q, data_par p_ind, data_par q_ind)
     {
       double x; double y;
-      if ((gp.rows_real == null) || (gp.irows_imag == null)) return;
+      if ((gp.rows_real == null) || (gp.irows_real == null)) return;
       for (int i = 0; i < q_ind.SI; i++)
       {
-        x = gp.rows_real[i, n]; y = gp.irows_imag[i, n];
+        x = gp.rows_real[i, n]; y = gp.irows_real[i, n];
         gp.rows_real[i, n] = (float)((x * x + y * y) / 100000);
       }
     }
