@@ -289,8 +289,8 @@ namespace SpinWorks
 							irow[i] = gp.irows_real[i, j];
 						}
 
-						// The filter and threshold come from p_f2, but lambda comes from q_f2.
-						baseline.whittaker_bl(row, irow, p_f2.SI, p_f2.baseline_filter, p_f2.baseline_thresh, q_f2.baseline_lambda);
+						// The filter, threshold and lambda come from p_f2, the size from the planes.
+						baseline.whittaker_bl(row, irow, q_f2.SI, p_f2.baseline_filter, p_f2.baseline_thresh, p_f2.baseline_lambda);
 						
 						for(int i = 0; i < q_f2.SI; i++)
 						{
@@ -320,8 +320,8 @@ namespace SpinWorks
 							irow[i] = gp.irows_real[i, j];
 						}
 
-						// The filter and threshold come from p_f1, but lambda comes from q_f1.
-						baseline.whittaker_bl(row, irow, p_f1.SI, p_f1.baseline_filter, p_f1.baseline_thresh, q_f1.baseline_lambda);
+						// The filter, threshold and lambda come from p_f1, the size from the planes.
+						baseline.whittaker_bl(row, irow, q_f1.SI, p_f1.baseline_filter, p_f1.baseline_thresh, p_f1.baseline_lambda);
 						
 						for(int i = 0; i < q_f1.SI; i++)
 						{
