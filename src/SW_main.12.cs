@@ -487,9 +487,13 @@ namespace SpinWorks
 						jmin = System.Convert.ToInt32(gp.baseline_x[gp.n_bl_pts]) - n1;
 						if (jmin < 0)
 							jmin = 0;
+						if (jmin > q.SI - 1)
+							jmin = q.SI - 1;
 						jmax = System.Convert.ToInt32(gp.baseline_x[gp.n_bl_pts]) + n1;
 						if (jmax > q.SI - 1)
 							jmax = q.SI - 1;
+						if (jmax < 0)
+							jmax = 0;
 					}
 					catch (Exception ex)
 					{
