@@ -100,8 +100,8 @@ namespace SpinWorks
 
          // cmd.exe runs the module so that the < and > redirections are applied by the shell: the
          // input comes from datafile and the console output goes to localdata. The quotes around
-         // cmdpath keep a module folder with spaces as one token.
-         string arguments = $"/c{cmdpath} <{datafile} >{localdata}";
+         // cmdpath and each file keep a folder with spaces as one token.
+         string arguments = $"/c{cmdpath} <\"{datafile}\" >\"{localdata}\"";
          if(gp.log_on) util.log_error("DNMR3 args: "+arguments);
 
          try
@@ -267,7 +267,7 @@ namespace SpinWorks
          if(gp.log_on) util.log_error("MEXICO cmd: "+cmdpath);
          // MEXICO takes its input file, its text output file and its spectrum file as arguments.
          // Only its console output is redirected to localdata.
-         string arguments = $"/c{cmdpath} {datafile} {outfile} {localdata2} >{localdata}";
+         string arguments = $"/c{cmdpath} \"{datafile}\" \"{outfile}\" \"{localdata2}\" >\"{localdata}\"";
          if(gp.log_on) util.log_error("MEXICO args: "+arguments);
 
          try
