@@ -314,6 +314,8 @@ namespace SpinWorks {
                 q.SFO1 = sf;
                 if (Math.Abs(sf_old - q.SFO1) > 0.0000001) {
                     p.SFO1 = q.SFO1;
+                    q.OFFSET = (float)(q.offset / q.SFO1);
+                    p.OFFSET = q.OFFSET;
                     // SF is derived from the new SFO1 together with the current SW and offset, so
                     // SW must still hold its old ppm value at this point and is only rescaled on
                     // the next line. For example, SFO1 = 400, SW = 10 ppm and offset = 5000 Hz
