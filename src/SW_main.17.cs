@@ -139,9 +139,14 @@ namespace SpinWorks
 						util.log_error(string.Format("ScrollBar_Scroll(): \n{0}", ex.Message));
 						return;
 					}
-					graph_util.draw_fid(gr, gp.t1, gp.t2, gp.fid_scale, 0, gp.expt_y_offset, gp.dxsize, gp.dysize, rdata, 2, gp.spect_colour, gp, q);
-					graph_util.draw_fid(gr, gp.t1, gp.t2, gp.fid_scale, 0, gp.expt_y_offset + 300, gp.dxsize, gp.dysize, idata, 2, gp.sim_colour, gp, q);
-					graph_util.draw_fid_axis(gr, gp.t1, gp.t2, gp.axis_offset, gp.dxsize, gp, q, q_f1);
+					graph_util.draw_fid(grBm, gp.t1, gp.t2, gp.fid_scale, 0, gp.expt_y_offset, gp.dxsize, gp.dysize, rdata, 2, gp.spect_colour, gp, q);
+					graph_util.draw_fid(grBm, gp.t1, gp.t2, gp.fid_scale, 0, gp.expt_y_offset + 300, gp.dxsize, gp.dysize, idata, 2, gp.sim_colour, gp, q);
+					graph_util.draw_fid_axis(grBm, gp.t1, gp.t2, gp.axis_offset, gp.dxsize, gp, q, q_f1);
+					EraseBrush.Dispose();
+				}
+				else
+				{
+					refresh_bitmap();
 					EraseBrush.Dispose();
 				}
 				gp.cursor_flag = 0;
