@@ -382,6 +382,11 @@ namespace SpinWorks {
 			} catch (System.Exception ex) {
 				MessageBox.Show(ex.Message);
 			}
+			try {
+				p_f2.fcor = System.Convert.ToDouble(pedit.fpcor_f2, num_format);
+			} catch (System.Exception ex) {
+				MessageBox.Show(ex.Message);
+			}
 			// Plain selections are copied straight back. Only text fields go through parsing, and
 			// each parse failure leaves its own target unchanged without stopping the others.
 			p.REVERSE = pedit.reverse;
