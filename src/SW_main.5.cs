@@ -35,9 +35,13 @@ namespace SpinWorks
                 return;
             }
 
+            int len1;
             try
             {
                 fi = new FileInfo(q.data_folder + FD.fid1);
+                // Each data point is a 32-bit integer, so the point count is the byte count divided by
+                // 4. For example, a 65536-byte file holds 16384 points.
+                len1 = (int)fi.Length / 4;
             }
             catch (System.Exception e1)
             {
@@ -45,13 +49,11 @@ namespace SpinWorks
                     MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            // Each data point is a 32-bit integer, so the point count is the byte count divided by
-            // 4. For example, a 65536-byte file holds 16384 points.
-            int len1 = (int)fi.Length / 4;
-
+            int len2;
             try
             {
                 fi = new FileInfo(q.data_folder + FD.fid2);
+                len2 = (int)fi.Length / 4;
             }
             catch (System.Exception e1)
             {
@@ -59,7 +61,6 @@ namespace SpinWorks
                     MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            int len2 = (int)fi.Length / 4;
 
             // The result is formed point by point, so both inputs must hold the same number of
             // points. Otherwise no output file is written.
@@ -600,7 +601,7 @@ namespace SpinWorks
                 try
                 {
                     // allocate memory for cube
-                    Proc_3D.XYZ = new float[q.SI, q_f2.SI, p_f1.SI];
+                    Proc_3D.XYZ = new float[q.SI, q_f2.SI, q_f1.SI];
                 }
                 catch (System.Exception e1)
                 {
