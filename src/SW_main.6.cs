@@ -77,9 +77,9 @@ namespace SpinWorks {
 				file_util.get_SF(procs_path, p, q, gp);
 				
 				if (f1_read_f3) {
-					// The proc2 and proc3 paths always point at pdata/1, while the proc2s and
-					// proc3s paths follow the folder found by the loop.
-					q.par_path = q.data_folder + string.Format("pdata{0}1{1}proc2", sep, sep);
+					// The proc2 and proc3 paths, like the proc2s and proc3s paths, follow the
+					// folder found by the loop.
+					q.par_path = q.data_folder + string.Format("pdata{0}{1}{2}proc2", sep, i, sep);
 					string proc2s_path = string.Format("{0}pdata{1}{2}{3}proc2s", q.data_folder, sep, i, sep);
 
 					f2_flag = file_util.get_par(q.par_path, p_f2, q_f2, gp);
@@ -94,7 +94,7 @@ namespace SpinWorks {
 						util.show_and_log("FileOpenBruker_3D(): cannot read 'proc2': " + proc2s_path);
 					}
 					
-					q.par_path = q.data_folder + string.Format("pdata{0}1{1}proc3", sep, sep);
+					q.par_path = q.data_folder + string.Format("pdata{0}{1}{2}proc3", sep, i, sep);
 					string proc3s_path = string.Format("{0}pdata{1}{2}{3}proc3s", q.data_folder, sep, i, sep);
 
 					f1_flag = file_util.get_par(q.par_path, p_f1, q_f1, gp);
@@ -337,6 +337,7 @@ namespace SpinWorks {
 			}
 			if (gp.display_mode == 3) {
 				gp.freq2 = q.offset - q.TD*q.hzperpt;
+				gp.freq1 = q.offset;
 			}
 			else {
 				 gp.freq1 = q.offset;
@@ -385,6 +386,7 @@ namespace SpinWorks {
 			util_2D.calc_scale_factors_2D(gp, q, q_f1);
 			if (gp.display_mode == 3) {
 				gp.freq2 = q.offset - q.TD*q.hzperpt;
+				gp.freq1 = q.offset;
 			}
 			else {
 				 gp.freq1 = q.offset;
