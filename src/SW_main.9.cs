@@ -165,7 +165,7 @@ namespace SpinWorks {
 			}
 			if (gp.i_data_array == null) {
 				// alloc and null proc array
-				gp.i_data_array = new double[p.SI];
+				gp.i_data_array = new double[q.SI];
 				for (i=0; i<q.SI; i++) {
 					gp.i_data_array[i] = 0.0;
 				}
@@ -642,7 +642,7 @@ namespace SpinWorks {
 					idata[i] = gp.irows_real[i, j];
 				}
 				// do whittaker thing for this row only
-				baseline.whittaker_bl(data, idata, p_f1.SI, p_f1.baseline_filter, p_f1.baseline_thresh, p_f1.baseline_lambda);
+				baseline.whittaker_bl(data, idata, q_f1.SI, p_f1.baseline_filter, p_f1.baseline_thresh, p_f1.baseline_lambda);
 				// overwrite the corrected version
 				for (int i=0; i<q_f1.SI; i++)
 				{
