@@ -626,7 +626,7 @@ namespace SpinWorks
 		// The right edge lies one full width in Hz below freq1.
 		gp.freq2 = q.offset-q.SFO1*q.SW;
 
-        		if (p.SI < q.TD/2) p.SI = q.SI / 2;
+        		if (p.SI < q.TD/2) p.SI = q.TD / 2;
 
 		util.hscale(gp);
 		util.rescale(gp, q);
