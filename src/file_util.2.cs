@@ -250,7 +250,7 @@ namespace SpinWorks
 					{
 						for ( j = 0; j < q.SI; j++ )
 						{
-							bw.Write ( ( int ) ( gp.irows_real[i,j] ) );
+							bw.Write ( ( int ) ( gp.irows_real[i,j] / scale_factor ) );
 							bytes_written += sizeof ( int );
 						}
 					}
@@ -284,7 +284,7 @@ namespace SpinWorks
 					{
 						for ( j = 0; j < q.SI; j++ )
 						{
-							bw.Write ( ( int ) ( gp.irows_imag[i,j] ) );
+							bw.Write ( ( int ) ( gp.irows_imag[i,j] / scale_factor ) );
 							bytes_written += sizeof ( int );
 						}
 					}
