@@ -278,6 +278,7 @@ namespace SpinWorks {
                         catch (Exception e) {
                             MessageBox.Show(String.Format("get_varian_ser():\n {0}\n FID size less than NP???", e.Message), "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             util.log_error("get_varian_ser():  " + file_name + e.Message);
+                            error = true;
                             break;
                         }
                     }
@@ -299,8 +300,7 @@ namespace SpinWorks {
                         catch (Exception e) {
                             MessageBox.Show(String.Format("get_varian_ser():\n {0}\n FID size less than NP???", e.Message), "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             util.log_error("get_varian_ser():  " + file_name + e.Message);
-                            // Only the 32-bit integer path sets error. A short read in the float
-                            // or 16-bit path still leaves the row loop running.
+                            // Every sample path sets error, so a short read ends the row loop.
                             error = true;
                             break;
                         }
@@ -325,6 +325,7 @@ namespace SpinWorks {
                         catch (Exception e) {
                             MessageBox.Show(String.Format("get_varian_ser():\n {0}\n FID size less than NP???", e.Message), "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             util.log_error("get_varian_ser():  " + file_name + e.Message);
+                            error = true;
                             break;
                         }
                     }
@@ -448,6 +449,9 @@ namespace SpinWorks {
                         break;
                     }
                 }
+
+                if (error)
+                    break;
 
                 for (int i = 0; i < 28; i++)
                     dfh_buffer[i] = gp.ser_buffer[i + file_offset];
@@ -828,6 +832,9 @@ namespace SpinWorks {
                 }
 
 
+                if (error == true)
+                    break;
+
                 for (int i = 0; i < 28; i++)
                     dfh_buffer[i] = gp.ser_buffer[i + file_offset]; 
                  
@@ -891,16 +898,15 @@ namespace SpinWorks {
 
             try {
                 fi = new FileInfo(file_name);
+                // The cast to int limits a buffer read this way to files under 2 GB. The array
+                // allocated here is replaced by the one ReadBytes returns.
+                gp.ser_buffer = new byte[(int)fi.Length];
             }
             catch (Exception e) {
                 MessageBox.Show(String.Format("can't get ser file info \n{0}  \n{1}", e.Message, file_name), "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 util.log_error("get_ser: can't get info: " + file_name + e.Message);
                 return -1;
             }
-
-            // The cast to int limits a buffer read this way to files under 2 GB. The array
-            // allocated here is replaced by the one ReadBytes returns.
-            gp.ser_buffer = new byte[(int)fi.Length];
 
             try {
                 file = new FileStream(file_name, FileMode.Open, FileAccess.Read);
