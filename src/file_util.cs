@@ -461,7 +461,7 @@ namespace SpinWorks
           try
           {
             if (object.Equals((object) strArray[0], (object) "integ_scale"))
-              gp.spect_scale = Convert.ToDouble(strArray[1], (IFormatProvider) numberFormatInfo);
+              gp.integ_scale = Convert.ToDouble(strArray[1], (IFormatProvider) numberFormatInfo);
           }
           catch (System.Exception ex)
           {
