@@ -356,6 +356,8 @@ namespace SpinWorks
 
 			} // end of while loop
 
+			sr.Close();
+
 
 			// Returns true even when lines failed to parse; those failures are only reported.
 			return true;
