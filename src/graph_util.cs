@@ -839,7 +839,7 @@ namespace SpinWorks
 					wfcn.do_gm(array, (q.TD / 2), 2 * p.LB, p.GB, q.SW * q.SFO1, false);
 				else
 					return;
-				} else if (p.WDW == 5) wfcn.do_traf(array, q.TD, 2 * p.LB, q.SW * q.SFO1, false);
+				} else if (p.WDW == 5) wfcn.do_traf(array, (q.TD / 2), 2 * p.LB, q.SW * q.SFO1, false);
 				else if (p.WDW == 6) wfcn.do_trafs(array, (q.TD / 2), 2 * p.LB, q.SW * q.SFO1, false);
 				else if (p.WDW == 3) wfcn.do_sine(array, (q.TD / 2), p.ssb);
 				else if (p.WDW == 4) wfcn.do_qsine(array, (q.TD / 2), p.ssb);
