@@ -867,10 +867,10 @@ namespace SpinWorks
 			try
 			{
 				// There are two grid cells per point, so the half-size is half the usual ratio.
-				// Example: 600 px over 150 points gives 2 px. The horizontal size is taken from
-				// the indirect span here, even though this layout is unrotated.
-				pixel_m = Convert.ToInt32(0.5*gp.xsize_2D/(d_max - d_min));
-				pixel_l = Convert.ToInt32(0.5*gp.ysize_2D/(a_max - a_min));	
+				// Example: 600 px over 150 points gives 2 px. The vertical size is taken from
+				// the indirect span and the horizontal size from the direct span.
+				pixel_m = Convert.ToInt32(0.5*gp.ysize_2D/(d_max - d_min));
+				pixel_l = Convert.ToInt32(0.5*gp.xsize_2D/(a_max - a_min));	
 			}
 			catch (Exception ex)
 			{
@@ -2121,7 +2121,7 @@ namespace SpinWorks
   				}
   				if (gp.phase_mode)
   				{
-  					angle = 0.0174533*(gp.ph0 + (double)x/(double)q_ind.SI*gp.ph1); // deg to radians
+  					angle = 0.0174533*(gp.ph0 + (double)x/(double)q.SI*gp.ph1); // deg to radians
 					ya[jj] = (int)(scale*(gp.rows_real[gp.slice_no[n], x]*
 						Math.Cos(angle) - gp.irows_real[gp.slice_no[n], x]*Math.Sin(angle))) 
 						+ gp.left_2D + yoffset;		
