@@ -680,6 +680,7 @@ namespace SpinWorks {
             if (hd.data_axis_type[1] == REAL_COMPLEX || 
                   hd.data_axis_type[1] == REAL) {
                q_f1.TD = TD_f1;
+               hd.n_sections = 2;
             } 
             if (hd.data_axis_type[1] == REAL_COMPLEX &&
                 hd.data_axis_type[1] == REAL_COMPLEX ) { // States N type
