@@ -84,7 +84,8 @@ if(i2 - i1 < 80000)  /*--- every point is used below 80000 points ---*/
         PointF[] points = new PointF[k];
         for(int j=0;j<k;j++) points[j] = new PointF(x[j], y[j]);
         gr.DrawLines(pen,points);
-        k=0;
+        x[0] = x[k-1];  y[0] = y[k-1];
+        k=1;
       }
     }
     
@@ -123,7 +124,8 @@ else  /*--- deal with very big data in a clumsy way ---*/
         PointF[] points = new PointF[k];
         for(int j=0;j<k;j++) points[j] = new PointF(x[j], y[j]);
         gr.DrawLines(pen, points);
-        k=0;
+        x[0] = x[k-1];  y[0] = y[k-1];
+        k=1;
       }
     }
     
@@ -434,7 +436,7 @@ else  /*--- deal with very big data in a clumsy way ---*/
      
    // Unlike print_axis, the loop stops on the pixel position and not on the value. It advances dh
    // upward.
-   while (x_start <= xsize)
+   while (x_start <= xsize+print_xoffset)
    {
          double x1 = x_start;
          x_start = (int)((dh - f1)/dx) + print_xoffset;
@@ -855,7 +857,8 @@ if(i2 - i1 < 80000)  /*--- every point is used below 80000 points ---*/
         PointF[] points = new PointF[k];
         for(int j=0;j<k;j++) points[j] = new PointF(x[j], y[j]);
         gr.DrawLines(pen,points);
-        k=0;
+        x[0] = x[k-1];  y[0] = y[k-1];
+        k=1;
       }
     }
     
@@ -889,7 +892,8 @@ else  /*--- deal with very big data in a clumsy way ---*/
         PointF[] points = new PointF[k];
         for(int j=0;j<k;j++) points[j] = new PointF(x[j], y[j]);
         gr.DrawLines(pen, points);
-        k=0;
+        x[0] = x[k-1];  y[0] = y[k-1];
+        k=1;
       }
     }
     
