@@ -115,7 +115,7 @@ namespace SpinWorks
                     // ignored.
                     input_line = input_line.TrimStart('#');
                     split = input_line.Split(delim_rp, StringSplitOptions.RemoveEmptyEntries);
-                    if (split[0].Length != 0  && split.Length == 2)
+                    if (split.Length == 2 && split[0].Length != 0)
                     {
                         try
                         {
