@@ -120,7 +120,7 @@ namespace SpinWorks
                     }
                     // Checked after the mode branch, so the DATA line is never read as a data
                     // pair. Every later line is treated as data.
-                    if (Equals(words[0], "DATA")) mode = DATA;
+                    if (words.Length>0 && Equals(words[0], "DATA")) mode = DATA;
                 }
             }
             // Any data line that fails to parse is skipped, not stored, so j falls short of np and
@@ -248,7 +248,7 @@ namespace SpinWorks
                             MessageBox.Show(string.Format("1 {0}\n{1}", lin, EX.Message), "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                     }
-                    if (Equals(words[0], "DATA")) mode = DATA;
+                    if (words.Length>0 && Equals(words[0], "DATA")) mode = DATA;
                 }
             }
             if (j != np)
@@ -259,8 +259,8 @@ namespace SpinWorks
             }
             // The signal is complex, so TD counts two doubles per point.
             q.TD = 2*np;
-            // Divides by the current p.SI, before p.SI is grown below. The step size therefore
-            // follows the size the data had before this import.
+            // Divides by the current p.SI, before p.SI is grown below. The step size is
+            // recomputed once p.SI has been grown.
             q.hzperpt = sw / p.SI;
             q.SW_Hz = sw;
             // Earlier referencing is kept once it has been set. Otherwise the carrier is centred,
@@ -282,6 +282,7 @@ namespace SpinWorks
             if (p.SI == 0) p.SI = 1;
             while (p.SI < np) p.SI *= 2;
             q.SI = p.SI;
+            q.hzperpt = sw / p.SI;
             util.alloc_proc(gp, p, q);
             // Scales so the largest magnitude in either channel becomes 5000000.
             double scale = 5000000.0 / max;
