@@ -180,16 +180,18 @@ namespace SpinWorks
         public static void do_traf(int dir, global_par gp, data_par p, data_par q, data_par p_ind, data_par q_ind)
         {
             int xm1;
-            double dt, tmax, expval, expval2;
+            double dt, tmax, expval, expval2, lb;
             if (dir == 2)
             {
                 dt = 1.0 / (2.0 * q.SW * q.SF);
                 tmax = dt * gp.td_eff;
+                lb = p.LB;
             }
             else
             {
                 dt = 1.0 / (2.0 * q_ind.SW * q_ind.SF);
                 tmax = dt * gp.td_eff;
+                lb = p_ind.LB;
             }
 
             if ((dir == 2 && q.aq_mode == 1) || (dir == 1 && p_ind.MC2 == 2))
@@ -197,11 +199,11 @@ namespace SpinWorks
                 xm1 = 0;
                 while ((xm1 < gp.td_eff) && (xm1 < gp.proc_buffer.Length))
                 {
-                    // Unlike do_em, LB is always read from p even when dir selects the p_ind/q_ind
-                    // dwell time.
-                    expval = (xm1 * dt) * p.LB * Math.PI;
+                    // As in do_em, LB is read from the same side as the dwell time chosen by
+                    // dir.
+                    expval = (xm1 * dt) * lb * Math.PI;
                     expval = Math.Exp(-expval);
-                    expval2 = ((xm1 * dt) - tmax) * p.LB * Math.PI;
+                    expval2 = ((xm1 * dt) - tmax) * lb * Math.PI;
                     expval2 = Math.Exp(expval2);
                     // At t 0 the weight is 1/(1+exp(-2*pi*LB*tmax)), just below 1 for positive LB.
                     gp.proc_buffer[xm1] *= expval / ((expval * expval) + (expval2 * expval2));
@@ -213,9 +215,9 @@ namespace SpinWorks
                 xm1 = 0;
                 while ((xm1 < gp.td_eff) && (xm1 < gp.proc_buffer.Length))
                 {
-                    expval = (xm1 * dt) * p.LB * Math.PI;
+                    expval = (xm1 * dt) * lb * Math.PI;
                     expval = Math.Exp(-expval);
-                    expval2 = ((xm1 * dt) - tmax) * p.LB * Math.PI;
+                    expval2 = ((xm1 * dt) - tmax) * lb * Math.PI;
                     expval2 = Math.Exp(expval2);
                     gp.proc_buffer[xm1] *= expval / ((expval * expval) + (expval2 * expval2));
                     gp.proc_buffer[xm1 + 1] *= expval / ((expval * expval) + (expval2 * expval2));
@@ -267,23 +269,25 @@ namespace SpinWorks
 
 
         /// <summary>
-        /// TRAF-S form e^2(e+E)/(e^3+E^3); with LB 0 every weight is 1, and it uses p.LB regardless
-        /// of dir like do_traf.
+        /// TRAF-S form e^2(e+E)/(e^3+E^3); with LB 0 every weight is 1, and LB is taken from the
+        /// same side as the dwell time, like do_traf.
         /// </summary>
         public static void do_trafs(int dir, global_par gp, data_par p, data_par q, data_par p_ind, data_par q_ind)
         {
             int xm1;
-            double dt, tmax, expval;
+            double dt, tmax, expval, lb;
             double expval2;
             if (dir == 2)
             {
                 dt = 1.0 / (2.0 * q.SW * q.SF);
                 tmax = dt * gp.td_eff;
+                lb = p.LB;
             }
             else
             {
                 dt = 1.0 / (2.0 * q_ind.SW * q_ind.SF);
                 tmax = dt * gp.td_eff;
+                lb = p_ind.LB;
             }
 
             if ((dir == 2 && q.aq_mode == 1) || (dir == 1 && p_ind.MC2 == 2))
@@ -291,9 +295,9 @@ namespace SpinWorks
                 xm1 = 0;
                 while ((xm1 < gp.td_eff) && (xm1 < gp.proc_buffer.Length))
                 {
-                    expval = (xm1 * dt) * p.LB * Math.PI;
+                    expval = (xm1 * dt) * lb * Math.PI;
                     expval = Math.Exp(-expval);
-                    expval2 = ((xm1 * dt) - tmax) * p.LB * Math.PI;
+                    expval2 = ((xm1 * dt) - tmax) * lb * Math.PI;
                     expval2 = Math.Exp(expval2);
                     // The cubes avoid a large fall-off near tmax; the complex branch computes the
                     // same numbers.
@@ -306,9 +310,9 @@ namespace SpinWorks
                 xm1 = 0;
                 while ((xm1 < gp.td_eff) && (xm1 < gp.proc_buffer.Length))
                 {
-                    expval = (xm1 * dt) * p.LB * 3.1415926;
+                    expval = (xm1 * dt) * lb * 3.1415926;
                     expval = Math.Exp(-expval);
-                    expval2 = ((xm1 * dt) - tmax) * p.LB * Math.PI;
+                    expval2 = ((xm1 * dt) - tmax) * lb * Math.PI;
                     expval2 = Math.Exp(expval2);
                     gp.proc_buffer[xm1] *= (expval * expval * (expval + expval2)) / ((expval * expval * expval) + (expval2 * expval2 * expval2));
                     gp.proc_buffer[xm1 + 1] *= (expval * expval * (expval + expval2)) / ((expval * expval * expval) + (expval2 * expval2 * expval2));
