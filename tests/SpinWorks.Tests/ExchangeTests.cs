@@ -101,7 +101,11 @@ namespace SpinWorks.Tests
             AssertLines(new[] { 300.0, 100.0 });
             Assert.Equal("Mexico Simulation Complete", Ui.Get<ToolStripStatusLabel>("StatusStripLabel2").Text);
 
-            RunFromPanel("MEXICO_Button", "20000");
+            // the files go to a scratch folder whose name holds a space
+            string scratch = SW_main.gp.scratch_folder;
+            SW_main.gp.scratch_folder = Directory.CreateDirectory("Temp dir").FullName;
+            try { RunFromPanel("MEXICO_Button", "20000"); }
+            finally { SW_main.gp.scratch_folder = scratch; }
             AssertLines(new[] { 200.0 });
         }
 

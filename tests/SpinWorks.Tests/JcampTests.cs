@@ -230,6 +230,7 @@ namespace SpinWorks.Tests
             double[] imag = (double[])gp.i_data_array.Clone();
             string folder = q.data_folder;
             string[] files = { "1D_par", "1D_real", "1D_imag", "spectrum.dx" };
+            gp.integ_scale = 0.125;
 
             Ui.Click("MenuFileSaveProcessed");
             Assert.All(files, f => Assert.True(File.Exists(folder + f), f));
@@ -241,7 +242,9 @@ namespace SpinWorks.Tests
             try { Open(folder + "fid"); }
             finally { gp.auto_load = auto_load; }
             Assert.Equal(global.SIMP, gp.display_mode);
+            gp.integ_scale = 1.0;
             Ui.Click("MenuFileReadProcessed");
+            Assert.Equal(0.125, gp.integ_scale);
             Assert.Equal(global.NMR, gp.display_mode);
             Assert.Equal(real, gp.data_array);
             Assert.Equal(imag, gp.i_data_array);

@@ -355,6 +355,10 @@ namespace SpinWorks.Tests
             Ui.Click("MenuSimulationAutoAssignRegion");
             global_par.calc_peak[] peaks = SW_main.gp.calc_peaks;
             for (int k = 0; k < 4; k++) Assert.True(Math.Abs(peaks[k].obs_freq - (ab[k] + 0.6)) < 0.15, "assigned " + peaks[k].obs_freq);
+            // no line at the edge of the spectrum: the searches stay inside the data
+            data_par q = Ui.Get<data_par>("q");
+            Assert.Equal(0.0, PeakPick.auto_pick(q.offset, SW_main.gp, q, SW_main.sp));
+            Assert.Equal(q.offset, PeakPick.find_peak(q.offset, 4, SW_main.gp, q, SW_main.sp));
 
             string rms = MessageOf("MenuSimulationCalc_RMS");
             Assert.StartsWith("Chi Squared = ", rms);
@@ -418,6 +422,8 @@ namespace SpinWorks.Tests
             string path = Path.Combine(Path.GetTempPath(), "spinworks_tests", "round_trip");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             Assert.Equal(1, ss_util.write_spins(path, gp, sp, q));
+            // a bare comment marker among the options is passed over
+            File.WriteAllLines(path, File.ReadAllLines(path).Take(1).Concat(new[] { "#" }).Concat(File.ReadAllLines(path).Skip(1)).ToArray());
 
             sim_par r = new sim_par { shift_unit = 1 };
             global_par gr = new global_par();
