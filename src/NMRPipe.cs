@@ -707,8 +707,7 @@ namespace SpinWorks {
 
             float temperature;
             try {
-                // 628 is FDTEMPERATURE (157) times 4.
-                temperature = BitConverter.ToSingle(read_buffer, 628);  //FDTEMPERATURE
+                temperature = BitConverter.ToSingle(read_buffer, FDTEMPERATURE * 4);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
                 util.log_error("NMRPipe: " + ex.Message);
@@ -1139,7 +1138,7 @@ namespace SpinWorks {
             float temperature;
             try {
                 // some code(s) use FDTEMPERATURE
-                temperature = BitConverter.ToSingle(read_buffer, 628);
+                temperature = BitConverter.ToSingle(read_buffer, FDTEMPERATURE * 4);
             } catch (Exception ex) {
                 MessageBox.Show(ex.Message);
                 util.log_error("NMRPipe: " + ex.Message);
@@ -1151,13 +1150,13 @@ namespace SpinWorks {
             try {
                 char[] chars_title = new char[SIZE_TITLE];
                 for (i = 0; i < SIZE_TITLE; i += 4) {
-                    // 297 is FDTITLE. The words of a swapped file are reversed back after the
-                    // global swap, as in the 2D reader.
+                    // The words of a swapped file are reversed back after the global swap, as in
+                    // the 2D reader.
                     if (swapped)
-                        file_util.rev_bytes(read_buffer, 297 * 4 + i);
+                        file_util.rev_bytes(read_buffer, FDTITLE * 4 + i);
                 }
                 for (i = 0; i < SIZE_TITLE; i++) {
-                    chars_title[i] = (char)read_buffer[297 * 4 + 0 + i];
+                    chars_title[i] = (char)read_buffer[FDTITLE * 4 + 0 + i];
                 }
                 s_title = new string(chars_title);
             } catch (Exception ex) {

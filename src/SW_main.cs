@@ -131,16 +131,16 @@ namespace SpinWorks
         /// Like version, these limits are public consts. Their values are fixed at compile time in
         /// every assembly that reads them and cannot be changed at run time.
         /// </summary>
-        public const int MAX_TRACES = (int)1024;
-        public const int MAX_INTEGRALS = (int)1024;
-        public const int MAX_BOXES = (int)32;
-        public const int MAX_LEVELS = (int)16;
+        public const int MAX_TRACES = 1024;
+        public const int MAX_INTEGRALS = 1024;
+        public const int MAX_BOXES = 32;
+        public const int MAX_LEVELS = 16;
         /// <summary>
         /// Seven workspace toolbar buttons (WS1_Button to WS7_Button) and seven Dual_WS menu items
         /// are declared, one per slot. Raising this count without declaring more controls leaves
         /// the extra workspaces without a button of their own.
         /// </summary>
-        public const int MAX_WS = (int)7;
+        public const int MAX_WS = 7;
         public static long start;
         #endregion
 
