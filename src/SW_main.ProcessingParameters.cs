@@ -259,11 +259,11 @@ namespace SpinWorks {
 				MessageBox.Show("You have changed the size with simulation present\n You must now re-calculate simulated spectrum", "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 
-			// Despite its name, old_sf receives the edited SF. It starts at the current value so
-			// that a parse failure leaves it unchanged.
-			double old_sf = q.SF;
+			// new_sf receives the edited SF. It starts at the current value so that a parse
+			// failure leaves it unchanged.
+			double new_sf = q.SF;
 			try {
-				old_sf = System.Convert.ToDouble(pedit.sf, num_format);
+				new_sf = System.Convert.ToDouble(pedit.sf, num_format);
 			} catch (Exception ex) {
 				MessageBox.Show(ex.Message);
 			}
@@ -277,8 +277,8 @@ namespace SpinWorks {
 			// A zero entry is ignored. offset is the left edge in Hz relative to SF. For example,
 			// SFO1 400.13, SF 400.10 and SW 10 ppm give 0.03*1e6 + 10*400.13/2 = 30000 + 2000.65 =
 			// 32000.65 Hz. freq2 is that value minus the full width in Hz.
-			if (Math.Abs(old_sf - p.SF) > 0.0000001 && old_sf != 0.0) {
-				q.SF = old_sf;
+			if (Math.Abs(new_sf - p.SF) > 0.0000001 && new_sf != 0.0) {
+				q.SF = new_sf;
 				p.SF = q.SF;
 				q.offset = (q.SFO1 - q.SF) * 1000000 + q.SW * q.SFO1 / 2.0;	//in Hz
 				gp.freq1 = q.offset;
@@ -289,7 +289,7 @@ namespace SpinWorks {
 			// data_type 5 takes SF without the change test and centres the window on SW_Hz. That
 			// makes freq2 the exact negative of freq1.
 			if (q.data_type == 5) {	//1D only
-				q.SF = old_sf;
+				q.SF = new_sf;
 				p.SF = q.SF;
 				q.offset = (q.SFO1 - q.SF) * 1000000 + q.SW_Hz / 2.0;	//in Hz
 				gp.freq1 = q.offset;
@@ -299,17 +299,17 @@ namespace SpinWorks {
 
 			// Same SF handling for the first indirect dimension. Here the displayed indirect range
 			// goes to freq1_indirect/freq2_indirect instead of freq1/freq2.
-			double old_sf_f1 = q_f1.SF;	//repeat procedure for F1 or 2nd acq/proc
+			double new_sf_f1 = q_f1.SF;	//repeat procedure for F1 or 2nd acq/proc
 			try {
-				old_sf_f1 = System.Convert.ToDouble(pedit.sf_f1, num_format);
+				new_sf_f1 = System.Convert.ToDouble(pedit.sf_f1, num_format);
 			} catch (System.Exception ex) {
 				MessageBox.Show(ex.Message);
 			}
-			if (Math.Abs(q_f1.SF - old_sf_f1) > 0.0000001 && old_sf_f1 != 0.0) {
+			if (Math.Abs(q_f1.SF - new_sf_f1) > 0.0000001 && new_sf_f1 != 0.0) {
 				// For data other than type 1 the offset is rebuilt from SFO1, SF and SW. Type 1
 				// instead keeps its stored offset and only shifts it by the SF change.
 				if (q.data_type != 1) {
-					q_f1.SF = old_sf_f1;		//any changes has meaning in F1
+					q_f1.SF = new_sf_f1;		//any changes has meaning in F1
 					p_f1.SF = q_f1.SF;
 					q_f1.offset = (q_f1.SFO1 - q_f1.SF) * 1000000 + q_f1.SW * q_f1.SFO1 / 2.0;	//in Hz
 					// In 3D with mode_3D 1, the indirect axis on screen belongs to q_f2. The
@@ -325,8 +325,8 @@ namespace SpinWorks {
 				} else {
 					// Raising SF by 0.00001 MHz lowers the offset by 10 Hz, so peaks keep their
 					// absolute position while the ppm scale moves.
-					q_f1.offset = q_f1.offset - (old_sf_f1 - p_f1.SF) * 1000000;
-					q_f1.SF = old_sf_f1;
+					q_f1.offset = q_f1.offset - (new_sf_f1 - p_f1.SF) * 1000000;
+					q_f1.SF = new_sf_f1;
 					p_f1.SF = q_f1.SF;
 					if (q.data_mode == 2 && gp.mode_3D == 1) {	//when 3D and XZ plane selcted
 						gp.freq1_indirect = q_f2.offset;
@@ -340,15 +340,15 @@ namespace SpinWorks {
 			}
 			// Same procedure for the second indirect dimension, with the same choice of q_f1 or
 			// q_f2 for the displayed range.
-			double old_sf_f2 = q_f2.SF;	//F2 - first indirect - could be X2
+			double new_sf_f2 = q_f2.SF;	//F2 - first indirect - could be X2
 			try {
-				old_sf_f2 = System.Convert.ToDouble(pedit.sf_f2, num_format);
+				new_sf_f2 = System.Convert.ToDouble(pedit.sf_f2, num_format);
 			} catch (System.Exception ex) {
 				MessageBox.Show(ex.Message);
 			}
-			if (Math.Abs(q_f2.SF - old_sf_f2) > 0.0000001 && old_sf_f2 != 0.0) {
+			if (Math.Abs(q_f2.SF - new_sf_f2) > 0.0000001 && new_sf_f2 != 0.0) {
 				if (q.data_type != 1) {
-					q_f2.SF = old_sf_f2;		//any changes has meaning in F2
+					q_f2.SF = new_sf_f2;		//any changes has meaning in F2
 					p_f2.SF = q_f2.SF;
 					q_f2.offset = (q_f2.SFO1 - q_f2.SF) * 1000000 + q_f2.SW * q_f2.SFO1 / 2.0;	//in Hz
 					if (q.data_mode == 2 && gp.mode_3D == 1) {	//when 3D and XZ plane selcted
@@ -359,8 +359,8 @@ namespace SpinWorks {
 						gp.freq2_indirect = q_f1.offset - q_f1.SW * q_f1.SFO1;
 					}
 				} else {
-					q_f2.offset = q_f2.offset - (old_sf_f2 - p_f2.SF) * 1000000;
-					q_f2.SF = old_sf_f2;
+					q_f2.offset = q_f2.offset - (new_sf_f2 - p_f2.SF) * 1000000;
+					q_f2.SF = new_sf_f2;
 					p_f2.SF = q_f2.SF;
 					if (q.data_mode == 2 && gp.mode_3D == 1) {	//when 3D and XZ plane selcted
 						gp.freq1_indirect = q_f2.offset;
@@ -651,9 +651,9 @@ namespace SpinWorks {
 
 			// The edited F1 reference frequency is read here. It is applied only after all other
 			// fields so that the SW handling below sees the final SFO1.
-			double old_sf1 = q_f1.SFO1;		//F1/indirect
+			double new_sfo1_f1 = q_f1.SFO1;		//F1/indirect
 			try {
-				old_sf1 = System.Convert.ToDouble(pedit.ref_freq_f1, num_format);
+				new_sfo1_f1 = System.Convert.ToDouble(pedit.ref_freq_f1, num_format);
 			} catch (System.Exception ex) {
 				MessageBox.Show(ex.Message);
 			}
@@ -709,8 +709,8 @@ namespace SpinWorks {
 			// = -width/2. SW in ppm is rescaled so the Hz width stays the same. For example, 4000
 			// Hz at 100 MHz is 40 ppm, and at 125 MHz it becomes 32 ppm. hzperpt is 4000/1024 ≈
 			// 3.906 Hz for SI 1024.
-			if (Math.Abs(old_sf1 - q_f1.SFO1) > 0.00001 && old_sf1 != 0.0) {	//if ref freq has changed
-				q_f1.SFO1 = old_sf1;
+			if (Math.Abs(new_sfo1_f1 - q_f1.SFO1) > 0.00001 && new_sfo1_f1 != 0.0) {	//if ref freq has changed
+				q_f1.SFO1 = new_sfo1_f1;
 				p_f1.SFO1 = q_f1.SFO1;
 				q_f1.SF = q_f1.SFO1;					//probably necessary
 				p_f1.SF = q_f1.SF;
