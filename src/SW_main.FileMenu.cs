@@ -624,7 +624,7 @@ namespace SpinWorks
                     gp.data_max_3D = util_3D.max_3D(gp, q, q_f2, q_f1);
 
                     // scale to data_max (highest trace)
-                    gp.expt_scale = (gp.dysize * (double)0.8) / gp.data_max_3D;
+                    gp.expt_scale = (gp.dysize * 0.8) / gp.data_max_3D;
                     util_2D.calc_default_levels_2D(gp);
 
                     set_tool_tips();
