@@ -259,9 +259,6 @@ namespace SpinWorks
             }
             // The signal is complex, so TD counts two doubles per point.
             q.TD = 2*np;
-            // Divides by the current p.SI, before p.SI is grown below. The step size is
-            // recomputed once p.SI has been grown.
-            q.hzperpt = sw / p.SI;
             q.SW_Hz = sw;
             // Earlier referencing is kept once it has been set. Otherwise the carrier is centred,
             // and the frequency window spans plus and minus half the sweep width.
@@ -282,6 +279,7 @@ namespace SpinWorks
             if (p.SI == 0) p.SI = 1;
             while (p.SI < np) p.SI *= 2;
             q.SI = p.SI;
+            // the step size follows the grown size
             q.hzperpt = sw / p.SI;
             util.alloc_proc(gp, p, q);
             // Scales so the largest magnitude in either channel becomes 5000000.
