@@ -335,14 +335,7 @@ namespace SpinWorks {
 					return;
 				} 
 			}
-			if (gp.display_mode == 3) {
-				gp.freq2 = q.offset - q.TD*q.hzperpt;
-				gp.freq1 = q.offset;
-			}
-			else {
-				 gp.freq1 = q.offset;
-			}
-			// This assignment overrides the freq2 set just above in both branches.
+			gp.freq1 = q.offset;
 			gp.freq2 = q.offset - q.SFO1*q.SW;
 			util.hscale(gp);
 			util.rescale(gp, q);
@@ -384,13 +377,7 @@ namespace SpinWorks {
 			util_2D.load_display_2D_ser(0, gp, q);
 			gp.cursor_flag = 0;
 			util_2D.calc_scale_factors_2D(gp, q, q_f1);
-			if (gp.display_mode == 3) {
-				gp.freq2 = q.offset - q.TD*q.hzperpt;
-				gp.freq1 = q.offset;
-			}
-			else {
-				 gp.freq1 = q.offset;
-			}
+			gp.freq1 = q.offset;
 			gp.freq2 = q.offset - q.SFO1 * q.SW;
 			gp.freq1_indirect= q_f1.offset;
 			gp.freq2_indirect= q_f1.offset - q_f1.SW * q_f1.SFO1;
