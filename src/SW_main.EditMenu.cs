@@ -364,14 +364,13 @@ namespace SpinWorks
         MessageBox.Show("Cannot overwrite acquisition data!", "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;
       }
-      try { fid_info = new FileInfo(q.data_folder + fmd.phase_fid_file_inout); }
+      try { fid_info = new FileInfo(q.data_folder + fmd.phase_fid_file_inout); fid_size = (int)fid_info.Length / 4; }
       catch (Exception ex)
       {
         MessageBox.Show(ex.Message,
       "SpinWorks 4", MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;
       }
-      fid_size = (int)fid_info.Length / 4;
       if (fid_size != (q.TD * q_f1.TD / 2))
       {
         MessageBox.Show(String.Format("phase_fid_file_event(): Inconsistent size!:\n{0} points", fid_size),

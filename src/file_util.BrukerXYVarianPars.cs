@@ -110,6 +110,10 @@ namespace SpinWorks
 			FileInfo fi;
 			try {
 				fi = new FileInfo(file_name);
+				// gp.ser_buffer is replaced here, before the open, so a failed open leaves it as an
+				// empty buffer the size of the file rather than the earlier data. The length of a
+				// missing file throws, and is reported as the info error.
+				gp.ser_buffer = new byte[fi.Length];
 				}
 			catch(Exception e) {
 				MessageBox.Show(String.Format("can't get ser file info \n{0}  \n{1}", e.Message, file_name), "SpinWorks 4", 
@@ -117,9 +121,6 @@ namespace SpinWorks
 				util.log_error("get_ser: can't get info: " + file_name + e.Message);
 				return -1;
 				}
-			// gp.ser_buffer is replaced here, before the open, so a failed open leaves it as an
-			// empty buffer the size of the file rather than the earlier data.
-			gp.ser_buffer = new byte[fi.Length];
 			
 			try {
 				fs = new FileStream(file_name, FileMode.Open, FileAccess.Read);

@@ -158,6 +158,14 @@ namespace SpinWorks.Tests
                     Assert.InRange(sin[256 + 2 * k + 1] - ir[3][2 * k], -1, 1);
                 }
 
+                // a file that is not there is reported, and nothing is written
+                string message = null;
+                fmd.phase_fid_file_inout = "none";
+                Ui.Answer(f => { message = Ui.Get<string>(f, "msgbox_text"); f.Close(); });
+                Press(fmd, "PhaseFileButton");
+                Assert.Contains("none", message);
+                Assert.False(File.Exists(Path.Combine(dir, "none")));
+
                 // combine: the first file back into the even rows, the second, times 2, into the odd
                 fmd.fid1 = "cos";
                 fmd.fid2 = "sin";
